@@ -1,0 +1,43 @@
+using Newtonsoft.Json;
+
+namespace Bravanor.TPAs.Model
+{
+    public class TPARequestMBConnect
+    {
+        public string? DeviceIP { get; set; } // 1
+
+        /// <summary>
+        /// There is no pass-through check here: every non-null input is deserialized from its
+        /// ToString() text.
+        /// </summary>
+        public static TPARequestMBConnect? ToJson(object jsonObj)
+        {
+            if (jsonObj == null)
+            {
+                return null;
+            }
+
+
+            return JsonConvert.DeserializeObject<TPARequestMBConnect>(jsonObj.ToString());
+        }
+    }
+
+    public class TPARequestMBConnectRefund : TPARequestRefund
+    {
+        public MBConnect.OriginalTransactionData OriginalTransactionData { get; set; } // 1
+
+        /// <summary>
+        /// 'new' hides the base ToJson, so calls through this type produce the refund subtype with
+        /// OriginalTransactionData.
+        /// </summary>
+        public static new TPARequestMBConnectRefund? ToJson(object jsonObj)
+        {
+            if (jsonObj == null)
+            {
+                return null;
+            }
+
+            return JsonConvert.DeserializeObject<TPARequestMBConnectRefund>(jsonObj.ToString());
+        }
+    }
+}

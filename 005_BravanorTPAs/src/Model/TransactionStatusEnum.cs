@@ -1,0 +1,11 @@
+namespace Bravanor.TPAs.Model
+{
+    public enum TransactionStatusEnum
+    {
+        Received,
+        Processing,
+        Success,
+        Cancelled,
+        Error
+    }
+}

@@ -1,0 +1,106 @@
+namespace PrideVia.Forms
+{
+    partial class DispenseForm
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DispenseForm));
+            lbAmount = new System.Windows.Forms.Label();
+            label1 = new System.Windows.Forms.Label();
+            label4 = new System.Windows.Forms.Label();
+            lbDispensed = new System.Windows.Forms.Label();
+            btCancel = new System.Windows.Forms.Button();
+            btOK = new System.Windows.Forms.Button();
+            lbStatus = new System.Windows.Forms.Label();
+            SuspendLayout();
+            // 
+            // lbAmount
+            // 
+            resources.ApplyResources(lbAmount, "lbAmount");
+            lbAmount.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            lbAmount.ForeColor = System.Drawing.SystemColors.ControlText;
+            lbAmount.Name = "lbAmount";
+            // 
+            // label1
+            // 
+            resources.ApplyResources(label1, "label1");
+            label1.ForeColor = System.Drawing.SystemColors.ControlText;
+            label1.Name = "label1";
+            // 
+            // label4
+            // 
+            resources.ApplyResources(label4, "label4");
+            label4.ForeColor = System.Drawing.SystemColors.ControlText;
+            label4.Name = "label4";
+            // 
+            // lbDispensed
+            // 
+            resources.ApplyResources(lbDispensed, "lbDispensed");
+            lbDispensed.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            lbDispensed.ForeColor = System.Drawing.SystemColors.ControlText;
+            lbDispensed.Name = "lbDispensed";
+            // 
+            // btCancel
+            // 
+            resources.ApplyResources(btCancel, "btCancel");
+            btCancel.Name = "btCancel";
+            btCancel.UseVisualStyleBackColor = true;
+            btCancel.Click += btCancel_Click;
+            // 
+            // btOK
+            // 
+            resources.ApplyResources(btOK, "btOK");
+            btOK.Name = "btOK";
+            btOK.UseVisualStyleBackColor = true;
+            btOK.Click += btOK_Click;
+            // 
+            // lbStatus
+            // 
+            resources.ApplyResources(lbStatus, "lbStatus");
+            lbStatus.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            lbStatus.ForeColor = System.Drawing.SystemColors.ControlText;
+            lbStatus.Name = "lbStatus";
+            // 
+            // DispenseForm
+            // 
+            resources.ApplyResources(this, "$this");
+            AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            ControlBox = false;
+            Controls.Add(lbStatus);
+            Controls.Add(btCancel);
+            Controls.Add(btOK);
+            Controls.Add(label4);
+            Controls.Add(lbDispensed);
+            Controls.Add(label1);
+            Controls.Add(lbAmount);
+            FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            Name = "DispenseForm";
+            ShowIcon = false;
+            ShowInTaskbar = false;
+            SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
+            Load += DispenseForm_Load;
+            ResumeLayout(false);
+        }
+
+        private System.Windows.Forms.Label lbAmount;
+        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label label4;
+        private System.Windows.Forms.Label lbDispensed;
+        private System.Windows.Forms.Button btCancel;
+        private System.Windows.Forms.Button btOK;
+        private System.Windows.Forms.Label lbStatus;
+    }
+}

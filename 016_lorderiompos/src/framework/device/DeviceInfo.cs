@@ -1,0 +1,167 @@
+using System;
+using System.Device.Location;
+using System.Net;
+using System.Reflection;
+using CliTestConsole.lorderio.mpos.framework.device;
+using lorderio.mpos.framework.helpers.modifiers;
+
+namespace lorderio.mpos.framework.device
+{
+    public class DeviceInfo
+    {
+        GeoCoordinateWatcher Watcher;
+
+        /// <summary>
+        /// Starts the location watcher, so a fix may arrive later through StatusChanged and
+        /// overwrite geoLocation.
+        /// </summary>
+        private DeviceInfo()
+        {
+            Watcher = new GeoCoordinateWatcher();
+            Watcher.StatusChanged += Watcher_StatusChanged;
+            Watcher.Start();
+        }
+
+        private void Watcher_StatusChanged(object sender, GeoPositionStatusChangedEventArgs e)
+        {
+            // Here an unknown location is stored as "IsUnknown", while getGeolocation stores
+            // "Unknown".
+            if (e.Status == GeoPositionStatus.Ready)
+            {
+                if (!Watcher.Position.Location.IsUnknown)
+                {
+                    geoLocation = Convert.ToString(Watcher.Position.Location.Latitude) + " " + Convert.ToString(Watcher.Position.Location.Longitude);
+                }
+                else
+                {
+                    geoLocation = "IsUnknown";
+                }
+            }
+        }
+
+        /// <summary>
+        /// Builds a new instance each time, and with it a new, still-running location watcher.
+        /// </summary>
+        public static DeviceInfo getDeviceInfo()
+        {
+            DeviceInfo di = new DeviceInfo();
+            di.systemFamily = Environment.OSVersion.Platform.ToString();
+
+            // The parts are joined with no separator, so 6.1.7601.0 becomes "6176010".
+            string version = Environment.OSVersion.Version.Major.ToString() +
+                             Environment.OSVersion.Version.Minor.ToString() +
+                             Environment.OSVersion.Version.Build.ToString() +
+                             Environment.OSVersion.Version.Revision.ToString();
+            di.systemVersion = version;
+            di.systemArchitecture = Environment.OSVersion.Platform.ToString();
+            di.applicationName = Environment.OSVersion.ServicePack;
+
+            // Resolved against the current working directory, so it throws if the DLL is not
+            // there.
+            var assembly = System.Reflection.Assembly.LoadFrom("PedSDKWindows7Lib.dll");
+
+            Version xx = assembly.GetName().Version;
+            di.applicationVersion = xx.Major.ToString();
+            di.deviceManufacturer = "";
+            di.deviceModel = Environment.MachineName;
+            di.deviceId = CliTestConsole.lorderio.mpos.framework.device.SecurityInfo.Value();
+            di.ipAddress = GetLocalIp();
+            // Right after Start the watcher usually has no fix yet, so this often gives "Unknown".
+            di.getGeolocation();
+            return di;
+        }
+
+        public string systemFamily
+        {
+            get;
+            set;
+        }
+
+        public string systemVersion
+        {
+            get;
+            set;
+        }
+
+        public string systemArchitecture
+        {
+            get;
+            set;
+
+        }
+
+        public string applicationName
+        {
+            get;
+            set;
+        }
+
+        public string applicationVersion
+        {
+            get;
+            set;
+        }
+
+        public string deviceManufacturer
+        {
+            get;
+            set;
+        }
+
+        public string deviceModel
+        {
+            get;
+            set;
+        }
+
+        public string deviceId
+        {
+            get;
+            set;
+        }
+
+        public string geoLocation
+        {
+            get;
+            set;
+        }
+
+        public string ipAddress
+        {
+            get;
+            set;
+        }
+
+        private void getGeolocation()
+        {
+            try
+            {
+                var position = Watcher.Position;
+                if (!Watcher.Position.Location.IsUnknown)
+                {
+                    geoLocation = Convert.ToString(Watcher.Position.Location.Latitude) + " " + Convert.ToString(Watcher.Position.Location.Longitude);
+                }
+                else
+                {
+                    geoLocation = "Unknown";
+                }
+            }
+            catch (Exception e)
+            {
+                geoLocation = "Unknown";
+            }
+        }
+        private static string GetLocalIp()
+        {
+            string IpAddress = "";
+            // The DNS lookup is done twice. Only the first address is used, mapped to IPv4, so an
+            // IPv6 address gives an unusable mapped value.
+            if (Dns.GetHostAddresses(Dns.GetHostName()).Length > 0)
+            {
+                IpAddress = Dns.GetHostAddresses(Dns.GetHostName())[0].MapToIPv4().ToString();
+            }
+
+            return IpAddress;
+        }
+    }
+}

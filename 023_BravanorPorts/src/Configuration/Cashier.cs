@@ -1,0 +1,15 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+
+namespace Bravanor.Ports.Configuration;
+
+/// <summary>
+/// Cashier entry; a name is required and it starts inactive.
+/// </summary>
+public class Cashier
+{
+    [Required]
+    public string Name { get; set; }
+    [DefaultValue(false)]
+    public bool Active { get; set; }
+}
