@@ -55,17 +55,18 @@ namespace ZSTaxFree
 
             TaxFree taxfree;
 
-            // Demo mode ignores user and password and always uses the fixed demo endpoint and
-            // credentials.
+            // Demo mode ignores user and password and always uses the demo endpoint and
+            // credentials. The environment variables ZSTAXFREE_DEMO_URL / ZSTAXFREE_URL point the
+            // endpoints elsewhere.
             if (demo)
             {
-                taxfree = new TaxFree("https://demo-ws-pt.traveltaxfree.com"
+                taxfree = new TaxFree(Environment.GetEnvironmentVariable("ZSTAXFREE_DEMO_URL") ?? "https://demo-ws-pt.traveltaxfree.com"
                         , "DEMO_API_KEY_PLACEHOLDER"
                         , "DEMO_API_SECRET_PLACEHOLDER");
             }
             else
             {
-                taxfree = new TaxFree("https://pt.traveltaxfree.com"
+                taxfree = new TaxFree(Environment.GetEnvironmentVariable("ZSTAXFREE_URL") ?? "https://pt.traveltaxfree.com"
                         , user
                         , password);
             }
