@@ -16,8 +16,9 @@ namespace ZalvoTo
     {
         /* ----------------------------------- Constants ---------------------------------- */
 
-        private static readonly string FirebaseUrl = "https://connector-rtdb.example/";
-        private static readonly string TokenApiUrl = "https://authenticate.example";
+        // The environment variables ZALVOTO_FIREBASE_URL / ZALVOTO_TOKEN_URL point the services elsewhere.
+        private static readonly string FirebaseUrl = Environment.GetEnvironmentVariable("ZALVOTO_FIREBASE_URL") ?? "https://connector-rtdb.example/";
+        private static readonly string TokenApiUrl = Environment.GetEnvironmentVariable("ZALVOTO_TOKEN_URL") ?? "https://authenticate.example";
         private static readonly string HeaderKey = "X-POS-KEY";
         private static readonly string HeaderValue = "YOUR_POS_KEY";
 
