@@ -46,4 +46,6 @@ public interface IZSSettingsService
     ConfigOptionsMBConnectDto LoadConfigMBConnect(int posto);
     
     ConfigOptionsVivaWalletEvraRaDto LoadConfigVivaWalletEvraRa(int posto);
+    ConfigOptionsSumUpDto LoadConfigSumUp(int posto);
+    ConfigOptionsRevolutDto LoadConfigRevolut(int posto);
 }

@@ -38,8 +38,12 @@ public interface IZSTPAService
     Task<TPADetails> ExecuteDetailsAsync(string tpaModel, string deviceIp);
 
     /// <summary>
-    /// Callers can ask whether a model supports cancellation before calling ExecuteCancel.
+    /// Callers can ask whether a model supports cancellation before calling ExecuteCancelAsync.
     /// </summary>
     Task<bool> ExecuteSupportsCancellationAsync(string tpaModel);
-    bool ExecuteCancel(TPARequest tpaRequest);
+    Task<bool> ExecuteCancelAsync(TPARequest tpaRequest);
+    Task<bool> ExecuteRemoveDeviceAsync(TPARequest tpaRequest);
+    Task<object?> ExecutePairDeviceAsync(TPARequest tpaRequest);
+    Task<object?> ExecuteGetDevicesAsync(TPARequest tpaRequest);
+    Task<object?> ExecuteGetLocationsAsync(TPARequest tpaRequest);
 }

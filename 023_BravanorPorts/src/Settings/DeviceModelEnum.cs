@@ -14,5 +14,12 @@ public enum DeviceModelEnum
     Paytef = 9,
     Comercia = 10,
     Paymentsense = 11,
-    Verifone_P630 = 12
+    Verifone_P630 = 12,
+    // The names the host's settings route uses for the same devices.
+    VivaWallet_POS = VivaWallet,
+    Paybyrd_POS = Paybyrd,
+    Paytef_POS = Paytef,
+    Comercia_Global_POS = Comercia,
+    Paymentsense_POS = Paymentsense,
+    Verifone_P630_PC_POS = Verifone_P630
 }
