@@ -10,8 +10,8 @@ namespace Bravanor.TPAs
     /// </summary>
     public abstract class BaseAPITPA: BaseTPA, ITPA
     {
-        public abstract void Purchase(int cents);
-        public abstract void Refund(string reference, int returnAmountCents);
+        public abstract Task Purchase(int cents);
+        public abstract Task Refund(string reference, int returnAmountCents);
 
         protected BaseAPITPA(TPAModelEnum tpaModel): base(tpaModel)
         {
@@ -21,43 +21,48 @@ namespace Bravanor.TPAs
         /// Reports success rather than failure, so callers treat an API terminal as always
         /// connected.
         /// </summary>
-        public virtual bool Connect()
+        public virtual Task<bool> Connect()
         {
             _state.Success("Função não disponível neste TPA");
-            return true;
+            return Task.FromResult(true);
         }
-        public virtual void ClosePeriod()
+        public virtual Task ClosePeriod()
         {
             _state.Success("Função não disponível neste TPA");
-        }
-
-        public virtual void LastTransaction(string originalId)
-        {
-            _state.Success("Função não disponível neste TPA");
+            return Task.CompletedTask;
         }
 
-        public virtual void MaintenanceMode()
+        public virtual Task LastTransaction(string originalId)
         {
             _state.Success("Função não disponível neste TPA");
+            return Task.CompletedTask;
         }
 
-        public virtual void OpenPeriod()
+        public virtual Task MaintenanceMode()
         {
             _state.Success("Função não disponível neste TPA");
+            return Task.CompletedTask;
         }
 
-        public virtual void SupervisorMode()
+        public virtual Task OpenPeriod()
         {
             _state.Success("Função não disponível neste TPA");
+            return Task.CompletedTask;
+        }
+
+        public virtual Task SupervisorMode()
+        {
+            _state.Success("Função não disponível neste TPA");
+            return Task.CompletedTask;
         }
 
         /// <summary>
         /// Cancellation is not supported here; returning false tells the caller nothing was
         /// cancelled.
         /// </summary>
-        public virtual bool Cancel()
+        public virtual Task<bool> Cancel()
         {
-            return false;
+            return Task.FromResult(false);
         }
     }
 }

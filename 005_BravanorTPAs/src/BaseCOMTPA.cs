@@ -25,15 +25,15 @@ namespace Bravanor.TPAs
 
         protected abstract string ReadResponse(int READ_TIMEOUT);
 
-        public abstract void OpenPeriod();
-        public abstract void ClosePeriod();
+        public abstract Task OpenPeriod();
+        public abstract Task ClosePeriod();
 
-        public abstract void MaintenanceMode();
+        public abstract Task MaintenanceMode();
 
-        public abstract void Purchase(int cents);
-        public abstract void Refund(string reference, int returnAmountCents);
+        public abstract Task Purchase(int cents);
+        public abstract Task Refund(string reference, int returnAmountCents);
 
-        public abstract void SupervisorMode();
+        public abstract Task SupervisorMode();
 
         
 
@@ -121,7 +121,7 @@ namespace Bravanor.TPAs
         /// Always closes and discards pending I/O before reopening, so any half-read response from
         /// an earlier exchange is dropped.
         /// </summary>
-        public bool Connect()
+        public virtual Task<bool> Connect()
         {
             try
             {
@@ -129,10 +129,10 @@ namespace Bravanor.TPAs
                 if (_serialPort != null)
                 {
                     _serialPort.Open();
-                    return _serialPort.IsOpen;
+                    return Task.FromResult(_serialPort.IsOpen);
                 }
 
-                return false;
+                return Task.FromResult(false);
             }
             catch (Exception)
             {
@@ -346,14 +346,15 @@ namespace Bravanor.TPAs
             }
         }
 
-        public void LastTransaction(string originalId)
+        public virtual Task LastTransaction(string originalId)
         {
             _state.Success("Função não disponível neste TPA");
+            return Task.CompletedTask;
         }
 
-        public bool Cancel()
+        public virtual Task<bool> Cancel()
         {
-            return false;
+            return Task.FromResult(false);
         }
     }
 }

@@ -2,11 +2,6 @@ using System.Runtime.InteropServices;
 
 namespace Bravanor.Commons;
 
-public static class BridgeDLLNames
-{
-    public const string MyPos = "ZSmyPOSBridge.dll";
-}
-
 /// <summary>
 /// Loads a native bridge library and asks its CreateLib export for the COM object it wraps. The bridges are
 /// Windows DLLs: elsewhere the load fails and CreateLib answers false.

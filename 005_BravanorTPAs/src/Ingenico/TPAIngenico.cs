@@ -1,6 +1,7 @@
 using System.IO.Ports;
 using System.Net.Sockets;
 using Bravanor.TPAs.Model;
+using static Bravanor.TPAs.ASCIIConstants;
 
 namespace Bravanor.TPAs.Ingenico;
 

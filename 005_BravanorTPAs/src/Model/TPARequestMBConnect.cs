@@ -30,7 +30,7 @@ namespace Bravanor.TPAs.Model
         /// 'new' hides the base ToJson, so calls through this type produce the refund subtype with
         /// OriginalTransactionData.
         /// </summary>
-        public static new TPARequestMBConnectRefund? ToJson(object jsonObj)
+        public static TPARequestMBConnectRefund? ToJson(object jsonObj)
         {
             if (jsonObj == null)
             {

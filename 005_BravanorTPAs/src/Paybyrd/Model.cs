@@ -107,27 +107,4 @@ namespace Bravanor.TPAs.Paybyrd
         [JsonPropertyName("transaction_id")]
         public string TransactionId { get; set; }
     }
-
-    /// <summary>
-    /// These response classes have no JsonPropertyName attributes, so they map by the C# property
-    /// names.
-    /// </summary>
-    public class PaybyrdBaseResponse
-    {
-        public int StatusCode { get; set; }
-        public string StatusMessage { get; set; }
-    }
-
-    /// <summary>
-    /// The status response arrives wrapped in an outer object under the name "Response".
-    /// </summary>
-    public class PaybyrdStatusResponseEnvelope
-    {
-        public PaybyrdStatusResponse Response { get; set; }
-    }
-
-    public class PaybyrdStatusResponse : PaybyrdBaseResponse
-    {
-        public PaybyrdStatusResponseContent Content { get; set; }
-    }
 }

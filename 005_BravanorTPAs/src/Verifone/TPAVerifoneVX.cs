@@ -16,8 +16,8 @@ namespace Bravanor.TPAs.Verifone
         public TPAVerifoneVX(TPARequestBaseCOM request, ITPAState state) : base(request, TPAModelEnum.VERIFONE_VX)
         {
             _state = state;
-            // PrintMode defaults to false when the request omits it.
-            _printMode = request.PrintMode ?? false;
+            // PrintMode defaults to 0 when the request omits it.
+            _printMode = request.PrintMode ?? 0;
         }
 
         #region Parse Protected
@@ -287,6 +287,11 @@ namespace Bravanor.TPAs.Verifone
                 Disconnect();
             }
         }
+
+        // Refund below never reads a refund reply from this terminal.
+        protected override RefundResponse ParseRefundResponse(string rawMessage) => throw new NotSupportedException();
+
+        protected override void ReadResponseRefund(RefundResponse response) => throw new NotSupportedException();
 
         public override async Task Refund(string reference, int returnAmountCents)
         {

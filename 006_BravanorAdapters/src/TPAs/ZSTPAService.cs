@@ -112,7 +112,12 @@ namespace Bravanor.Adapters.TPAs
                 case TPAModelEnum.verifone_p400:
                     return new TPAVerifoneP400(TPARequestBaseCOM.ToJson(request.TPAConfigs), state);
                 case TPAModelEnum.verifone_p630:
-                    return new TPAVerifoneP630(TPARequestVerifoneP630.ToJson(request.TPAConfigs), _state);
+                    var p630Request = TPARequestVerifoneP630.ToJson(request.TPAConfigs);
+                    // An address "emulator-host[:port]" (or an http URL) selects the P630 simulator.
+                    var simulatorUrl = GetP630SimulatorUrl(p630Request?.DeviceIP);
+                    if (simulatorUrl != null)
+                        return new TPAVerifoneP630Simulator(p630Request, state, simulatorUrl);
+                    return new TPAVerifoneP630(p630Request, _state);
                 case TPAModelEnum.mypos_lokal:
                     return new TPAMyPOS(TPARequestBaseCOM.ToJson(request.TPAConfigs), state);
                 case TPAModelEnum.vivawallet:
@@ -530,7 +535,7 @@ namespace Bravanor.Adapters.TPAs
                     // Failure state rather than being thrown to the caller.
                     _state.Processing("Iniciando...");
                     var tpa = Initialize(tpaRequest, _state);
-                    tpa.SupervisorMode();
+                    await tpa.SupervisorMode();
                 }
                 catch (Exception ex)
                 {
@@ -561,7 +566,7 @@ namespace Bravanor.Adapters.TPAs
                     if (tpaRequest.Purchase == null)
                         throw new EZSException(action + " request is null");
                     var tpa = Initialize(tpaRequest, _state);
-                    tpa.Purchase(tpaRequest.Purchase.Cents);
+                    await tpa.Purchase(tpaRequest.Purchase.Cents);
                 }
                 catch (Exception ex)
                 {
@@ -589,7 +594,7 @@ namespace Bravanor.Adapters.TPAs
                     if (tpaRequest.Refund == null)
                         throw new EZSException(action + " request is null");
                     var tpa = Initialize(tpaRequest, _state);
-                    tpa.Refund(tpaRequest.Refund.Reference, tpaRequest.Refund.ReturnAmountCents);
+                    await tpa.Refund(tpaRequest.Refund.Reference, tpaRequest.Refund.ReturnAmountCents);
                 }
                 catch (Exception ex)
                 {
@@ -613,7 +618,7 @@ namespace Bravanor.Adapters.TPAs
                 {
                     _state.Processing("Iniciando...");
                     var tpa = Initialize(tpaRequest, _state);
-                    tpa.OpenPeriod();
+                    await tpa.OpenPeriod();
                 }
                 catch (Exception ex)
                 {
@@ -637,7 +642,7 @@ namespace Bravanor.Adapters.TPAs
                 {
                     _state.Processing("Iniciando...");
                     var tpa = Initialize(tpaRequest, _state);
-                    tpa.ClosePeriod();
+                    await tpa.ClosePeriod();
                 }
                 catch (Exception ex)
                 {
@@ -662,7 +667,7 @@ namespace Bravanor.Adapters.TPAs
                 {
                     _state.Processing("Iniciando...");
                     var tpa = Initialize(tpaRequest, _state);
-                    tpa.MaintenanceMode();
+                    await tpa.MaintenanceMode();
                 }
                 catch (Exception ex)
                 {
@@ -687,7 +692,7 @@ namespace Bravanor.Adapters.TPAs
                 {
                     _state.Processing("Iniciando...");
                     var tpa = Initialize(tpaRequest, _state);
-                    tpa.LastTransaction(tpaRequest.LastTransaction.OriginalId);
+                    await tpa.LastTransaction(tpaRequest.LastTransaction.OriginalId);
                 }
                 catch (Exception ex)
                 {

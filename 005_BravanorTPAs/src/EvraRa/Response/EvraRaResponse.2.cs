@@ -163,6 +163,10 @@ namespace Bravanor.TPAs.EvraRa.Response
     {
         [JsonProperty("service_response")]
         public ServiceResponseStatus ServiceResponse { get; set; }
+
+        // The status of a payment made in POS (checkout) mode.
+        [JsonProperty("checkout_service_response")]
+        public ServiceResponseCheckoutStatus CheckoutServiceResponse { get; set; }
     }
 
     /// <summary>
@@ -195,97 +199,4 @@ namespace Bravanor.TPAs.EvraRa.Response
         public int MessageTypeId { get; set; }
     }
 
-    public class EventData
-    {
-        [JsonProperty("Moto")]
-        public bool Moto { get; set; }
-        [JsonProperty("BinId")]
-        public int BinId { get; set; }
-        [JsonProperty("IsDcc")]
-        public bool IsDcc { get; set; }
-        [JsonProperty("Ucaf")]
-        public string Ucaf { get; set; }
-        [JsonProperty("Email")]
-        public string Email { get; set; }
-        [JsonProperty("Phone")]
-        public string Phone { get; set; }
-        [JsonProperty("BankId")]
-        public string BankId { get; set; }
-        [JsonProperty("Systemic")]
-        public bool Systemic { get; set; }
-        [JsonProperty("Switching")]
-        public bool Switching { get; set; }
-        [JsonProperty("ParentId")]
-        public string ParentId { get; set; }
-        /// <summary>
-        /// Amount, fees and tip are decimal money values, not cents.
-        /// </summary>
-        [JsonProperty("Amount")]
-        public decimal Amount { get; set; }
-        [JsonProperty("ChannelId")]
-        public string ChannelId { get; set; }
-        [JsonProperty("TerminalId")]
-        public int TerminalId { get; set; }
-        [JsonProperty("MerchantId")]
-        public string MerchantId { get; set; }
-        /// <summary>
-        /// long, because order codes can exceed the int range, and a larger value would fail
-        /// deserialisation.
-        /// </summary>
-        [JsonProperty("OrderCode")]
-        public long OrderCode { get; set; }
-        [JsonProperty("ProductId")]
-        public string ProductId { get; set; }
-        [JsonProperty("StatusId")]
-        public string StatusId { get; set; }
-        [JsonProperty("FullName")]
-        public string FullName { get; set; }
-        [JsonProperty("ResellerId")]
-        public string ResellerId { get; set; }
-        [JsonProperty("DualMessage")]
-        public bool DualMessage { get; set; }
-        [JsonProperty("InsDate")]
-        public string InsDate { get; set; }
-        [JsonProperty("TotalFee")]
-        public decimal TotalFee { get; set; }
-        [JsonProperty("CardToken")]
-        public string CardToken { get; set; }
-        [JsonProperty("CardNumber")]
-        public string CardNumber { get; set; }
-        [JsonProperty("Descriptor")]
-        public string Descriptor { get; set; }
-        [JsonProperty("TipAmount")]
-        public decimal TipAmount { get; set; }
-        [JsonProperty("SourceCode")]
-        public string SourceCode { get; set; }
-        [JsonProperty("SourceName")]
-        public string SourceName { get; set; }
-        [JsonProperty("Latitude")]
-        public decimal Latitude { get; set; }
-        [JsonProperty("Longitude")]
-        public decimal Longitude { get; set; }
-        [JsonProperty("CompanyName")]
-        public string CompanyName { get; set; }
-        [JsonProperty("TransactionId")]
-        public string TransactionId { get; set; }
-        [JsonProperty("CompanyTitle")]
-        public string CompanyTitle { get; set; }
-        [JsonProperty("PanEntryMode")]
-        public string PanEntryMode { get; set; }
-        /// <summary>
-        /// int. A non-numeric or oversized reference in the JSON makes deserialisation throw.
-        /// </summary>
-        [JsonProperty("ReferenceNumber")]
-        public int ReferenceNumber { get; set; }
-        [JsonProperty("ResponseCode")]
-        public string ResponseCode { get; set; }
-        [JsonProperty("CurrencyCode")]
-        public string CurrencyCode { get; set; }
-        [JsonProperty("OrderCulture")]
-        public string OrderCulture { get; set; }
-        [JsonProperty("MerchantTrns")]
-        public string MerchantTrns { get; set; }
-        [JsonProperty("CustomerTrns")]
-        public string CustomerTrns { get; set; }
-    }
 }
