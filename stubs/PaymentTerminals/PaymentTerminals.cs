@@ -1,0 +1,133 @@
+// Stand-in for the payment terminals and gateways the TPA drivers talk to (none can be reached here): one loopback
+// web program that keeps real state. A payment gets an id and moves from waiting for the card to its result on the
+// next status read; it is declined above the terminal's limit (AmountLimitCents, default 500000); a refund must name
+// an approved payment and may return at most what is left of it.
+// Start: dotnet PaymentTerminals.dll --urls http://127.0.0.1:5400
+namespace PaymentTerminals;
+
+public class Terminal
+{
+    public class Transaction
+    {
+        public string Id { get; } = Guid.NewGuid().ToString("N")[..12];
+        public int AmountCents { get; init; }
+        public bool IsRefund { get; init; }
+        public string? Reference { get; init; }
+        public int Reads { get; set; }
+        public bool Finished { get; set; }
+        public bool Approved { get; set; }
+        public string Message { get; set; } = "APRESENTE O CARTÃO";
+        public int RefundedCents { get; set; }
+        public string AuthCode { get; } = Random.Shared.Next(100000, 999999).ToString();
+    }
+
+    private readonly Dictionary<string, Transaction> _transactions = new();
+    private readonly int _limitCents;
+
+    public Terminal(int limitCents) => _limitCents = limitCents;
+
+    public Transaction Start(int amountCents, string? reference, bool isRefund)
+    {
+        lock (_transactions)
+        {
+            var transaction = new Transaction { AmountCents = amountCents, Reference = reference, IsRefund = isRefund };
+            _transactions[transaction.Id] = transaction;
+            return transaction;
+        }
+    }
+
+    public Transaction? Find(string id)
+    {
+        lock (_transactions) return _transactions.GetValueOrDefault(id);
+    }
+
+    /// <summary>
+    /// The first read shows the terminal waiting for the card; the second gives the result.
+    /// </summary>
+    public Transaction? Read(string id)
+    {
+        lock (_transactions)
+        {
+            if (!_transactions.TryGetValue(id, out var t)) return null;
+            if (!t.Finished && ++t.Reads >= 2) Decide(t);
+            return t;
+        }
+    }
+
+    public bool Cancel()
+    {
+        lock (_transactions)
+        {
+            var open = _transactions.Values.FirstOrDefault(t => !t.Finished);
+            if (open == null) return false;
+            open.Finished = true;
+            open.Message = "CANCELADO";
+            return true;
+        }
+    }
+
+    private void Decide(Transaction t)
+    {
+        t.Finished = true;
+        if (t.AmountCents <= 0)
+            t.Message = "MONTANTE INVÁLIDO";
+        else if (!t.IsRefund)
+        {
+            t.Approved = t.AmountCents <= _limitCents;
+            t.Message = t.Approved ? "APROVADO" : "RECUSADO";
+        }
+        else if (t.Reference == null || !_transactions.TryGetValue(t.Reference, out var paid) || !paid.Approved || paid.IsRefund)
+            t.Message = "REFERÊNCIA DESCONHECIDA";
+        else if (paid.AmountCents - paid.RefundedCents < t.AmountCents)
+            t.Message = "MONTANTE SUPERIOR AO PAGAMENTO";
+        else
+        {
+            paid.RefundedCents += t.AmountCents;
+            t.Approved = true;
+            t.Message = "DEVOLUÇÃO APROVADA";
+        }
+    }
+
+    public static string Receipt(Transaction t) =>
+        $"{(t.IsRefund ? "DEVOLUCAO" : "COMPRA")}\n{t.AmountCents / 100m:0.00} EUR\nAUT {t.AuthCode}\nREF {t.Id}\n{t.Message}";
+}
+
+public static class PaymentTerminalsProgram
+{
+    public static WebApplication Build(string[] args)
+    {
+        var app = WebApplication.CreateBuilder(args).Build();
+        var terminal = new Terminal(int.TryParse(app.Configuration["AmountLimitCents"], out var limit) ? limit : 500000);
+        MapP630Simulator(app, terminal);
+        return app;
+    }
+
+    public static void Main(string[] args) => Build(args).Run();
+
+    private record SimRequest(int AmountCents, string? Reference);
+
+    // The P630 simulator routes TPAVerifoneP630Simulator calls.
+    private static void MapP630Simulator(WebApplication app, Terminal terminal)
+    {
+        app.MapPost("/sim/purchase", (SimRequest r) => Results.Json(new { id = terminal.Start(r.AmountCents, r.Reference, false).Id }));
+        app.MapPost("/sim/refund", (SimRequest r) => Results.Json(new { id = terminal.Start(r.AmountCents, r.Reference, true).Id }));
+        app.MapGet("/sim/status/{id}", (string id) => terminal.Read(id) is { } t
+            ? Results.Json(new
+            {
+                t.Id,
+                State = t.Finished ? "DONE" : "WAITING_CARD",
+                ScreenMessage = t.Message,
+                t.Finished,
+                Success = t.Approved,
+                AuthResult = t.Approved ? (t.IsRefund ? "REFUNDED" : "AUTHORIZED") : "DECLINED",
+                AuthCode = t.Approved ? t.AuthCode : null,
+                ReferenceNumber = t.Id,
+                AuthResponseText = t.Finished ? t.Message : null,
+                CustomerReceipt = t.Approved ? Terminal.Receipt(t) : null,
+                MerchantReceipt = t.Approved ? Terminal.Receipt(t) : null,
+            })
+            : Results.NotFound());
+        app.MapGet("/sim/details", () => Results.Json(new { State = "CONNECTED" }));
+        app.MapPost("/sim/cancel", () => Results.Json(new { Ok = terminal.Cancel() }));
+    }
+}
