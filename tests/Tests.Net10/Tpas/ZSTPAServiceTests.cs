@@ -47,6 +47,8 @@ internal class NoVersao : IVersaoRepository
     public Task<Versao?> Get() => Task.FromResult<Versao?>(new Versao { Loja = 1, Serial = "" });
 }
 
+// TPAResponseTransaction.Responses is process-wide, and the host resets it when it starts.
+[Collection("TPA responses")]
 public class ZSTPAServiceTests : IClassFixture<TerminalsFixture>, IAsyncLifetime
 {
     private readonly TerminalsFixture _terminals;
