@@ -2,14 +2,17 @@
 // web program that keeps real state. A payment gets an id and moves from waiting for the card to its result on the
 // next status read; it is declined above the terminal's limit (AmountLimitCents, default 500000); a refund must name
 // an approved payment and may return at most what is left of it.
-// Start: dotnet PaymentTerminals.dll --urls http://127.0.0.1:5400
+// Start: dotnet PaymentTerminals.dll --urls "http://127.0.0.1:5400;http://127.0.0.1:2000;http://127.0.0.1:8080;http://127.0.0.1:8887"
+// (the Comercia, MB Connect and Paytef devices are reached on their fixed ports) [--IngenicoPort 5401]
+using System.Net;
+
 namespace PaymentTerminals;
 
 public class Terminal
 {
     public class Transaction
     {
-        public string Id { get; } = Guid.NewGuid().ToString("N")[..12];
+        public string Id { get; init; } = "";
         public int AmountCents { get; init; }
         public bool IsRefund { get; init; }
         public string? Reference { get; init; }
@@ -23,6 +26,8 @@ public class Terminal
 
     private readonly Dictionary<string, Transaction> _transactions = new();
     private readonly int _limitCents;
+    private int _nextId = 1000;
+    private int _closedUpTo;
 
     public Terminal(int limitCents) => _limitCents = limitCents;
 
@@ -30,7 +35,7 @@ public class Terminal
     {
         lock (_transactions)
         {
-            var transaction = new Transaction { AmountCents = amountCents, Reference = reference, IsRefund = isRefund };
+            var transaction = new Transaction { Id = (++_nextId).ToString(), AmountCents = amountCents, Reference = reference, IsRefund = isRefund };
             _transactions[transaction.Id] = transaction;
             return transaction;
         }
@@ -51,6 +56,37 @@ public class Terminal
             if (!_transactions.TryGetValue(id, out var t)) return null;
             if (!t.Finished && ++t.Reads >= 2) Decide(t);
             return t;
+        }
+    }
+
+    /// <summary>
+    /// A transaction decided at once, for the terminals that answer in the same call.
+    /// </summary>
+    public Transaction Run(int amountCents, string? reference, bool isRefund)
+    {
+        lock (_transactions)
+        {
+            var t = Start(amountCents, reference, isRefund);
+            Decide(t);
+            return t;
+        }
+    }
+
+    public Transaction? Last()
+    {
+        lock (_transactions) return _transactions.Values.Where(t => t.Finished).MaxBy(t => int.Parse(t.Id));
+    }
+
+    /// <summary>
+    /// The approved transactions since the last close of the period, which this call closes.
+    /// </summary>
+    public List<Transaction> ClosePeriod()
+    {
+        lock (_transactions)
+        {
+            var since = _transactions.Values.Where(t => t.Approved && int.Parse(t.Id) > _closedUpTo).OrderBy(t => int.Parse(t.Id)).ToList();
+            _closedUpTo = _nextId;
+            return since;
         }
     }
 
@@ -94,11 +130,23 @@ public class Terminal
 
 public static class PaymentTerminalsProgram
 {
+    public static int IngenicoPort { get; private set; }
+
     public static WebApplication Build(string[] args)
     {
         var app = WebApplication.CreateBuilder(args).Build();
         var terminal = new Terminal(int.TryParse(app.Configuration["AmountLimitCents"], out var limit) ? limit : 500000);
         MapP630Simulator(app, terminal);
+        Devices.MapComercia(app, terminal);
+        Devices.MapMBConnect(app, terminal);
+        Devices.MapPaytef(app, terminal);
+        Devices.MapPaymentSense(app, terminal);
+        Devices.MapGateway(app, terminal);
+        Devices.MapRevolut(app, terminal);
+        Devices.MapVivaWallet(app, terminal);
+        var ingenico = Devices.StartIngenico(int.TryParse(app.Configuration["IngenicoPort"], out var port) ? port : 5401);
+        IngenicoPort = ((IPEndPoint)ingenico.LocalEndpoint).Port;
+        app.Lifetime.ApplicationStopping.Register(ingenico.Stop);
         return app;
     }
 

@@ -196,6 +196,8 @@ namespace VerifoneSdk
             {
                 payment.AuthCode = Random.Shared.Next(100000, 999999).ToString();
                 payment.RetrievalReferenceNumber = Guid.NewGuid().ToString("N")[..12];
+                // A purchase's reference comes back in AppSpecificData, which a refund then names.
+                payment.AppSpecificData ??= payment.RetrievalReferenceNumber;
                 string text = $"{payment.AuthResponseText}\n{amount:0.00} EUR\nAUTH {payment.AuthCode}\nREF {payment.RetrievalReferenceNumber}";
                 payment.Receipts = new() { [ReceiptType.CustomerReceipt] = new Receipt { AsPlainText = text }, [ReceiptType.MerchantReceipt] = new Receipt { AsPlainText = text } };
             }

@@ -225,7 +225,7 @@ namespace Bravanor.TPAs.Comercia
 
             try
             {
-                if (SendRequest(HttpMethod.Post, TRANSACTIONS + REFUND_METHOD, null, out obj, out msgError))
+                if (SendRequest(HttpMethod.Post, TRANSACTIONS + REFUND_METHOD, new ComerciaPaymentRequest(transactionId, amount, description), out obj, out msgError))
                 {
                     // Uses the same success rule as payment: code 0, ticket present and ticket
                     // status "0".

@@ -6,10 +6,6 @@ namespace Bravanor.TPAs.Model
     {
         public string? DeviceIP { get; set; } // 1
 
-        /// <summary>
-        /// There is no pass-through check here: every non-null input is deserialized from its
-        /// ToString() text.
-        /// </summary>
         public static TPARequestMBConnect? ToJson(object jsonObj)
         {
             if (jsonObj == null)
@@ -17,6 +13,10 @@ namespace Bravanor.TPAs.Model
                 return null;
             }
 
+            if (jsonObj is TPARequestMBConnect)
+            {
+                return (TPARequestMBConnect)jsonObj;
+            }
 
             return JsonConvert.DeserializeObject<TPARequestMBConnect>(jsonObj.ToString());
         }

@@ -22,7 +22,8 @@ namespace Bravanor.TPAs.Paybyrd
         private readonly string _terminalSerialNumber;
         private readonly string _zsClientId;
 
-        const string EVRARA_BASE_URL = "https://payments.payhub.example/";
+        // The environment variable EVRARA_BASE_URL points the gateway elsewhere.
+        static readonly string EVRARA_BASE_URL = Environment.GetEnvironmentVariable("EVRARA_BASE_URL") ?? "https://payments.payhub.example/";
         const string API_KEY = "YOUR_API_KEY";
         const string API_SECRET = "YOUR_API_SECRET";
 

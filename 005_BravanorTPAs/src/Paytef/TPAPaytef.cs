@@ -269,6 +269,8 @@ public class TPAPaytef : BaseAPITPA
 						// counts as success, with a different message.
 						if (pollingResponse.Result.Approved && !pollingResponse.Result.Failed)
 						{
+							// The operation number is the reference a refund names.
+							_state.SetContent(pollingResponse.Result.PaytefOperationNumber);
 							if (pollingResponse.Result.NeedsSignature)
 								_state.Success(_languagePack.SIGNATURE_NEEDED);
 							else

@@ -39,7 +39,8 @@ public class RevolutService
         _logger = logger;
         _apiKey = apiKey;
 
-        string baseUrl = sandbox ? REVOLUT_SANDBOX_URL : REVOLUT_PROD_URL;
+        // The environment variable REVOLUT_BASE_URL points both environments elsewhere.
+        string baseUrl = Environment.GetEnvironmentVariable("REVOLUT_BASE_URL") ?? (sandbox ? REVOLUT_SANDBOX_URL : REVOLUT_PROD_URL);
 
         // A request longer than 30 seconds throws inside SendAsync. SendAsync then returns null
         // and leaves LastCode null.

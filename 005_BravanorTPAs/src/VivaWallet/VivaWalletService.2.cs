@@ -7,8 +7,9 @@ namespace Bravanor.TPAs.VivaWallet
 {
     public class VivaWalletService
     {
-        private const string VIVAWALLET_ACCOUNTS_URL = "https://accounts.vivapayments.com";
-        private const string VIVAWALLET_API_URL = "https://api.vivapayments.com";
+        // The environment variables VIVAWALLET_ACCOUNTS_URL / VIVAWALLET_API_URL point the services elsewhere.
+        private static readonly string VIVAWALLET_ACCOUNTS_URL = Environment.GetEnvironmentVariable("VIVAWALLET_ACCOUNTS_URL") ?? "https://accounts.vivapayments.com";
+        private static readonly string VIVAWALLET_API_URL = Environment.GetEnvironmentVariable("VIVAWALLET_API_URL") ?? "https://api.vivapayments.com";
         private const string username = "YOUR_VIVAWALLET_CLIENT_ID";
         private const string password = "YOUR_VIVAWALLET_CLIENT_SECRET";
 
@@ -73,7 +74,7 @@ namespace Bravanor.TPAs.VivaWallet
 
         private PaymentRequest GenerateOrderModel(int cents, string languageCode, string sourceCode)
         {
-            PaymentRequest order = new PaymentRequest(languageCode)
+            PaymentRequest order = new PaymentRequest(System.Globalization.CultureInfo.GetCultureInfo(languageCode).Name)
             {
                 Amount = cents,
                 CustomerTrns = null,

@@ -16,6 +16,10 @@ namespace Tests.Net10.Host;
 /// The host as Program.cs joins it, over the SQL Server stand-in (with the schema the host ships) and the
 /// payment-terminal stand-in. Requests come from a local address unless a test says otherwise.
 /// </summary>
+// One host (and its stand-ins, on the terminals' fixed ports) for the tests that share the TPA responses.
+[CollectionDefinition("TPA responses")]
+public class TpaResponsesCollection : ICollectionFixture<HostFixture> { }
+
 public sealed class HostFixture : IDisposable
 {
     public const string Password = "s3cret-pw";
@@ -30,6 +34,9 @@ public sealed class HostFixture : IDisposable
     public HostFixture()
     {
         Environment.SetEnvironmentVariable("SENTRY_DSN", "");
+        // The gateways' addresses: the terminal stand-in serves every API on each of its ports.
+        foreach (var name in new[] { "EVRARA_BASE_URL", "REVOLUT_BASE_URL", "VIVAWALLET_ACCOUNTS_URL", "VIVAWALLET_API_URL" })
+            Environment.SetEnvironmentVariable(name, "http://127.0.0.1:8887/");
         // Each run starts from a first start's configuration.
         File.Delete(global::Bravanor.Adapters.Configuration.ZSConfigurationFile.FileName);
         string root = AppContext.BaseDirectory;
@@ -37,10 +44,11 @@ public sealed class HostFixture : IDisposable
         string db = Path.Combine(Path.GetTempPath(), $"host-{Guid.NewGuid():N}.db");
         _sql = new SqlServerStandIn.TdsServer(0, db, Password, [Path.Combine(root, "012_MivoVel/database/schema.sql")]);
         ConnectionString = $"Server=127.0.0.1,{_sql.Port};Database=pos;User Id=sa;Password={Password};Encrypt=False";
-        _terminals = PaymentTerminals.PaymentTerminalsProgram.Build(["--urls", "http://127.0.0.1:0"]);
+        // Comercia, MB Connect and Paytef devices are reached on their fixed ports.
+        _terminals = PaymentTerminals.PaymentTerminalsProgram.Build(["--urls", "http://127.0.0.1:2000;http://127.0.0.1:8080;http://127.0.0.1:8887", "--AmountLimitCents", "100000", "--IngenicoPort", "0"]);
         _terminals.StartAsync().GetAwaiter().GetResult();
         Execute("INSERT INTO ConfigPostos (Posto, Seccao, Chave, Valor) VALUES (7, 'OPCOES', 'MODELO DO TPA', '13')");
-        Execute($"INSERT INTO ConfigPostos (Posto, Seccao, Chave, Valor) VALUES (7, 'OPCOES', 'VERIFONE P630 IP', 'emulator-{_terminals.Urls.First()[7..]}')");
+        Execute("INSERT INTO ConfigPostos (Posto, Seccao, Chave, Valor) VALUES (7, 'OPCOES', 'VERIFONE P630 IP', 'emulator-127.0.0.1:8887')");
         _factory = new Factory(ConnectionString);
     }
 
@@ -86,7 +94,7 @@ public sealed class HostFixture : IDisposable
 
 // TPAResponseTransaction.Responses is process-wide, and the host resets it when it starts.
 [Collection("TPA responses")]
-public class HostTests(HostFixture host) : IClassFixture<HostFixture>
+public class HostTests(HostFixture host)
 {
     private HttpClient User(string user = "admin", string password = "admin")
     {
