@@ -1,0 +1,2 @@
+// The parsers import this namespace; it holds nothing of its own.
+namespace SolteNor.Controllers { }

@@ -1,0 +1,151 @@
+using System.Collections.Concurrent;
+using System.Globalization;
+using SolteNor;
+using Xunit;
+
+namespace Tests.Net10.SolteNor;
+
+/// <summary>
+/// The drawer library over the drawer stand-in: serially through a pty (socat), or over TCP. The library keeps its
+/// state in statics and reads its config file from beside the running program, so these tests run alone.
+/// </summary>
+[Collection("working directory")]
+public sealed class DrawerTests : IDisposable
+{
+    private readonly string _work = Directory.CreateTempSubdirectory("drawer").FullName;
+    private readonly AlraTorDrawer.Drawer _drawer = new(0);
+    private readonly AlraTorDrawer.BackEnds _backEnds = new(0, ["--urls", "http://127.0.0.1:0"]);
+    private readonly string _configFile = Path.GetDirectoryName(Environment.ProcessPath) + "\\modules\\AlraTor\\app.config";
+    private readonly CultureInfo _culture = CultureInfo.DefaultThreadCurrentCulture!;
+    private readonly string _pty;
+
+    public DrawerTests()
+    {
+        // The drawer's clock comes back day first, as on the Portuguese tills the library runs on.
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("pt-PT");
+        _backEnds.QuadaNor.StartAsync().GetAwaiter().GetResult();
+        _pty = Path.Combine(_work, "COM5");
+        _drawer.AddSerialLine(_pty);
+        Configure(quadanor: false);
+    }
+
+    public void Dispose()
+    {
+        CultureInfo.DefaultThreadCurrentCulture = _culture;
+        File.Delete(_configFile);
+        _drawer.Dispose();
+        _backEnds.Dispose();
+    }
+
+    /// <summary>
+    /// The library's config file: the pty, logs kept in this test's folder, and one back end.
+    /// </summary>
+    private void Configure(bool quadanor, string comport = "")
+    {
+        var port = new Uri(_backEnds.QuadaNor.Urls.First()).Port;
+        File.WriteAllLines(_configFile, [
+            $"st_comport={(comport == "" ? _pty : comport)}", "st_baudrate=19200",
+            $"quadanor_enabled={quadanor}", "quadanor_url=127.0.0.1", "quadanor_scheme=http", $"quadanor_port={port}", "quadanor_apikey=test-key",
+            $"dataminer_enabled={!quadanor}", "dataminer_ip=127.0.0.1", $"dataminer_port={_backEnds.DataminerPort}",
+            $"logging_location={_work}/", "logging_retention_days=3", "reconnect_delay_ms=100", "reconnect_attempts=1",
+        ]);
+    }
+
+    private static void WaitFor(Func<bool> done, int seconds = 10)
+    {
+        for (int i = 0; i < seconds * 20 && !done(); i++) Thread.Sleep(50);
+        Assert.True(done());
+    }
+
+    private bool Received(string part) => _drawer.Received.Any(f => f.Contains(part));
+
+    [Fact]
+    public void TheComLibraryConnectsSellsAndCountsTheTill()
+    {
+        var logs = new ConcurrentQueue<string>();
+        var messages = new ConcurrentQueue<string>();
+        var library = new global::Library.Library();
+        Assert.Equal(0, library.Initialize(logs.Enqueue, messages.Enqueue));
+        Assert.Equal(0, library.Connect());
+        try
+        {
+            Assert.Equal(0, library.TopUp(1, 7));
+            WaitFor(() => _drawer.TillValue == 10 * (1 + 2 + 5 + 10 + 20 + 50 + 100 + 200));
+            Assert.Equal(0, library.Sale(2, 7, "2000", "350"));
+            WaitFor(() => messages.Any(m => m.StartsWith("DIS:") && m.Split(':')[11] == (3880 + 1650).ToString()));
+            Assert.Contains(string.Format(new CultureInfo("pt-PT"), "Till Total: {0:#.00}", 55.30m), logs);
+            WaitFor(() => library.GetTillCount().Split(':').Select(int.Parse).Zip(new[] { 1, 2, 5, 10, 20, 50, 100, 200, 500, 1000, 2000, 5000, 10000, 20000, 50000 }).Sum(p => p.First * p.Second) == 5530);
+
+            Assert.Equal(0, library.PickUp(3, 7));
+            WaitFor(() => _drawer.TillValue == 3530);
+            Assert.Equal(0, library.Reset(4, 7));
+            Assert.Equal(0, library.Calibrate(5, 7));
+            WaitFor(() => Received(":EPO:RZ:") && Received(":EPO:CA:"));
+            Assert.Equal(0, library.HardReset(6, 7));
+            WaitFor(() => _drawer.TillValue == 0);
+            Assert.Equal(1, library.ConfirmKey(1));
+            // The drawer's transaction records go on to Dataminer.
+            WaitFor(() => _backEnds.DataminerLines.Any(line => line.Contains("T:M:@")));
+
+            // Settings and queries go through the same connection.
+            var drawer = new SmartCashDrawer(false);
+            Assert.Equal(AlraTorDrawer.Drawer.Firmware, drawer.CurrentFirmwareVersion());
+            Assert.Equal(AlraTorDrawer.Drawer.StcFile, drawer.CurrentSTCFile().Trim());
+            Assert.Equal(400, drawer.CupWeights()[0]);
+            Assert.Equal(100, drawer.CalibrationWeights()[0]);
+            Assert.Equal(AlraTorDrawer.Drawer.Mac, drawer.MacAddress());
+            drawer.Set_TillNumber(12, "CAIXA 12");
+            WaitFor(() => drawer.TillNumber() == 12);
+            drawer.Set_TillLanguage("2");
+            drawer.Set_SerialMode();
+            WaitFor(() => Received(":T:M:2:2:") && Received(":T:M:G:232:"));
+            Assert.Equal("EUR", drawer.TillCurrency());
+        }
+        finally
+        {
+            Assert.Equal(0, library.Finalize());
+        }
+        Assert.Equal(-1, library.Sale(9, 7, "100", "0"));
+    }
+
+    [Fact]
+    public void ConnectWithoutADrawerReturnsTheErrorCode()
+    {
+        Configure(quadanor: false, comport: Path.Combine(_work, "COM9"));
+        var library = new global::Library.Library();
+        library.Initialize(_ => { }, _ => { });
+        Assert.Equal(-1, library.Connect());
+    }
+
+    [Fact]
+    public void OverEthernetTheDrawerRefundsDepositsOpensAndRunsShifts()
+    {
+        var drawer = new SmartCashDrawer(false);
+        Assert.Equal(1, drawer.Ethernet_Connect("127.0.0.1", _drawer.Port));
+        try
+        {
+            WaitFor(() => drawer.IsCashDrawerConnected() == 1);
+            Assert.Equal(1, drawer.DoTopup(1, 2));
+            Assert.Equal(1, drawer.DoSale(2, 2, "5000", "0"));
+            WaitFor(() => _drawer.TillValue == 3880 + 5000);
+            Assert.Equal(1, drawer.DoRefund(3, 2, 1000));
+            WaitFor(() => _drawer.TillValue == 7880);
+            Assert.Equal(1, drawer.OpenDrawer());
+            Assert.Equal(1, drawer.DoBulkDeposit());
+            WaitFor(() => _drawer.TillValue == 12880);
+            WaitFor(() => drawer.IsCashDrawerOpen() == 0);
+            Assert.Equal(1, drawer.TillCount());
+            WaitFor(() => drawer.CurrentTillValueInPence() == 12880);
+            Assert.Equal(1, drawer.StartShift(3));
+            Assert.Equal(1, drawer.EndShift());
+            WaitFor(() => Received(":T:M:P:GOS:") && Received(":T:M:P:GOE:"));
+            // The drawer's transaction records go on to Dataminer.
+            WaitFor(() => _backEnds.DataminerLines.Any(line => line.Contains("T:M:@")));
+        }
+        finally
+        {
+            drawer.Ethernet_Disconnect();
+        }
+        Assert.Equal(0, drawer.IsCashDrawerConnected());
+    }
+}
