@@ -233,7 +233,7 @@ public class BackEnds : IDisposable
     {
         _dataminer.Stop();
         // The drawer library keeps polling the till status, so its connection is cut rather than waited for.
-        QuadaNor.StopAsync(new CancellationTokenSource(2000).Token).GetAwaiter().GetResult();
+        Task.Run(() => QuadaNor.StopAsync(new CancellationTokenSource(2000).Token)).GetAwaiter().GetResult();
     }
 }
 
