@@ -48,9 +48,11 @@ public class Drawer : IDisposable
     /// </summary>
     public void AddSerialLine(string path)
     {
+        int sessions = _sessions;
         var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={path} tcp:127.0.0.1:{Port}") { UseShellExecute = false })!;
         _bridges.Add(socat);
-        for (int i = 0; i < 50 && !File.Exists(path); i++) Thread.Sleep(100);
+        // Ready once the pty exists and socat has reached the drawer.
+        for (int i = 0; i < 50 && (!File.Exists(path) || _sessions == sessions); i++) Thread.Sleep(100);
     }
 
     public void Dispose()
@@ -69,8 +71,11 @@ public class Drawer : IDisposable
         }
     }
 
+    private int _sessions;
+
     private void Serve(TcpClient client)
     {
+        Interlocked.Increment(ref _sessions);
         using var _ = client;
         var stream = client.GetStream();
         var buffer = new StringBuilder();

@@ -26,6 +26,13 @@ public sealed class DrawerTests : IDisposable
         _backEnds.QuadaNor.StartAsync().GetAwaiter().GetResult();
         _pty = Path.Combine(_work, "COM5");
         _drawer.AddSerialLine(_pty);
+        // A first exchange, so that the drawer answers the library's connection probe within its 500 ms.
+        using (var probe = new System.Net.Sockets.TcpClient("127.0.0.1", _drawer.Port))
+        {
+            var stream = probe.GetStream();
+            stream.Write("AFMSMTILL:T:M:P:GST:AFMEND\n"u8);
+            new StreamReader(stream).ReadLine();
+        }
         Configure(quadanor: false);
     }
 
@@ -44,7 +51,7 @@ public sealed class DrawerTests : IDisposable
     {
         var port = new Uri(_backEnds.QuadaNor.Urls.First()).Port;
         File.WriteAllLines(_configFile, [
-            $"st_comport={(comport == "" ? _pty : comport)}", "st_baudrate=19200",
+            $"st_comport={(comport == "" ? _pty : comport)}", "st_baudrate=",
             $"quadanor_enabled={quadanor}", "quadanor_url=127.0.0.1", "quadanor_scheme=http", $"quadanor_port={port}", "quadanor_apikey=test-key",
             $"dataminer_enabled={!quadanor}", "dataminer_ip=127.0.0.1", $"dataminer_port={_backEnds.DataminerPort}",
             $"logging_location={_work}/", "logging_retention_days=3", "reconnect_delay_ms=100", "reconnect_attempts=1",
