@@ -229,7 +229,8 @@ public class TdsServer : IDisposable
             return;
         }
         string sql = (string)parameters[0].Value!;
-        var values = parameters.Skip(2).Select((p, i) => (p.Name != "" ? p.Name : ParameterNames(parameters.Count > 1 ? parameters[1].Value as string : null)[i], p.Value)).ToList();
+        var declared = ParameterNames(parameters.Count > 1 ? parameters[1].Value as string : null);
+        var values = parameters.Skip(2).Select((p, i) => (p.Name != "" ? p.Name : declared[i], p.Value)).ToList();
         Execute(db, sql, values, reply, inProc: true);
         reply.Byte(0x79);
         reply.Int(0);
@@ -469,6 +470,8 @@ public class TdsServer : IDisposable
                 table.Add(row);
             }
             var kinds = new Kind[reader.FieldCount];
+            // Text columns with a value over 4000 characters go as NTEXT.
+            var ntext = Enumerable.Range(0, reader.FieldCount).Select(i => table.Any(r => r[i] is string s && s.Length > 4000)).ToArray();
             for (int i = 0; i < kinds.Length; i++)
             {
                 string declared = reader.GetDataTypeName(i).ToUpperInvariant();
@@ -505,7 +508,7 @@ public class TdsServer : IDisposable
                     case Kind.Bit: Byte(0x68); Byte(1); break;
                     case Kind.Binary: Byte(0xA5); UShort(8000); break;
                     default:
-                        if (table.Any(r => r[i] is string s && s.Length > 4000)) { Byte(0x63); Int(int.MaxValue); Bytes(Collation); Byte(0); }
+                        if (ntext[i]) { Byte(0x63); Int(int.MaxValue); Bytes(Collation); Byte(0); }
                         else { Byte(0xE7); UShort(8000); Bytes(Collation); }
                         break;
                 }
@@ -514,7 +517,7 @@ public class TdsServer : IDisposable
             foreach (var row in table)
             {
                 Byte(0xD1);
-                for (int i = 0; i < row.Length; i++) Value(kinds[i], row[i], table.Any(r => r[i] is string s && s.Length > 4000));
+                for (int i = 0; i < row.Length; i++) Value(kinds[i], row[i], ntext[i]);
             }
             return table.Count;
         }
