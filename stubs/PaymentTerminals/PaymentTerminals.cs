@@ -4,6 +4,7 @@
 // an approved payment and may return at most what is left of it.
 // Start: dotnet PaymentTerminals.dll --urls "http://127.0.0.1:5400;http://127.0.0.1:2000;http://127.0.0.1:8080;http://127.0.0.1:8887"
 // (the Comercia, MB Connect and Paytef devices are reached on their fixed ports) [--IngenicoPort 5401]
+// [--VerifoneVX ./COM7] [--VerifoneP400 ./COM8] (serial terminals on ptys, see SerialTerminals.cs)
 using System.Net;
 
 namespace PaymentTerminals;
@@ -147,6 +148,12 @@ public static class PaymentTerminalsProgram
         var ingenico = Devices.StartIngenico(int.TryParse(app.Configuration["IngenicoPort"], out var port) ? port : 5401);
         IngenicoPort = ((IPEndPoint)ingenico.LocalEndpoint).Port;
         app.Lifetime.ApplicationStopping.Register(ingenico.Stop);
+        foreach (var (key, p400) in new[] { ("VerifoneVX", false), ("VerifoneP400", true) })
+        {
+            if (app.Configuration[key] is not { } pty) continue;
+            var serial = new SerialTerminal(terminal, p400, pty);
+            app.Lifetime.ApplicationStopping.Register(serial.Dispose);
+        }
         return app;
     }
 

@@ -228,10 +228,10 @@ public abstract class TPAVerifone : BaseCOMTPA
         );
         if (purchaseResult)
         {
-          // The same printer text is used for both customer and merchant receipts.
+          // The VX sends one printer text for both receipts; the P400 sends the two receipts.
           _state
-            .SetCustomerReceipt(responseObj.PrinterText)
-            .SetMerchantReceipt(responseObj.PrinterText)
+            .SetCustomerReceipt(responseObj.ReceiptDataCustomer ?? responseObj.PrinterText)
+            .SetMerchantReceipt(responseObj.ReceiptDataMerchant ?? responseObj.PrinterText)
             .Success("SUCESSO");
           // Any receipt format other than "0" adds a signature-check message after success.
           if (responseObj.ReceiptFormat != "0")

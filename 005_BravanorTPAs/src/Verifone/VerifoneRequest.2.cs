@@ -91,7 +91,7 @@ internal static class VerifoneRequest
                 return "GS05\u0001\u0001";
 
             case TPAModelEnum.VERIFONE_P400:
-                return "";
+                return "GS05\u0001\u0001";
 
             default:
                 throw new NotImplementedException("TPA Model not implemented");

@@ -45,7 +45,8 @@ public sealed class HostFixture : IDisposable
         _sql = new SqlServerStandIn.TdsServer(0, db, Password, [Path.Combine(root, "012_MivoVel/database/schema.sql")]);
         ConnectionString = $"Server=127.0.0.1,{_sql.Port};Database=pos;User Id=sa;Password={Password};Encrypt=False";
         // Comercia, MB Connect and Paytef devices are reached on their fixed ports.
-        _terminals = PaymentTerminals.PaymentTerminalsProgram.Build(["--urls", "http://127.0.0.1:2000;http://127.0.0.1:8080;http://127.0.0.1:8887", "--AmountLimitCents", "100000", "--IngenicoPort", "0"]);
+        _terminals = PaymentTerminals.PaymentTerminalsProgram.Build(["--urls", "http://127.0.0.1:2000;http://127.0.0.1:8080;http://127.0.0.1:8887", "--AmountLimitCents", "100000", "--IngenicoPort", "0",
+            "--VerifoneVX", Path.GetFullPath("COM7"), "--VerifoneP400", Path.GetFullPath("COM8")]);
         _terminals.StartAsync().GetAwaiter().GetResult();
         Execute("INSERT INTO ConfigPostos (Posto, Seccao, Chave, Valor) VALUES (7, 'OPCOES', 'MODELO DO TPA', '13')");
         Execute("INSERT INTO ConfigPostos (Posto, Seccao, Chave, Valor) VALUES (7, 'OPCOES', 'VERIFONE P630 IP', 'emulator-127.0.0.1:8887')");

@@ -24,16 +24,16 @@ public class TpaDriverTests(HostFixture host)
         await (await User().PostAsync("/TPAs/" + route, new StringContent(json, Encoding.UTF8, "application/json"))).Content.ReadAsStringAsync();
 
     /// <summary>
-    /// Runs a job to its end: (status, message, content).
+    /// Runs a job to its end: (status, message, content, customer receipt).
     /// </summary>
-    private async Task<(string Status, string Message, string? Content)> Job(string route, string model, string configs, string extra = "")
+    private async Task<(string Status, string Message, string? Content, string? Receipt)> Job(string route, string model, string configs, string extra = "")
     {
         string id = (string)JsonNode.Parse(await Post(route, $"{{\"Model\":\"{model}\",\"TPAConfigs\":{configs}{extra}}}"))!["id"]!;
         for (int i = 0; i < 300; i++)
         {
             var state = JsonNode.Parse(await User().GetStringAsync($"/TPAs/GetStatus/{id}"))!;
             if ((string)state["status"]! is "Success" or "Error")
-                return ((string)state["status"]!, (string)state["lastTPAMessage"]!, (string?)state["content"]);
+                return ((string)state["status"]!, (string)state["lastTPAMessage"]!, (string?)state["content"], (string?)state["customerReceipt"]);
         }
         throw new TimeoutException(route + " " + model);
     }
@@ -152,5 +152,34 @@ public class TpaDriverTests(HostFixture host)
         Assert.Equal("Success", (await Job("Refund", "verifone_p630", device, Refund(reference, 100))).Status);
         Assert.Equal("DECLINED", (await Job("Refund", "verifone_p630", device, Refund(reference, 100))).Message);
         Assert.Equal("tcpip", (string)JsonNode.Parse(await User().GetStringAsync("/TPAs/Details/verifone_p630?deviceIp=127.0.0.1"))!["connectionType"]!);
+    }
+
+    [Fact]
+    public async Task VerifoneVXOverItsSerialLine()
+    {
+        const string device = "{\"PortNumber\":7,\"BaudRate\":9600}";
+        var paid = await Job("Purchase", "verifone_vx", device, Purchase(1250));
+        Assert.Equal("SUCESSO", paid.Message);
+        Assert.Contains("12.50 EUR", paid.Receipt);
+        Assert.Equal("RECUSADO PELA LORDERIO (78)", (await Job("Purchase", "verifone_vx", device, Purchase(200000))).Message);
+        Assert.Equal("FUNÇÃO NÃO SUPORTADA", (await Job("Refund", "verifone_vx", device, Refund("1", 100))).Message);
+        Assert.Equal("Success", (await Job("OpenPeriod", "verifone_vx", device)).Status);
+        Assert.Equal("Success", (await Job("ClosePeriod", "verifone_vx", device)).Status);
+        Assert.Equal("Ok", (await Job("SupervisorMode", "verifone_vx", device)).Message);
+    }
+
+    [Fact]
+    public async Task VerifoneP400OverItsSerialLine()
+    {
+        const string device = "{\"PortNumber\":8,\"BaudRate\":9600}";
+        var paid = await Job("Purchase", "verifone_p400", device, Purchase(900));
+        Assert.Equal("SUCESSO", paid.Message);
+        string reference = paid.Receipt!.Split('\n').Single(line => line.StartsWith("REF "))[4..];
+        Assert.Equal("Success", (await Job("Refund", "verifone_p400", device, Refund(reference, 900))).Status);
+        Assert.Equal("RECUSADO PELA LORDERIO (78)", (await Job("Refund", "verifone_p400", device, Refund(reference, 900))).Message);
+        Assert.Equal("Success", (await Job("ClosePeriod", "verifone_p400", device)).Status);
+        Assert.Equal("SUPERVISOR", (await Job("SupervisorMode", "verifone_p400", device)).Message);
+        // The driver reports success first, then reads the terminal's reply; let it end before the next job.
+        await Task.Delay(2500);
     }
 }
