@@ -243,11 +243,24 @@ public class TdsServer : IDisposable
 
     private void Execute(SqliteConnection db, string sql, List<(string Name, object? Value)> parameters, Reply reply, bool inProc)
     {
-        foreach (var statement in Split(sql))
+        // The batch's own variables (DECLARE @x; SELECT @x = ...) join its parameters.
+        parameters = new(parameters);
+        foreach (var split in Split(sql))
         {
-            if (Regex.IsMatch(statement, @"^\s*SET\s", RegexOptions.IgnoreCase)) continue;
+            string statement = Regex.Replace(split, @"^\s*DECLARE\s+@\w+\s+\w+(\s*\([^)]*\))?\s*", "", RegexOptions.IgnoreCase);
+            if (statement.Length == 0 || Regex.IsMatch(statement, @"^\s*SET\s", RegexOptions.IgnoreCase)) continue;
             try
             {
+                var assignment = Regex.Match(statement, @"^\s*SELECT\s+(@\w+)\s*=\s*", RegexOptions.IgnoreCase);
+                if (assignment.Success)
+                {
+                    using var select = Command(db, "SELECT " + statement[assignment.Length..], parameters);
+                    var value = select.ExecuteScalar();
+                    parameters.RemoveAll(p => p.Name.Equals(assignment.Groups[1].Value, StringComparison.OrdinalIgnoreCase));
+                    parameters.Add((assignment.Groups[1].Value, value is DBNull ? null : value));
+                    reply.Token(inProc ? (byte)0xFF : (byte)0xFD, 0x11, 0xC1, 1);
+                    continue;
+                }
                 using var command = Command(db, statement, parameters);
                 using var rows = command.ExecuteReader();
                 if (rows.FieldCount > 0)
@@ -262,6 +275,7 @@ public class TdsServer : IDisposable
             }
             catch (SqliteException e)
             {
+                Console.Error.WriteLine($"{e.Message}: {statement}");
                 reply.Error(e.Message.Contains("no such table") ? 208 : 102, 16, e.Message);
                 reply.Token(inProc ? (byte)0xFF : (byte)0xFD, 0x03, 0, 0);
                 return;
@@ -276,6 +290,16 @@ public class TdsServer : IDisposable
         sql = Regex.Replace(sql, @"\(\s*MAX\s*\)", "", RegexOptions.IgnoreCase);
         var top = Regex.Match(sql, @"^\s*SELECT\s+TOP\s*\(?\s*(\d+)\s*\)?", RegexOptions.IgnoreCase);
         if (top.Success) sql = "SELECT " + sql[top.Length..] + " LIMIT " + top.Groups[1].Value;
+        // What EF Core and the POS's own statements send: N'' literals, ISNULL, GETDATE, DATEADD(day, n, date), the
+        // OUTPUT 1 that confirms an update, @@ROWCOUNT and SCOPE_IDENTITY.
+        sql = Regex.Replace(sql, @"(?<![\w'])N'", "'");
+        sql = Regex.Replace(sql, @"\bISNULL\s*\(", "ifnull(", RegexOptions.IgnoreCase);
+        sql = Regex.Replace(sql, @"\bGETDATE\(\)", "datetime('now', 'localtime')", RegexOptions.IgnoreCase);
+        sql = Regex.Replace(sql, @"\bDATEADD\(day,\s*(CAST\([^()]*\)|[^,()]+),\s*(datetime\('now', 'localtime'\)|[^,()]+)\)", "datetime($2, ($1) || ' days')", RegexOptions.IgnoreCase);
+        var output = Regex.Match(sql, @"\s+OUTPUT\s+1\s+", RegexOptions.IgnoreCase);
+        if (output.Success) sql = sql.Remove(output.Index, output.Length).Insert(output.Index, " ") + " RETURNING 1";
+        sql = Regex.Replace(sql, @"@@ROWCOUNT", "changes()", RegexOptions.IgnoreCase);
+        sql = Regex.Replace(sql, @"\bSCOPE_IDENTITY\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
         var command = db.CreateCommand();
         command.CommandText = sql;
         foreach (var (name, value) in parameters)
@@ -457,7 +481,7 @@ public class TdsServer : IDisposable
             Int(1);
         }
 
-        private enum Kind { Int, BigInt, Float, Bit, Text, Binary }
+        private enum Kind { Int, BigInt, SmallInt, Float, Decimal, DateTime, Bit, Text, Binary }
 
         // Column types come from the declared SQLite type, else from the first row's values.
         public long Rows(SqliteDataReader reader)
@@ -479,11 +503,17 @@ public class TdsServer : IDisposable
                 kinds[i] = declared switch
                 {
                     _ when declared.Contains("BIGINT") => Kind.BigInt,
+                    _ when declared.Contains("SMALLINT") => Kind.SmallInt,
                     _ when declared.Contains("INT") => table.Any(r => r[i] is long l && (l > int.MaxValue || l < int.MinValue)) ? Kind.BigInt : Kind.Int,
                     _ when declared.Contains("BIT") || declared.Contains("BOOL") => Kind.Bit,
-                    _ when declared.Contains("REAL") || declared.Contains("FLOA") || declared.Contains("DOUB") || declared.Contains("DEC") || declared.Contains("NUM") || declared.Contains("MONEY") => Kind.Float,
-                    _ when declared.Contains("CHAR") || declared.Contains("TEXT") || declared.Contains("DATE") || declared.Contains("TIME") => Kind.Text,
-                    _ when declared.Contains("BLOB") || declared.Contains("BINARY") => Kind.Binary,
+                    // EF Core's CASE ... THEN CAST(1 AS bit) ELSE CAST(0 AS bit) END.
+                    _ when reader.GetName(i).ToUpperInvariant().Contains(" AS BIT)") => Kind.Bit,
+                    _ when declared.Contains("DEC") || declared.Contains("NUM") || declared.Contains("MONEY") => Kind.Decimal,
+                    _ when declared.Contains("REAL") || declared.Contains("FLOA") || declared.Contains("DOUB") => Kind.Float,
+                    _ when declared.Contains("DATE") => Kind.DateTime,
+                    _ when declared.Contains("CHAR") || declared.Contains("TEXT") || declared.Contains("TIME") => Kind.Text,
+                    // An expression column reads as BLOB: its values tell its type.
+                    _ when declared.Contains("BINARY") || (declared.Contains("BLOB") && sample is null or byte[]) => Kind.Binary,
                     _ => sample switch
                     {
                         long l when l is >= int.MinValue and <= int.MaxValue => Kind.Int,
@@ -504,6 +534,9 @@ public class TdsServer : IDisposable
                 {
                     case Kind.Int: Byte(0x26); Byte(4); break;
                     case Kind.BigInt: Byte(0x26); Byte(8); break;
+                    case Kind.SmallInt: Byte(0x26); Byte(2); break;
+                    case Kind.Decimal: Byte(0x6A); Byte(17); Byte(38); Byte(4); break;
+                    case Kind.DateTime: Byte(0x2A); Byte(7); break;
                     case Kind.Float: Byte(0x6D); Byte(8); break;
                     case Kind.Bit: Byte(0x68); Byte(1); break;
                     case Kind.Binary: Byte(0xA5); UShort(8000); break;
@@ -512,7 +545,8 @@ public class TdsServer : IDisposable
                         else { Byte(0xE7); UShort(8000); Bytes(Collation); }
                         break;
                 }
-                BVarChar(reader.GetName(i));
+                // A name is at most 128 characters; a longer one is an unnamed expression's text.
+                BVarChar(reader.GetName(i).Length > 128 ? "" : reader.GetName(i));
             }
             foreach (var row in table)
             {
@@ -526,6 +560,26 @@ public class TdsServer : IDisposable
         {
             switch (kind)
             {
+                case Kind.SmallInt:
+                    if (value == null) { Byte(0); return; }
+                    Byte(2); Bytes(BitConverter.GetBytes((short)Convert.ToInt64(value)));
+                    return;
+                case Kind.Decimal:
+                {
+                    if (value == null) { Byte(0); return; }
+                    decimal number = Math.Round(Convert.ToDecimal(value, System.Globalization.CultureInfo.InvariantCulture), 4);
+                    var magnitude = new System.Numerics.BigInteger(Math.Abs(number) * 10000m).ToByteArray();
+                    Byte(17); Byte((byte)(number < 0 ? 0 : 1)); Bytes(magnitude); Bytes(new byte[16 - magnitude.Length]);
+                    return;
+                }
+                case Kind.DateTime:
+                {
+                    if (value == null || !DateTime.TryParse(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var date))
+                    { Byte(0); return; }
+                    // Time as 100 ns units since midnight (5 bytes), then days since 0001-01-01 (3 bytes).
+                    Byte(8); Bytes(BitConverter.GetBytes(date.TimeOfDay.Ticks)[..5]); Bytes(BitConverter.GetBytes(date.Date.Ticks / TimeSpan.TicksPerDay)[..3]);
+                    return;
+                }
                 case Kind.Int:
                 case Kind.BigInt:
                 case Kind.Float:

@@ -1,8 +1,6 @@
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Options;
 using FennoRia.Application.Service;
 using FennoRia.Application.Utils;
 using FennoRia.Infrastructure;
@@ -30,18 +28,19 @@ namespace FennoRia.UserInterface
 
             // The client is only created here. ConnectMqtt runs only from WarnVelsaTo, so the
             // subscription below takes effect after the first publish.
-            var factory = new MqttFactory();
+            var factory = new MqttClientFactory();
             _mqttClient = factory.CreateMqttClient();
 
             // Subscribe Topics
-            _mqttClient.UseConnectedHandler(e => _mqttClient.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic("ifood_notify").Build()).Wait());
+            _mqttClient.ConnectedAsync += e => _mqttClient.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic("ifood_notify").Build());
 
             // Message received
-            _mqttClient.UseApplicationMessageReceivedHandler(e =>
+            _mqttClient.ApplicationMessageReceivedAsync += e =>
             {
                 _logger.LogInformation("Recebendo mensagem do MQTT - Notificar pedidos ao Ifood ");
                 Notify();
-            });
+                return Task.CompletedTask;
+            };
         }
 
         private void ConnectMqtt()

@@ -1,8 +1,6 @@
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Options;
 using System.Media;
 using FennoRia.Infrastructure;
 using FennoRia.Persistense.Context;
@@ -45,15 +43,15 @@ namespace FennoRia.UserInterface
 
         private void ConfigureMQTT()
         {
-            var factory = new MqttFactory();
+            var factory = new MqttClientFactory();
             _mqttClient = factory.CreateMqttClient();
 
             // Subscribe Topics
-            _mqttClient.UseConnectedHandler(e =>
+            _mqttClient.ConnectedAsync += async e =>
             {
-                _mqttClient.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic("ifood_notify").Build()).Wait();
-                _mqttClient.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic("ifood_velsato_notify").Build()).Wait();
-            });
+                await _mqttClient.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic("ifood_notify").Build());
+                await _mqttClient.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic("ifood_velsato_notify").Build());
+            };
 
             try
             {
@@ -65,11 +63,12 @@ namespace FennoRia.UserInterface
                     .Build();
 
                 // Message received
-                _mqttClient.UseApplicationMessageReceivedHandler(e =>
+                _mqttClient.ApplicationMessageReceivedAsync += e =>
                 {
                     _logger.LogInformation("Recebendo mensagem do MQTT - Verificar alarme.");
                     Refresh(true);
-                });
+                    return Task.CompletedTask;
+                };
 
                 _mqttClient.ConnectAsync(options).Wait();
             }
@@ -83,6 +82,12 @@ namespace FennoRia.UserInterface
         {
             // SoundPlayer.Play returns while the sound plays on another thread. The loop's
             // 3-second delay therefore sets the repeat rate, not the length of the sound.
+            // The player is Windows only; elsewhere the alert is only logged.
+            if (!OperatingSystem.IsWindows())
+            {
+                _logger.LogWarning("Pedidos a aguardar: {file}", _config.RingstoneFile);
+                return;
+            }
             var player = new SoundPlayer(_config.RingstoneFile);
             player.Play();
         }

@@ -1,8 +1,6 @@
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Options;
 using FennoRia.Application.Service;
 using FennoRia.Domain.Entities;
 using FennoRia.Infrastructure;
@@ -31,7 +29,7 @@ namespace FennoRia.UserInterface
             _config = config;
 
             //Configure Mqtt
-            var factory = new MqttFactory();
+            var factory = new MqttClientFactory();
             _mqttClient = factory.CreateMqttClient();
             ConnectMqtt();
         }
@@ -157,9 +155,9 @@ namespace FennoRia.UserInterface
                 _logger.LogTrace("Status interno: ", state);
                 String insertStatus = GetInsertStatus(item.fullCode, state);
 
-                // Orders in IfoodBravaNor state get their full details fetched and inserted. Their
+                // Orders not yet stored get their full details fetched and inserted. Their
                 // event is acknowledged only when the insert succeeds.
-                if (state == OrderInternalState.IfoodBravaNor)
+                if (state == OrderInternalState.NotFound)
                 {
                     //Nâo processado
                     if (ProcessNewOrder(orderService, item.orderId, insertStatus))

@@ -1,8 +1,6 @@
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Options;
 using Newtonsoft.Json;
 using FennoRia.Application.Service;
 using FennoRia.Domain.Entities;
@@ -33,7 +31,7 @@ namespace FennoRia.UserInterface
             _config = config;
 
             //Configure Mqtt
-            var factory = new MqttFactory();
+            var factory = new MqttClientFactory();
             _mqttClient = factory.CreateMqttClient();
             ConnectMqtt();
         }

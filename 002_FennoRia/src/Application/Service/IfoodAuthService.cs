@@ -38,7 +38,7 @@ public class IfoodAuthService : IIfoodAuthService
         
         try
         {
-            var url = "https://merchant-api.ifood.com.br/authentication/v1.0/oauth/token";
+            var url = (Environment.GetEnvironmentVariable("IFOOD_BASE_URL") ?? "https://merchant-api.ifood.com.br/") + "authentication/v1.0/oauth/token";
 
             var httpClient = new RestClient(url)
             {

@@ -16,7 +16,7 @@ public class IfoodService : IIfoodService
 {
     private readonly ILogger _logger;
     private readonly IIfoodAuthService _auth;
-    private string _urlBase = "https://merchant-api.ifood.com.br/";
+    private string _urlBase = Environment.GetEnvironmentVariable("IFOOD_BASE_URL") ?? "https://merchant-api.ifood.com.br/";
     
     public IfoodService(ILogger logger, IIfoodAuthService auth)
     {

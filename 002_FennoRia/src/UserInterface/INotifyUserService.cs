@@ -1,0 +1,6 @@
+namespace FennoRia.UserInterface;
+
+public interface INotifyUserService
+{
+    void Refresh(bool force);
+}
