@@ -1,0 +1,188 @@
+// Stand-in for the master controller and the devices behind it (hardware that can't be had here), on loopback TCP.
+// It takes the library's frames as they go on the wire (each 0xFF doubled; SLIP between C0 bytes; master id
+// little-endian, FCS, command, data, then the CRC-16 of TORVITRO.CRC16, high byte first), checks the CRC, and answers
+// with the command | 0x80 and the same master id and FCS. It keeps a memory of its own: flash and EEPROM (which holds
+// the configuration) of the master and of each device, written by 53/54 (5B/5C for a device) and read back by 51/52
+// (59/5A); 02 names the master, 42 finds a device, 43/44 reset them. A command it does not know, a device it does not
+// have or a CRC that does not match gets the error reply 81 with its code (2: command, 5: device link, 1: failed).
+// Start: mono TorvitroController.exe --port 4001 [--master 305419896] [--devices 1001,1002]
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using TORVITRO;
+
+namespace TorvitroController
+{
+    public class Controller : IDisposable
+    {
+        private readonly TcpListener _listener;
+        private readonly API _hex = new API();
+        private readonly SLIP _slip = new SLIP();
+        private readonly Dictionary<(uint Device, bool Eeprom), byte[]> _memory = new Dictionary<(uint, bool), byte[]>();
+
+        public uint MasterId { get; }
+        public HashSet<uint> Devices { get; }
+        public int Resets { get; private set; }
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        public Controller(int port, uint masterId, IEnumerable<uint> devices)
+        {
+            MasterId = masterId;
+            Devices = new HashSet<uint>(devices);
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Start();
+            Task.Run(Accept);
+        }
+
+        public void Dispose() => _listener.Stop();
+
+        /// <summary>
+        /// What the controller holds in one memory area (device 0 is the master), 0xFF where nothing was written.
+        /// </summary>
+        public byte[] Memory(uint device, bool eeprom, int address, int length)
+        {
+            lock (_memory)
+            {
+                _memory.TryGetValue((device, eeprom), out var area);
+                return Enumerable.Range(address, length).Select(a => area != null && a < area.Length ? area[a] : (byte)0xFF).ToArray();
+            }
+        }
+
+        private void Write(uint device, bool eeprom, int address, byte[] data)
+        {
+            lock (_memory)
+            {
+                _memory.TryGetValue((device, eeprom), out var area);
+                if (area == null || area.Length < address + data.Length)
+                {
+                    var grown = Enumerable.Repeat((byte)0xFF, address + data.Length).ToArray();
+                    area?.CopyTo(grown, 0);
+                    _memory[(device, eeprom)] = area = grown;
+                }
+                data.CopyTo(area, address);
+            }
+        }
+
+        private async Task Accept()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = await _listener.AcceptTcpClientAsync(); } catch { return; }
+                var _ = Task.Run(() => Serve(client));
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            using (client)
+            {
+                var stream = client.GetStream();
+                var pending = new List<byte>();
+                var buffer = new byte[4096];
+                bool escapeFF = false;
+                try
+                {
+                    int n;
+                    while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        // Each 0xFF of the frame comes doubled.
+                        for (int i = 0; i < n; i++)
+                        {
+                            if (buffer[i] == 0xFF && !escapeFF) { escapeFF = true; continue; }
+                            escapeFF = false;
+                            pending.Add(buffer[i]);
+                        }
+                        int start, end;
+                        while ((start = pending.IndexOf(0xC0)) >= 0 && (end = pending.IndexOf(0xC0, start + 1)) > start)
+                        {
+                            if (end == start + 1) { pending.RemoveAt(start); continue; }
+                            string packed = _hex.ByteArrayToHexString(pending.Skip(start).Take(end - start + 1).ToArray());
+                            pending.RemoveRange(0, end + 1);
+                            _slip.UnPackage(packed, out string frame);
+                            byte[] reply = Answer(_hex.HexStringToByteArray(frame));
+                            _slip.Package(_hex.ByteArrayToHexString(reply), out string framed);
+                            var wire = _hex.HexStringToByteArray(framed).SelectMany(b => b == 0xFF ? new byte[] { 0xFF, 0xFF } : new[] { b }).ToArray();
+                            stream.Write(wire, 0, wire.Length);
+                        }
+                    }
+                }
+                catch (System.IO.IOException) { }
+            }
+        }
+
+        private static ushort Crc(byte[] data) => new CRC16().GenCRC16(data);
+
+        private static int Int16(byte[] data, int at) => data[at] | data[at + 1] << 8;
+
+        private static uint Int32(byte[] data, int at) => (uint)(data[at] | data[at + 1] << 8 | data[at + 2] << 16 | data[at + 3] << 24);
+
+        private static byte[] Bytes16(int value) => new[] { (byte)value, (byte)(value >> 8) };
+
+        private byte[] Answer(byte[] frame)
+        {
+            if (frame.Length < 8) return new byte[0];
+            byte[] body = frame.Take(frame.Length - 2).ToArray();
+            byte fcs = body[4], command = body[5];
+            if (Crc(body) != (frame[frame.Length - 2] << 8 | frame[frame.Length - 1]))
+                return Reply(fcs, 0x81, Bytes16(1).Concat(new[] { command }));
+            uint master = Int32(body, 0);
+            byte[] data = body.Skip(6).ToArray();
+            if (command == 0x02)
+                return Reply(fcs, 0x82, new byte[0]);
+            if (master != MasterId)
+                return Reply(fcs, 0x81, Bytes16(5).Concat(new[] { command }));
+            switch (command)
+            {
+                case 0x42:
+                case 0x44:
+                    if (!Devices.Contains(Int32(data, 0))) return Reply(fcs, 0x81, Bytes16(5).Concat(new[] { command }));
+                    if (command == 0x44) Resets++;
+                    return Reply(fcs, (byte)(command | 0x80), data.Take(4));
+                case 0x43:
+                    Resets++;
+                    return Reply(fcs, 0xC3, new byte[0]);
+                case 0x51: case 0x52: case 0x53: case 0x54:
+                case 0x59: case 0x5A: case 0x5B: case 0x5C:
+                {
+                    // [device id] length (2) address (4) [data], all little-endian.
+                    bool ofDevice = command >= 0x59, eeprom = (command & 1) == 0, write = (command & 7) >= 3;
+                    uint device = ofDevice ? Int32(data, 0) : 0;
+                    if (ofDevice && !Devices.Contains(device)) return Reply(fcs, 0x81, Bytes16(5).Concat(new[] { command }));
+                    int at = ofDevice ? 4 : 0, length = Int16(data, at), address = (int)Int32(data, at + 2);
+                    var head = data.Take(at + 6).ToArray();
+                    if (write)
+                    {
+                        Write(device, eeprom, address, data.Skip(at + 6).Take(length).ToArray());
+                        return Reply(fcs, (byte)(command | 0x80), head);
+                    }
+                    return Reply(fcs, (byte)(command | 0x80), head.Concat(Memory(device, eeprom, address, length)));
+                }
+                default:
+                    return Reply(fcs, 0x81, Bytes16(2).Concat(new[] { command }));
+            }
+        }
+
+        private byte[] Reply(byte fcs, byte command, IEnumerable<byte> data)
+        {
+            var body = BitConverter.GetBytes(MasterId).Concat(new[] { fcs, command }).Concat(data).ToArray();
+            ushort crc = Crc(body);
+            return body.Concat(new[] { (byte)(crc >> 8), (byte)crc }).ToArray();
+        }
+
+        public static void Main(string[] args)
+        {
+            string Arg(string name, string fallback) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault() ?? fallback;
+            using (var controller = new Controller(int.Parse(Arg("--port", "4001")), uint.Parse(Arg("--master", "305419896")),
+                Arg("--devices", "1001").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(uint.Parse)))
+            {
+                Console.WriteLine($"Controller {controller.MasterId} on 127.0.0.1:{controller.Port}");
+                Thread.Sleep(Timeout.Infinite);
+            }
+        }
+    }
+}
