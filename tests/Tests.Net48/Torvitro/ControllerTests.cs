@@ -1,4 +1,6 @@
 using System;
+using System.Data.Odbc;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using TORVITRO;
@@ -73,6 +75,58 @@ namespace Tests.Net48.Torvitro
             Assert.Equal(0, _api.EepRead(read));
             Assert.Equal(System.IO.File.ReadAllBytes(eeprom), System.IO.File.ReadAllBytes(read));
             Assert.Equal(0, _api.ResetDevice());
+        }
+    
+        /// <summary>
+        /// The SQL Server stand-in as its own program (net10.0), reached through unixODBC and FreeTDS.
+        /// </summary>
+        private static (Process Server, string ConnectionString) StartDatabase(string file)
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!System.IO.File.Exists(Path.Combine(root, "PosSuite.sln"))) root = Path.GetDirectoryName(root);
+            var server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(root, "stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll")}\" --port 0 --database \"{file}\" --password pw")
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            string port = server.StandardOutput.ReadLine().Split(':').Last();
+            return (server, $"Driver=FreeTDS;Server=127.0.0.1;Port={port};Database=pos;UID=sa;PWD=pw;TDS_Version=7.4");
+        }
+
+        [Fact]
+        public void ADevicesConfigurationGoesToTheDatabaseAndBack()
+        {
+            var (server, connectionString) = StartDatabase(Path.Combine(_work, "pos.db"));
+            try
+            {
+                string stored = string.Concat(Enumerable.Range(0, 256).Select(i => (255 - i).ToString("X2")));
+                using (var db = new OdbcConnection(connectionString))
+                {
+                    db.Open();
+                    new OdbcCommand("CREATE TABLE Device (subid INT PRIMARY KEY, config NVARCHAR(MAX) NULL, tmpconfig NVARCHAR(MAX) NULL)", db).ExecuteNonQuery();
+                    new OdbcCommand($"INSERT INTO Device (subid, tmpconfig) VALUES (1001, '{stored}')", db).ExecuteNonQuery();
+                }
+                Assert.Equal(0, _api.SCDataBaseSet(connectionString));
+                Assert.Equal(0, _api.SyncMaster(Master));
+                Assert.Equal(0, _api.SetDeviceType(2));
+                Assert.Equal(0, _api.SyncDevice(1001));
+                Assert.Equal(0, _api.EepWrite(File("eeprom.bin", 256)));
+                // The device's configuration (its EEPROM) is read and saved in its row.
+                Assert.Equal(0, _api.CfgRead());
+                Assert.Equal(-26, _api.CfgLoadDatabase(0));
+                Assert.Equal(0, _api.CfgSaveDatabase(0));
+                using (var db = new OdbcConnection(connectionString))
+                {
+                    db.Open();
+                    Assert.Equal(_api.ByteArrayToHexString(System.IO.File.ReadAllBytes(Path.Combine(_work, "eeprom.bin"))),
+                        new OdbcCommand("SELECT config FROM Device WHERE subid = 1001", db).ExecuteScalar());
+                }
+                // A configuration prepared in the database goes to the device.
+                Assert.Equal(0, _api.CfgLoadDatabase(1));
+                Assert.Equal(0, _api.CfgWrite());
+                Assert.Equal(_api.HexStringToByteArray(stored), _controller.Memory(1001, true, 0, 256));
+            }
+            finally
+            {
+                server.Kill();
+            }
         }
     }
 }
