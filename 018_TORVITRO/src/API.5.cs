@@ -91,9 +91,9 @@ namespace TORVITRO
 				    key=MID.ToString()+"_"+FCS.ToString();
                     // Cancellation is checked both before and after the send. A reply that arrives
                     // after a cancel is dropped and CancelSign is returned instead.
-                    if (isCancelVoid == false) return CancelSign;
+                    if (isCancelVoid) return CancelSign;
                     string sendBackData = SendData();
-                    if (isCancelVoid == false) return CancelSign;
+                    if (isCancelVoid) return CancelSign;
                     if (sendBackData.Length > 0)
                     {
                         // The reply command is the request command with its top bit set: 64
@@ -178,9 +178,9 @@ namespace TORVITRO
                         data = strMID + AID + "63" + LPDU2 +Position;
                         key=MID.ToString()+"_"+FCS.ToString();
                         Int32 ActiveStartAddress = 0;
-                        if (isCancelVoid == false) return CancelSign;
+                        if (isCancelVoid) return CancelSign;
                         string sendBackData = SendData();
-                        if (isCancelVoid == false) return CancelSign;
+                        if (isCancelVoid) return CancelSign;
                         if (sendBackData.Length > 0)
                         {
                             if (CheckMID(strMID, AID, "E3", sendBackData))
@@ -284,9 +284,9 @@ namespace TORVITRO
                     data = strMID + AID + "63" + LPDU2 + Position;
                     key = MID.ToString() + "_" + FCS.ToString();
                     Int32 ActiveStartAddress = 0;
-                    if (isCancelVoid == false) return CancelSign;
+                    if (isCancelVoid) return CancelSign;
                     string sendBackData = SendData();
-                    if (isCancelVoid == false) return CancelSign;
+                    if (isCancelVoid) return CancelSign;
                     if (sendBackData.Length > 0)
                     {
                         if (CheckMID(strMID, AID, "E3", sendBackData))
@@ -341,9 +341,9 @@ namespace TORVITRO
                 // Create uses command 65, and its reply is E5.
                 this.data = strMID + AID + "65" + LPDU2 + strFilePath;
                 key=MID.ToString()+"_"+FCS.ToString();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 string sendBackData = SendData();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 if (sendBackData.Length > 0)
                 {
                     // Any parse failure in the reply, such as a reply that is too short for
@@ -401,9 +401,9 @@ namespace TORVITRO
                 // Delete uses command 66, and its reply is E6. Otherwise it is framed like create.
                 this.data = strMID + AID + "66" + LPDU2 + strFilePath;
                 key=MID.ToString()+"_"+FCS.ToString();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 string sendBackData = SendData();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 if (sendBackData.Length > 0)
                 {
                     try
@@ -468,9 +468,9 @@ namespace TORVITRO
                 // Setting the time uses command 70, and its reply is F0.
                 this.data = strMID + AID + "70" + LPDU2 + strState;
                 key = MID.ToString() + "_" + FCS.ToString();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 string sendBackData = SendData();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 if (sendBackData.Length > 0)
                 {
                     try
@@ -531,9 +531,9 @@ namespace TORVITRO
 				LPDU2 = LeftToRight(LPDU2);
 				this.data = strMID+AID+"70"+LPDU2+strState;
 				key=MID.ToString()+"_"+FCS.ToString();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 string sendBackData = SendData();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 if (sendBackData.Length > 0)
                 {
                     try
@@ -596,9 +596,9 @@ namespace TORVITRO
                 LPDU2 = LeftToRight(LPDU2);
                 this.data = strMID + AID + "71" + LPDU2 + strState;
                 key = MID.ToString() + "_" + FCS.ToString();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 string sendBackData = SendData();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 if (sendBackData.Length > 0)
                 {
                     try
@@ -657,9 +657,9 @@ namespace TORVITRO
                 LPDU2 = LeftToRight(LPDU2);
                 this.data = strMID + AID + "71" + LPDU2 + strState;
                 key = MID.ToString() + "_" + FCS.ToString();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 string sendBackData = SendData();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 if (sendBackData.Length > 0)
                 {
                     try
@@ -716,9 +716,9 @@ namespace TORVITRO
                 // Console commands use 03, and the reply is 83.
                 this.data = strMID + AID + "03" + LPDU2 + TCL;
                 key = MID.ToString() + "_" + FCS.ToString();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 string sendBackData = SendData();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 if (sendBackData.Length > 0)
                 {
                     try
@@ -772,9 +772,9 @@ namespace TORVITRO
 				LPDU2 = LeftToRight(LPDU2);
 				data=strMID+AID+"03"+LPDU2+TCL;
 				key=MID.ToString()+"_"+FCS.ToString();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 string sendBackData = SendData();
-                if (isCancelVoid == false) return CancelSign;
+                if (isCancelVoid) return CancelSign;
                 if (sendBackData.Length > 0)
                 {
                     try

@@ -1,4 +1,3 @@
-using System;
 using System.Net;
 using System.Net.Sockets;
 
@@ -15,13 +14,21 @@ namespace TORVITRO
         public static Socket Connect(IPEndPoint endPoint, int timeoutMs)
         {
             Socket socket = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-            IAsyncResult connecting = socket.BeginConnect(endPoint, null, null);
-            if (!connecting.AsyncWaitHandle.WaitOne(timeoutMs))
+            socket.Blocking = false;
+            try
             {
-                socket.Close();
-                throw new SocketException((int)SocketError.TimedOut);
+                socket.Connect(endPoint);
             }
-            socket.EndConnect(connecting);
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.WouldBlock || e.SocketErrorCode == SocketError.InProgress)
+            {
+                // Writable once connected; in error once refused.
+                if (!socket.Poll(timeoutMs * 1000, SelectMode.SelectWrite) || socket.Poll(0, SelectMode.SelectError))
+                {
+                    socket.Close();
+                    throw new SocketException((int)SocketError.TimedOut);
+                }
+            }
+            socket.Blocking = true;
             return socket;
         }
     }

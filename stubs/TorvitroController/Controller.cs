@@ -3,7 +3,10 @@
 // little-endian, FCS, command, data, then the CRC-16 of TORVITRO.CRC16, high byte first), checks the CRC, and answers
 // with the command | 0x80 and the same master id and FCS. It keeps a memory of its own: flash and EEPROM (which holds
 // the configuration) of the master and of each device, written by 53/54 (5B/5C for a device) and read back by 51/52
-// (59/5A); 02 names the master, 42 finds a device, 43/44 reset them. A command it does not know, a device it does not
+// (59/5A); 02 names the master, 42 finds a device, 43/44 reset them. The master's files: 60 selects one (a new name
+// makes an empty file), 64 writes into it (a write at position 0 starts it anew), 63 reads it, 65 creates (empties)
+// and 66 deletes a file. 70/71 set the master's and the PD clock (no date: only read it) and answer with it. The
+// console (03) answers "ver", "time" and "dir" (the files and their sizes) from that state. A command it does not know, a device it does not
 // have or a CRC that does not match gets the error reply 81 with its code (2: command, 5: device link, 1: failed).
 // Start: mono TorvitroController.exe --port 4001 [--master 305419896] [--devices 1001,1002]
 using System;
@@ -23,6 +26,11 @@ namespace TorvitroController
         private readonly API _hex = new API();
         private readonly SLIP _slip = new SLIP();
         private readonly Dictionary<(uint Device, bool Eeprom), byte[]> _memory = new Dictionary<(uint, bool), byte[]>();
+        private readonly TimeSpan[] _clocks = new TimeSpan[2];
+        private string _activeFile = "";
+
+        public Dictionary<string, List<byte>> Files { get; } = new Dictionary<string, List<byte>>(StringComparer.OrdinalIgnoreCase);
+        public const string Firmware = "SC200-STANDIN 1.0";
 
         public uint MasterId { get; }
         public HashSet<uint> Devices { get; }
@@ -161,6 +169,55 @@ namespace TorvitroController
                         return Reply(fcs, (byte)(command | 0x80), head);
                     }
                     return Reply(fcs, (byte)(command | 0x80), head.Concat(Memory(device, eeprom, address, length)));
+                }
+                case 0x60: case 0x65: case 0x66:
+                {
+                    string name = System.Text.Encoding.ASCII.GetString(data, 2, Int16(data, 0));
+                    lock (Files)
+                    {
+                        if (command == 0x66 && !Files.Remove(name)) return Reply(fcs, 0x81, Bytes16(4).Concat(new[] { command }));
+                        if (command == 0x65 || (command == 0x60 && !Files.ContainsKey(name))) Files[name] = new List<byte>();
+                        if (command == 0x60) _activeFile = name;
+                    }
+                    return Reply(fcs, (byte)(command | 0x80), data.Take(2 + name.Length));
+                }
+                case 0x63: case 0x64:
+                {
+                    int length = Int16(data, 0), position = (int)Int32(data, 2);
+                    lock (Files)
+                    {
+                        if (!Files.TryGetValue(_activeFile, out var file)) return Reply(fcs, 0x81, Bytes16(4).Concat(new[] { command }));
+                        if (command == 0x64)
+                        {
+                            if (position == 0) file.Clear();
+                            while (file.Count < position + length) file.Add(0);
+                            for (int i = 0; i < length; i++) file[position + i] = data[6 + i];
+                            return Reply(fcs, 0xE4, data.Take(6));
+                        }
+                        var part = file.Skip(position).Take(length).ToArray();
+                        return Reply(fcs, 0xE3, Bytes16(part.Length).Concat(data.Skip(2).Take(4)).Concat(part));
+                    }
+                }
+                case 0x70: case 0x71:
+                {
+                    // Year (two digits), month, day, hour, minute, second, one byte each.
+                    int clock = command - 0x70;
+                    if (Int16(data, 0) == 6)
+                        _clocks[clock] = new DateTime(2000 + data[2], data[3], data[4], data[5], data[6], data[7]) - DateTime.Now;
+                    var now = DateTime.Now + _clocks[clock];
+                    return Reply(fcs, (byte)(command | 0x80), Bytes16(6).Concat(new[] { (byte)(now.Year % 100), (byte)now.Month, (byte)now.Day, (byte)now.Hour, (byte)now.Minute, (byte)now.Second }));
+                }
+                case 0x03:
+                {
+                    string line = System.Text.Encoding.ASCII.GetString(data, 2, Int16(data, 0)).Trim().ToLowerInvariant();
+                    string answer;
+                    lock (Files)
+                        answer = line == "ver" ? Firmware
+                            : line == "time" ? (DateTime.Now + _clocks[0]).ToString("yyyy-MM-dd HH:mm:ss")
+                            : line == "dir" ? string.Join(";", Files.Select(file => file.Key + " " + file.Value.Count))
+                            : "unknown command: " + line;
+                    var text = System.Text.Encoding.ASCII.GetBytes(answer);
+                    return Reply(fcs, 0x83, Bytes16(text.Length).Concat(text));
                 }
                 default:
                     return Reply(fcs, 0x81, Bytes16(2).Concat(new[] { command }));

@@ -77,6 +77,27 @@ namespace Tests.Net48.Torvitro
             Assert.Equal(0, _api.ResetDevice());
         }
     
+        [Fact]
+        public void TheMasterKeepsFilesAClockAndAConsole()
+        {
+            Assert.Equal(0, _api.SyncMaster(Master));
+            // 500 bytes go in packages of 200 (Link.xml).
+            string local = File("prices.dat", 500);
+            Assert.Equal(0, _api.MSTFileWrite(local, "PRICES.DAT"));
+            Assert.Equal(System.IO.File.ReadAllBytes(local), _controller.Files["PRICES.DAT"].ToArray());
+            Assert.Equal(0, _api.MSTFileVerify(local, "PRICES.DAT"));
+            string back = Path.Combine(_work, "back.dat");
+            Assert.Equal(0, _api.MSTFileRead(back, "PRICES.DAT"));
+            Assert.Equal(System.IO.File.ReadAllBytes(local), System.IO.File.ReadAllBytes(back));
+            Assert.Equal(0, _api.MSTConsole("dir", out string dir));
+            Assert.Equal("PRICES.DAT 500", dir);
+            Assert.Equal(0, _api.MSTFileDelete("PRICES.DAT"));
+            Assert.Equal(-5, _api.MSTFileDelete("PRICES.DAT"));
+            Assert.Equal(0, _api.MSTSetTime("2026-01-02 03:04:05", out _));
+            Assert.Equal(0, _api.MSTConsole("time", out string time));
+            Assert.StartsWith("2026-01-02 03:04", time);
+        }
+
         /// <summary>
         /// The SQL Server stand-in as its own program (net10.0), reached through unixODBC and FreeTDS.
         /// </summary>
