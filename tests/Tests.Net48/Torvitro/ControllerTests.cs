@@ -112,6 +112,40 @@ namespace Tests.Net48.Torvitro
         }
 
         [Fact]
+        public void TheDeviceAndProductListsGoFromTheDatabaseToTheMaster()
+        {
+            var (server, connectionString) = StartDatabase(Path.Combine(_work, "lists.db"));
+            try
+            {
+                using (var db = new OdbcConnection(connectionString))
+                {
+                    db.Open();
+                    new OdbcCommand("CREATE TABLE Device (subid INT PRIMARY KEY, nome NVARCHAR(20) NULL, credito DECIMAL(10,2) NULL)", db).ExecuteNonQuery();
+                    new OdbcCommand("INSERT INTO Device (subid, nome, credito) VALUES (33554433, 'Bomba 1', 12.5), (33554434, 'Bomba 2', 0)", db).ExecuteNonQuery();
+                    new OdbcCommand("CREATE TABLE Produtos (codigo INT PRIMARY KEY, nome NVARCHAR(24) NULL, preco DECIMAL(10,2) NULL)", db).ExecuteNonQuery();
+                    new OdbcCommand("INSERT INTO Produtos (codigo, nome, preco) VALUES (7, 'Gasoleo', 1.65)", db).ExecuteNonQuery();
+                }
+                Assert.Equal(0, _api.SCDataBaseSet(connectionString));
+                Assert.Equal(0, _api.SyncMaster(Master));
+                Assert.Equal(0, _api.MSTDeviceWrite("SELECT subid, nome, credito FROM Device", false));
+                Assert.Equal(8192, _controller.Files["DEVTAB.BIN"].Count);
+                Assert.Equal(0, _api.MSTDeviceVerify("SELECT subid, nome, credito FROM Device", false));
+                string devices = Path.Combine(_work, "devices.xml");
+                Assert.Equal(0, _api.MSTDeviceRead(devices));
+                var read = System.Xml.Linq.XDocument.Load(devices).Root.Elements("Data").ToList();
+                Assert.Equal(new[] { "Bomba 1:1250", "Bomba 2:0" }, read.Select(d => (string)d.Attribute("nome") + ":" + (string)d.Attribute("credito")).OrderBy(x => x));
+                Assert.Equal(0, _api.MSTProductWrite("SELECT codigo, nome, preco FROM Produtos", false));
+                string products = Path.Combine(_work, "products.xml");
+                Assert.Equal(0, _api.MSTProductRead(products));
+                Assert.Contains("Gasoleo", System.IO.File.ReadAllText(products));
+            }
+            finally
+            {
+                server.Kill();
+            }
+        }
+
+        [Fact]
         public void ADevicesConfigurationGoesToTheDatabaseAndBack()
         {
             var (server, connectionString) = StartDatabase(Path.Combine(_work, "pos.db"));
@@ -121,7 +155,7 @@ namespace Tests.Net48.Torvitro
                 using (var db = new OdbcConnection(connectionString))
                 {
                     db.Open();
-                    new OdbcCommand("CREATE TABLE Device (subid INT PRIMARY KEY, config NVARCHAR(MAX) NULL, tmpconfig NVARCHAR(MAX) NULL)", db).ExecuteNonQuery();
+                    new OdbcCommand("CREATE TABLE Device (subid INT PRIMARY KEY, nome NVARCHAR(20) NULL, credito DECIMAL(10,2) NULL, config NVARCHAR(MAX) NULL, tmpconfig NVARCHAR(MAX) NULL)", db).ExecuteNonQuery();
                     new OdbcCommand($"INSERT INTO Device (subid, tmpconfig) VALUES (1001, '{stored}')", db).ExecuteNonQuery();
                 }
                 Assert.Equal(0, _api.SCDataBaseSet(connectionString));
