@@ -177,6 +177,19 @@ namespace Tests.Net48.Torvitro
                 Assert.Equal(0, _api.CfgLoadDatabase(1));
                 Assert.Equal(0, _api.CfgWrite());
                 Assert.Equal(_api.HexStringToByteArray(stored), _controller.Memory(1001, true, 0, 256));
+                // Its entries (DeviceInfo2.xml) are read out, one is changed, and the device takes it.
+                string entries = Path.Combine(_work, "entries.xml");
+                Assert.Equal(0, _api.CfgGetEntry(entries));
+                var xml = System.Xml.Linq.XDocument.Load(entries);
+                Assert.Equal((0xED | 0xEC << 8).ToString(), (string)xml.Root.Element("PulsesPerLitre").Attribute("Data"));
+                xml.Root.Element("Name").SetAttributeValue("Data", "BOMBA 3");
+                xml.Root.Element("Channel").SetAttributeValue("Data", "3");
+                xml.Save(entries);
+                Assert.Equal(0, _api.CfgSetEntry(entries));
+                Assert.Equal(0, _api.CfgWrite());
+                Assert.Equal("BOMBA 3", System.Text.Encoding.ASCII.GetString(_controller.Memory(1001, true, 0, 16)).TrimEnd('\0'));
+                Assert.Equal(3, _controller.Memory(1001, true, 16, 1)[0]);
+                Assert.Equal(_api.HexStringToByteArray(stored).Skip(20), _controller.Memory(1001, true, 20, 236));
             }
             finally
             {
