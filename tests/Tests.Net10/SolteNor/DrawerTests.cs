@@ -69,6 +69,10 @@ public sealed class DrawerTests : IDisposable
     [Fact]
     public void TheComLibraryConnectsSellsAndCountsTheTill()
     {
+        // The QuadaNor sender is a BackgroundWorker that runs as long as the process; under xunit's context the test
+        // would wait for it to end.
+        SynchronizationContext.SetSynchronizationContext(null);
+        Configure(quadanor: true);
         var logs = new ConcurrentQueue<string>();
         var messages = new ConcurrentQueue<string>();
         var library = new global::Library.Library();
@@ -91,8 +95,9 @@ public sealed class DrawerTests : IDisposable
             Assert.Equal(0, library.HardReset(6, 7));
             WaitFor(() => _drawer.TillValue == 0);
             Assert.Equal(1, library.ConfirmKey(1));
-            // The drawer's transaction records go on to Dataminer.
-            WaitFor(() => _backEnds.DataminerLines.Any(line => line.Contains("T:M:@")));
+            // The drawer's transaction records go on to QuadaNor, with the key from the config and the till's MAC.
+            WaitFor(() => _backEnds.QuadaNorPosts.Any(post => post.Path == "/api/transaction" && post.ApiKey == "test-key"
+                && post.Body.Contains(AlraTorDrawer.Drawer.Mac) && post.Body.Contains("T:M:@")));
 
             // Settings and queries go through the same connection.
             var drawer = new SmartCashDrawer(false);
