@@ -3,7 +3,8 @@
 // keeps a till of 15 euro denominations: a sale adds the cash and pays the change out, a refund pays out, a top-up adds
 // a float of coins, a pick-up lifts the notes, a bulk deposit adds a note, a hard reset empties it; it answers the
 // status, information, firmware, weights and STC queries from that state, and reports each transaction as a record
-// (T:M:@) that the library acknowledges. The Dataminer back end is a TCP server that keeps the lines it receives; the
+// (T:M:@) that the library acknowledges. A till configuration (UpdateTill) sets the store details, the till's name
+// and number, its address, the cup and calibration weights and the compartments' names, each command acknowledged. The Dataminer back end is a TCP server that keeps the lines it receives; the
 // QuadaNor back end is an HTTP server that keeps the transactions posted to it.
 // Start: dotnet AlraTorDrawer.dll --port 8086 [--pty ./COM5] [--dataminer-port 8087] [--urls http://127.0.0.1:5500]
 using System.Collections.Concurrent;
@@ -28,6 +29,12 @@ public class Drawer : IDisposable
     private int _tillNumber = 1;
     private string _tillName = "TILL 1";
     private int _language = 1;
+    private string _ip = "127.0.0.1";
+    private readonly int[] _cupWeights = Pence.Select((_, i) => 400 + i * 10).ToArray();
+    private readonly int[] _calibrationWeights = Pence.Select((_, i) => 100 + i * 10).ToArray();
+    private readonly string[] _names = (string[])Names.Clone();
+    public string StoreDetails { get; private set; } = "";
+    public IReadOnlyList<string> CompartmentNames => _names;
 
     public const string Mac = "001A2B3C4D5E";
     public const string Firmware = "ALR-2.4.1";
@@ -112,12 +119,18 @@ public class Drawer : IDisposable
 
     private string Til() { lock (_counts) return Frame(["T", "M", "P", "TIL", .. Enumerable.Repeat((object)"0", 8), TillValue, .. _counts.Cast<object>()]); }
 
-    private string Inf() => Frame(["T", "A", "P", "INF", .. _clock.Split(':'), _tillNumber, _tillName, Mac, "127.0.0.1", "255.0.0.0", 1, Firmware, 1, _record, 2,
+    private string Inf() => Frame(["T", "A", "P", "INF", .. _clock.Split(':'), _tillNumber, _tillName, Mac, _ip, "255.0.0.0", 1, Firmware, 1, _record, 2,
         .. _clock.Split(':'), 0, 15, 15, 8]);
 
-    private string Tai() => Frame(["T", "A", "i", "1", "99", "0", "0", "0", "0", .. Enumerable.Range(0, 15).SelectMany(i => new object[] { Names[i], "0", Pence[i], "0" })]);
+    private string Tai() => Frame(["T", "A", "i", "1", "99", "0", "0", "0", "0", .. Enumerable.Range(0, 15).SelectMany(i => new object[] { _names[i], "0", Pence[i], "0" })]);
 
-    private static string Weights(string tag, int basis) => Frame(["T", "M", tag, "1", .. Pence.Select((p, i) => (object)(basis + i * 10))]);
+    private static string Weights(string tag, int[] weights) => Frame(["T", "M", tag, "1", .. weights.Cast<object>()]);
+
+    // Fifteen weights of twelve digits each.
+    private static void SetWeights(int[] weights, string digits)
+    {
+        for (int i = 0; i < weights.Length && digits.Length >= (i + 1) * 12; i++) weights[i] = int.Parse(digits.Substring(i * 12, 12));
+    }
 
     // The STC file name stands at characters 78-97 of the answer.
     private static string Tah() => ("AFMSMTILL:T:A:H:1:" + new string('0', 60)).PadRight(78, '0') + StcFile.PadRight(20) + ":AFMEND";
@@ -131,14 +144,20 @@ public class Drawer : IDisposable
             case var _ when body.StartsWith("T:M:P:GST"): return [Frame("T", "A", "P", "GST", 0), Sta()];
             case var _ when body.StartsWith("T:M:P:GTC"): return [Til()];
             case var _ when body.StartsWith("T:M:P:GIN"): return [Inf()];
-            case var _ when body.StartsWith("T:M:P:GCW"): return [Weights("CUP", 400)];
-            case var _ when body.StartsWith("T:M:P:GFW"): return [Weights("FWT", 100)];
+            case var _ when body.StartsWith("T:M:P:GCW"): return [Weights("CUP", _cupWeights)];
+            case var _ when body.StartsWith("T:M:P:GFW"): return [Weights("FWT", _calibrationWeights)];
             case var _ when body.StartsWith("T:M:i:1"): return [Tai()];
             case var _ when body.StartsWith("T:M:g:1"): return [Frame("T", "M", "g", 1, 2, _language)];
             case var _ when body.StartsWith("T:M:0:1"): return [Frame("T", "A", "0", "127.0.0.1", "255.0.0.0", "127.0.0.1")];
             case var _ when body.StartsWith("T:M:H:1"): return [Tah()];
             case var _ when body.StartsWith("T:M:1:2"): _clock = $"{f[3][1..3]}:{f[3][3..5]}:{f[3][5..9]}:{f[3][9..11]}:{f[3][11..13]}:{f[3][13..15]}"; return [];
-            case var _ when body.StartsWith("T:M:>:2"): _tillNumber = int.Parse(f[3][1..7]); _tillName = f[3][7..].Trim(); return [Inf()];
+            case var _ when body.StartsWith("T:M:>:2"): _tillNumber = int.Parse(f[3][1..7]); _tillName = f[3][7..].Trim(); return [Frame("T", "A", ">", "2"), Inf()];
+            case var _ when body.StartsWith("T:M:H:2"): StoreDetails = f[3][1..]; return [Frame("T", "A", "H", "2")];
+            case var _ when body.StartsWith("T:M:U:2991"): SetWeights(_cupWeights, f[3][4..]); return [Frame("T", "A", "U", "2991"), Weights("CUP", _cupWeights)];
+            case var _ when body.StartsWith("T:M:U:2995"): SetWeights(_calibrationWeights, f[3][4..]); return [Frame("T", "A", "U", "2995"), Weights("FWT", _calibrationWeights)];
+            case var _ when body.StartsWith("T:M:i:2:"): _names[int.Parse(f[4])] = f[6]; return [Frame("T", "A", "i", "2", f[4])];
+            case var _ when body.StartsWith("T:M:0:2:"): _ip = f[4]; return [Frame("T", "A", "0", f[4], f[5], f[6])];
+            case var _ when body.StartsWith("T:M:g:2:"): _language = int.Parse(f[6]); return [Frame("T", "M", "g", 1, 2, _language)];
             case var _ when body.StartsWith("T:M:2:"): _language = int.TryParse(f[3], out var l) ? l : _language; return [Frame("T", "M", "g", 1, 2, _language)];
             case var _ when body.StartsWith("T:M:S"): _open = true; return [Sta()];
             case var _ when body.StartsWith("T:M:P:EPO"): return Transaction(f[4], int.Parse(f[13]), int.Parse(f[19]));
@@ -147,6 +166,8 @@ public class Drawer : IDisposable
             case var _ when body.StartsWith("T:M:P:KEY"): return Close("KY");
             case var _ when body.StartsWith("T:M:P:GOS") || body.StartsWith("T:M:P:GOE"): return [Dis()];
             case var _ when body.StartsWith("T:M:@"): return [];
+            // The other settings of a till configuration are acknowledged.
+            case var _ when f.Length > 3 && f[1] == "M" && f[3].StartsWith('2'): return [Frame("T", "A", f[2], "2")];
             default: return [];
         }
     }
@@ -159,7 +180,7 @@ public class Drawer : IDisposable
             case "CH": for (int i = 0; i < 8; i++) Add(Pence[i], 10); break;              // the coin float
             case "CL": lock (_counts) for (int i = 8; i < 15; i++) _counts[i] = 0; break;  // notes lifted to the safe
             case "RZ": _discrepancy = 0; break;
-            case "CA": return [Weights("FWT", 100), Weights("CUP", 400), .. Close(type)];
+            case "CA": return [Weights("FWT", _calibrationWeights), Weights("CUP", _cupWeights), .. Close(type)];
         }
         return Close(type, cash - change);
     }

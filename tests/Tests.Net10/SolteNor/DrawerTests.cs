@@ -151,6 +151,10 @@ public sealed class DrawerTests : IDisposable
             Assert.Equal(1, drawer.StartShift(3));
             Assert.Equal(1, drawer.EndShift());
             WaitFor(() => Received(":T:M:P:GOS:") && Received(":T:M:P:GOE:"));
+            // A till configuration (the euro drawer shipped with the library) goes to the drawer.
+            Assert.Equal(0, drawer.UpdateTill("", Path.Combine(AppContext.BaseDirectory, "EURO15.xml")));
+            WaitFor(() => drawer.TillNumber() == 3 && drawer.CupWeights()[0] == 402 && Received(":T:M:i:2:14:500 EURO:500E:50000:2:0000:"));
+            Assert.StartsWith("LOJA CENTRO    000042RUA AUGUSTA 100", _drawer.StoreDetails);
             // The drawer's transaction records go on to Dataminer.
             WaitFor(() => _backEnds.DataminerLines.Any(line => line.Contains("T:M:@")));
         }
