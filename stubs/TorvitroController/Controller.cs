@@ -6,7 +6,11 @@
 // (59/5A); 02 names the master, 42 finds a device, 43/44 reset them. The master's files: 60 selects one (a new name
 // makes an empty file), 64 writes into it (a write at position 0 starts it anew), 63 reads it, 65 creates (empties)
 // and 66 deletes a file. 70/71 set the master's and the PD clock (no date: only read it) and answer with it. The
-// console (03) answers "ver", "time" and "dir" (the files and their sizes) from that state. A command it does not know, a device it does not
+// console (03) answers "ver", "time" and "dir" (the files and their sizes) from that state. 48 adds a device (type 2) to
+// the master. The PD side (layouts as the library's Protocol.xml has them): the pour and information records the
+// pumps left (AddPour/AddInfo; --pours N at the start), counted by 19, read oldest first by 11/12 (with the fields the
+// request's option asks for) and cleared by 1A; the credits (at most CreditMax) enabled by 21, counted by 24, read by
+// position (25) or serial (26), cancelled by type and value (29), from a position (2A) or by serial (2B). A command it does not know, a device it does not
 // have or a CRC that does not match gets the error reply 81 with its code (2: command, 5: device link, 1: failed).
 // Start: mono TorvitroController.exe --port 4001 [--master 305419896] [--devices 1001,1002]
 using System;
@@ -28,6 +32,33 @@ namespace TorvitroController
         private readonly Dictionary<(uint Device, bool Eeprom), byte[]> _memory = new Dictionary<(uint, bool), byte[]>();
         private readonly TimeSpan[] _clocks = new TimeSpan[2];
         private string _activeFile = "";
+
+        public class Record
+        {
+            public int Number, Nozzle, Volume, Amount, Code;
+            public DateTime When = DateTime.Now;
+        }
+
+        public class Credit
+        {
+            public int Serial, Type, Value;
+        }
+
+        public const int CreditMax = 100;
+        public List<Record> Pours { get; } = new List<Record>();
+        public List<Record> Infos { get; } = new List<Record>();
+        public List<Credit> Credits { get; } = new List<Credit>();
+        private int _records, _serials;
+
+        public void AddPour(int nozzle, int volume, int amount)
+        {
+            lock (Pours) Pours.Add(new Record { Number = ++_records, Nozzle = nozzle, Volume = volume, Amount = amount });
+        }
+
+        public void AddInfo(int code)
+        {
+            lock (Pours) Infos.Add(new Record { Number = ++_records, Code = code });
+        }
 
         public Dictionary<string, List<byte>> Files { get; } = new Dictionary<string, List<byte>>(StringComparer.OrdinalIgnoreCase);
         public const string Firmware = "SC200-STANDIN 1.0";
@@ -219,6 +250,83 @@ namespace TorvitroController
                     var text = System.Text.Encoding.ASCII.GetBytes(answer);
                     return Reply(fcs, 0x83, Bytes16(text.Length).Concat(text));
                 }
+                case 0x48:
+                {
+                    uint id = 0x02000001u;
+                    lock (Devices)
+                    {
+                        while (Devices.Contains(id)) id++;
+                        Devices.Add(id);
+                    }
+                    return Reply(fcs, 0xC8, BitConverter.GetBytes(id));
+                }
+                case 0x19: case 0x1A:
+                    lock (Pours)
+                    {
+                        if (command == 0x1A)
+                        {
+                            Pours.RemoveRange(0, Math.Min(Pours.Count, (int)Int32(data, 0)));
+                            Infos.RemoveRange(0, Math.Min(Infos.Count, (int)Int32(data, 4)));
+                        }
+                        return Reply(fcs, (byte)(command | 0x80), BitConverter.GetBytes(Pours.Count).Concat(BitConverter.GetBytes(Infos.Count)));
+                    }
+                case 0x11: case 0x12:
+                {
+                    int option = Int16(data, 0);
+                    Record record;
+                    lock (Pours) record = (command == 0x11 ? Pours : Infos).FirstOrDefault();
+                    if (record == null) return Reply(fcs, 0x81, Bytes16(1).Concat(new[] { command }));
+                    var date = new[] { (byte)(record.When.Year % 100), (byte)record.When.Month, (byte)record.When.Day };
+                    var time = new[] { (byte)record.When.Hour, (byte)record.When.Minute, (byte)record.When.Second };
+                    // The fields in Protocol.xml's order, each present when its option bit is set.
+                    var fields = command == 0x11
+                        ? new[] { BitConverter.GetBytes(record.Number), new[] { (byte)record.Nozzle }, BitConverter.GetBytes(record.Volume), BitConverter.GetBytes(record.Amount), date, time }
+                        : new[] { BitConverter.GetBytes(record.Number), Bytes16(record.Code), date, time };
+                    return Reply(fcs, (byte)(command | 0x80), Bytes16(option).Concat(fields.Where((_, bit) => (option >> bit & 1) == 1).SelectMany(b => b)));
+                }
+                case 0x21: case 0x24: case 0x25: case 0x26: case 0x29: case 0x2A: case 0x2B:
+                    lock (Credits)
+                    {
+                        int before = Credits.Count;
+                        switch (command)
+                        {
+                            case 0x21:
+                            {
+                                int option = Int16(data, 0), at = 2, type = 0, value = 0;
+                                if ((option & 1) == 1) type = data[at++];
+                                if ((option & 2) == 2) value = (int)Int32(data, at);
+                                if (Credits.Count >= CreditMax) return Reply(fcs, 0x81, Bytes16(3).Concat(new[] { command }));
+                                Credits.Add(new Credit { Serial = ++_serials, Type = type, Value = value });
+                                return Reply(fcs, 0xA1, Bytes16(Credits.Count).Concat(Bytes16(CreditMax)));
+                            }
+                            case 0x24:
+                                return Reply(fcs, 0xA4, Bytes16(Credits.Count).Concat(Bytes16(CreditMax)));
+                            case 0x25: case 0x26:
+                            {
+                                int position = command == 0x25 ? Int16(data, 0) : Credits.FindIndex(c => c.Serial == Int16(data, 0)) + 1;
+                                if (position < 1 || position > Credits.Count) return Reply(fcs, 0x81, Bytes16(1).Concat(new[] { command }));
+                                var credit = Credits[position - 1];
+                                return Reply(fcs, (byte)(command | 0x80), Bytes16(position).Concat(Bytes16(credit.Serial)).Concat(new[] { (byte)credit.Type }).Concat(BitConverter.GetBytes(credit.Value)));
+                            }
+                            case 0x29:
+                            {
+                                int option = Int16(data, 0), at = 2;
+                                int? type = (option & 1) == 1 ? data[at++] : (int?)null, value = (option & 2) == 2 ? (int)Int32(data, at) : (int?)null;
+                                Credits.RemoveAll(c => (type == null || c.Type == type) && (value == null || c.Value == value));
+                                break;
+                            }
+                            case 0x2A:
+                            {
+                                int position = Math.Max(1, Int16(data, 0));
+                                if (position <= Credits.Count) Credits.RemoveRange(position - 1, Math.Min(Int16(data, 2), Credits.Count - position + 1));
+                                break;
+                            }
+                            case 0x2B:
+                                Credits.RemoveAll(c => c.Serial == Int16(data, 0));
+                                break;
+                        }
+                        return Reply(fcs, (byte)(command | 0x80), Bytes16(before - Credits.Count).Concat(Bytes16(Credits.Count)));
+                    }
                 default:
                     return Reply(fcs, 0x81, Bytes16(2).Concat(new[] { command }));
             }
@@ -237,6 +345,7 @@ namespace TorvitroController
             using (var controller = new Controller(int.Parse(Arg("--port", "4001")), uint.Parse(Arg("--master", "305419896")),
                 Arg("--devices", "1001").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(uint.Parse)))
             {
+                for (int i = 1; i <= int.Parse(Arg("--pours", "0")); i++) controller.AddPour(1 + i % 4, 1000 * i, 1650 * i);
                 Console.WriteLine($"Controller {controller.MasterId} on 127.0.0.1:{controller.Port}");
                 Thread.Sleep(Timeout.Infinite);
             }

@@ -98,6 +98,53 @@ namespace Tests.Net48.Torvitro
             Assert.StartsWith("2026-01-02 03:04", time);
         }
 
+        private string Xml(string name, string elements)
+        {
+            string path = Path.Combine(_work, name);
+            System.IO.File.WriteAllText(path, "<Protocol>" + elements + "</Protocol>");
+            return path;
+        }
+
+        [Fact]
+        public void ThePumpsRecordsAndCreditsAreReadAndManaged()
+        {
+            _controller.AddPour(2, 1500, 2475);
+            _controller.AddPour(3, 2000, 3300);
+            _controller.AddInfo(7);
+            Assert.Equal(0, _api.SyncMaster(Master));
+            Assert.Equal(0, _api.PDReadRecordNum(out int pours, out int infos));
+            Assert.Equal((2, 1), (pours, infos));
+            // The oldest pour record, with the fields of option bits 0-3 (Protocol.xml).
+            Assert.Equal(0, _api.PDReadXml(0x0F, 0x11, out string pour));
+            var record = System.Xml.Linq.XDocument.Parse(pour).Root;
+            Assert.Equal(new[] { "1", "2", "1500", "2475" }, new[] { "Record", "Nozzle", "Volume", "Amount" }.Select(n => (string)record.Element(n).Attribute("Data")));
+            Assert.Null(record.Element("Date"));
+            Assert.Equal(0, _api.PDClearRecordBatch(1, 0, out pours, out infos));
+            Assert.Equal((1, 1), (pours, infos));
+            string info = Path.Combine(_work, "info.xml");
+            Assert.Equal(0, _api.PDRead(0x03, 0x12, info));
+            Assert.Equal("7", (string)System.Xml.Linq.XDocument.Load(info).Root.Element("Code").Attribute("Data"));
+
+            // Credits: two enabled, read by position and serial, cancelled by serial and by type.
+            Assert.Equal(0, _api.PDEnableCredit(Xml("c1.xml", "<CMD Data=\"33\"/><Option Data=\"3\"/><CType Data=\"1\"/><CValue Data=\"500\"/>"), out int credits, out int max));
+            Assert.Equal((1, 100), (credits, max));
+            Assert.Equal(0, _api.PDEnableCredit(Xml("c2.xml", "<CMD Data=\"33\"/><Option Data=\"3\"/><CType Data=\"1\"/><CValue Data=\"700\"/>"), out credits, out max));
+            Assert.Equal(0, _api.PDReadCreditNumber(out credits, out max));
+            Assert.Equal(2, credits);
+            string credit = Path.Combine(_work, "credit.xml");
+            Assert.Equal(0, _api.PDReadCreditPosition(2, credit));
+            Assert.Equal("700", (string)System.Xml.Linq.XDocument.Load(credit).Root.Element("CValue").Attribute("Data"));
+            Assert.Equal(0, _api.PDReadCreditSerial(1, credit));
+            Assert.Equal("500", (string)System.Xml.Linq.XDocument.Load(credit).Root.Element("CValue").Attribute("Data"));
+            Assert.Equal(0, _api.PDcancelCreditSerial(1, out int cancelled, out int left));
+            Assert.Equal((1, 1), (cancelled, left));
+            Assert.Equal(0, _api.PDCancelCreditOption(Xml("cancel.xml", "<CMD Data=\"41\"/><Option Data=\"1\"/><CType Data=\"1\"/>"), out cancelled, out left));
+            Assert.Equal((1, 0), (cancelled, left));
+            // A device added to the master gets a device id of type 2.
+            Assert.Equal(0, _api.AddDevice(out uint added));
+            Assert.Equal(2, _api.DeviceIdGetType(added));
+        }
+
         /// <summary>
         /// The SQL Server stand-in as its own program (net10.0), reached through unixODBC and FreeTDS.
         /// </summary>
