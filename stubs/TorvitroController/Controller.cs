@@ -10,7 +10,8 @@
 // the master. The PD side (layouts as the library's Protocol.xml has them): the pour and information records the
 // pumps left (AddPour/AddInfo; --pours N at the start), counted by 19, read oldest first by 11/12 (with the fields the
 // request's option asks for) and cleared by 1A; the credits (at most CreditMax) enabled by 21, counted by 24, read by
-// position (25) or serial (26), cancelled by type and value (29), from a position (2A) or by serial (2B). A command it does not know, a device it does not
+// position (25) or serial (26), cancelled by type and value (29), from a position (2A) or by serial (2B); the status
+// (13: devices, records waiting, credits), also the answer to the adjustment of a device it has (14). A command it does not know, a device it does not
 // have or a CRC that does not match gets the error reply 81 with its code (2: command, 5: device link, 1: failed).
 // Start: mono TorvitroController.exe --port 4001 [--master 305419896] [--devices 1001,1002]
 using System;
@@ -270,6 +271,15 @@ namespace TorvitroController
                         }
                         return Reply(fcs, (byte)(command | 0x80), BitConverter.GetBytes(Pours.Count).Concat(BitConverter.GetBytes(Infos.Count)));
                     }
+                case 0x13: case 0x14:
+                {
+                    int option = Int16(data, 0);
+                    if (command == 0x14 && !Devices.Contains(Int32(data, 6))) return Reply(fcs, 0x81, Bytes16(5).Concat(new[] { command }));
+                    byte[][] fields;
+                    lock (Pours) lock (Credits)
+                        fields = new[] { new[] { (byte)Devices.Count }, BitConverter.GetBytes(Pours.Count), BitConverter.GetBytes(Infos.Count), Bytes16(Credits.Count) };
+                    return Reply(fcs, 0x93, Bytes16(option).Concat(fields.Where((_, bit) => (option >> bit & 1) == 1).SelectMany(b => b)));
+                }
                 case 0x11: case 0x12:
                 {
                     int option = Int16(data, 0);

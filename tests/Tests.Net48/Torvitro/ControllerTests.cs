@@ -140,9 +140,14 @@ namespace Tests.Net48.Torvitro
             Assert.Equal((1, 1), (cancelled, left));
             Assert.Equal(0, _api.PDCancelCreditOption(Xml("cancel.xml", "<CMD Data=\"41\"/><Option Data=\"1\"/><CType Data=\"1\"/>"), out cancelled, out left));
             Assert.Equal((1, 0), (cancelled, left));
-            // A device added to the master gets a device id of type 2.
+            // A device added to the master gets a device id of type 2, and can be adjusted; the status counts it.
             Assert.Equal(0, _api.AddDevice(out uint added));
             Assert.Equal(2, _api.DeviceIdGetType(added));
+            Assert.Equal(0, _api.AdjustDevice(2, (int)added, 1, 0x0F));
+            Assert.Equal(-21, _api.AdjustDevice(2, 999, 1, 0x0F));
+            Assert.Equal(0, _api.PDReadXml(0x0F, 0x13, out string status));
+            var state = System.Xml.Linq.XDocument.Parse(status).Root;
+            Assert.Equal(new[] { "2", "1", "1", "0" }, new[] { "Devices", "Pours", "Infos", "Credits" }.Select(n => (string)state.Element(n).Attribute("Data")));
         }
 
         /// <summary>
