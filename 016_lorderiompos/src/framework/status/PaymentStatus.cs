@@ -15,6 +15,19 @@ namespace lorderio.mpos.framework.status
         UserCancelled,
         UserTimeout,
         MissingCredentials,
-        PedUpdating
+        PedUpdating,
+        // The names the payment program (029) uses, and the states it shows beside them.
+        ErrorInterface = InterfaceError,
+        Device = DeviceError,
+        Refused = Declined,
+        Communication = CommError,
+        UserCancel = UserCancelled,
+        Timeout = UserTimeout,
+        Credentials = MissingCredentials,
+        DeviceChange = PedUpdating,
+        InvalidDevice = 11,
+        Off = 12,
+        Casting = 13,
+        Success_PedChanged = 14
     }
 }

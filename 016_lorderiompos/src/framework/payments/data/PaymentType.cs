@@ -14,6 +14,11 @@ namespace lorderio.mpos.framework.payments.data
         PT_REVERSAL = 6,
         PT_STATUS_INQUIRY = 7,
         PAYMENT_REFERENCE = 8,
-        PAYMENT_REFERENCE_CANCELLATION = 9
+        PAYMENT_REFERENCE_CANCELLATION = 9,
+        // The names the payment program (029) uses.
+        Authorisation = PT_AUTHORISATION_WITH_CAPTURE,
+        Merchant = PT_RECONCILIATION,
+        Refund = PT_REFUND,
+        CARD_REFUND = PT_REFUND
     }
 }

@@ -7,6 +7,9 @@ namespace lorderio.mpos.framework.payments.wrapper
     {
         ResponseReversals,
         ResponseDeleteReversal,
-        CheckConnectivity
+        CheckConnectivity,
+        // The requests the SDK sends the engine (ServicesType's values).
+        RequestReversals = ServicesType.RequestReversals,
+        RequestDeleteReversal = ServicesType.RequestDeleteReversal
     }
 }

@@ -6,6 +6,7 @@ namespace lorderio.mpos.framework.services.communication.ped.model
     public enum ConnectionType
     {
         BLUETOOTH = 0,
-        WIFI = 1
+        WIFI = 1,
+        TYPE_BT = BLUETOOTH
     }
 }

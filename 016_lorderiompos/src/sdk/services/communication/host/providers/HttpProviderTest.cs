@@ -16,7 +16,7 @@ namespace lorderio.mpos.sdk.services.communication.host.providers
 
         protected override string getURL(string uri)
         {
-            return "https://" + hostname1 + uri;
+            return (System.Environment.GetEnvironmentVariable("MPOS_HOST_URL") ?? "https://" + hostname1) + uri;
         }
 
         protected override string[] getFingerPrints()
