@@ -28,6 +28,7 @@ public sealed class BridgeFixture : IDisposable
     public string ConnectionString { get; }
     public List<string> Topics { get; } = new();
     public string NewOrder { get; }
+    public string SecondOrder { get; }
     public string ConfirmedOrder { get; }
 
     private static int FreePort()
@@ -67,6 +68,7 @@ public sealed class BridgeFixture : IDisposable
         var client = new HttpClient { BaseAddress = new Uri(_api.Urls.First()) };
         string Place(string json) => (string)JsonNode.Parse(client.PostAsync("/orders", new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result)!["id"]!;
         NewOrder = Place(OrderJson("C-1", "Avenida Paulista"));
+        SecondOrder = Place(OrderJson("C-1", "Rua do Ouro"));
         // An order the POS took earlier (its event was acknowledged then) and has since confirmed.
         ConfirmedOrder = Place(OrderJson("C-2", "Rua Augusta"));
         Market.Events.RemoveAll(e => e.orderId == ConfirmedOrder);
@@ -139,6 +141,16 @@ public class BridgeTests(BridgeFixture bridge) : IClassFixture<BridgeFixture>
         Assert.Equal(4.5, Convert.ToDouble(bridge.Scalar($"SELECT Voucher FROM ifood WHERE Reference = '{bridge.NewOrder}'")));
         await BridgeFixture.Until(() => bridge.Market.Events.Count == 0);
         await BridgeFixture.Until(() => { lock (bridge.Topics) return bridge.Topics.Contains("ifood_velsato_notify"); });
+    }
+
+    [Fact]
+    public async Task ASecondOrderOfTheCustomerKeepsTheCustomerAndAddsItsAddress()
+    {
+        await BridgeFixture.Until(() => bridge.Scalar($"SELECT COUNT(*) FROM ifood_items WHERE OrderId = '{bridge.SecondOrder}'") is 2);
+        Assert.Equal(1, bridge.Scalar("SELECT COUNT(*) FROM clientes"));
+        // The new address gets the first code of the store's block for addresses, and the order points at it.
+        Assert.Equal("Rua do Ouro, 100 - Centro", bridge.Scalar("SELECT Morada FROM clientes_moradas WHERE Codigo = 300001 AND Cliente = 300001"));
+        Assert.Equal(300001, bridge.Scalar($"SELECT CodMorada FROM ifood WHERE Reference = '{bridge.SecondOrder}'"));
     }
 
     [Fact]
