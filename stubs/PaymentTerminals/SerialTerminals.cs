@@ -69,8 +69,9 @@ public class SerialTerminal : IDisposable
                         // A command sent right after this one supersedes its reply.
                         while (stream.DataAvailable && (n = stream.Read(bytes)) > 0) pending += Encoding.Latin1.GetString(bytes, 0, n);
                         if (reply == null || pending.Trim('\u0006').Length > 0) continue;
-                        string framed = _p400 ? DleStx + reply + DleEtx : "\u0002" + reply + "\u0003";
-                        await stream.WriteAsync(Encoding.Latin1.GetBytes(framed + (char)Lrc(reply + framed[^(_p400 ? 2 : 1)..])));
+                        // The LRC covers the reply and its end marker.
+                        string end = _p400 ? DleEtx : "\u0003";
+                        await stream.WriteAsync(Encoding.Latin1.GetBytes((_p400 ? DleStx : "\u0002") + reply + end + (char)Lrc(reply + end)));
                     }
                 }
             }

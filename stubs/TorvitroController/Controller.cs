@@ -169,18 +169,18 @@ namespace TorvitroController
             byte[] body = frame.Take(frame.Length - 2).ToArray();
             byte fcs = body[4], command = body[5];
             if (Crc(body) != (frame[frame.Length - 2] << 8 | frame[frame.Length - 1]))
-                return Reply(fcs, 0x81, Bytes16(1).Concat(new[] { command }));
+                return Error(fcs, 1, command);
             uint master = Int32(body, 0);
             byte[] data = body.Skip(6).ToArray();
             if (command == 0x02)
                 return Reply(fcs, 0x82, new byte[0]);
             if (master != MasterId)
-                return Reply(fcs, 0x81, Bytes16(5).Concat(new[] { command }));
+                return Error(fcs, 5, command);
             switch (command)
             {
                 case 0x42:
                 case 0x44:
-                    if (!Devices.Contains(Int32(data, 0))) return Reply(fcs, 0x81, Bytes16(5).Concat(new[] { command }));
+                    if (!Devices.Contains(Int32(data, 0))) return Error(fcs, 5, command);
                     if (command == 0x44) Resets++;
                     return Reply(fcs, (byte)(command | 0x80), data.Take(4));
                 case 0x43:
@@ -192,7 +192,7 @@ namespace TorvitroController
                     // [device id] length (2) address (4) [data], all little-endian.
                     bool ofDevice = command >= 0x59, eeprom = (command & 1) == 0, write = (command & 7) >= 3;
                     uint device = ofDevice ? Int32(data, 0) : 0;
-                    if (ofDevice && !Devices.Contains(device)) return Reply(fcs, 0x81, Bytes16(5).Concat(new[] { command }));
+                    if (ofDevice && !Devices.Contains(device)) return Error(fcs, 5, command);
                     int at = ofDevice ? 4 : 0, length = Int16(data, at), address = (int)Int32(data, at + 2);
                     var head = data.Take(at + 6).ToArray();
                     if (write)
@@ -207,7 +207,7 @@ namespace TorvitroController
                     string name = System.Text.Encoding.ASCII.GetString(data, 2, Int16(data, 0));
                     lock (Files)
                     {
-                        if (command == 0x66 && !Files.Remove(name)) return Reply(fcs, 0x81, Bytes16(4).Concat(new[] { command }));
+                        if (command == 0x66 && !Files.Remove(name)) return Error(fcs, 4, command);
                         if (command == 0x65 || (command == 0x60 && !Files.ContainsKey(name))) Files[name] = new List<byte>();
                         if (command == 0x60) _activeFile = name;
                     }
@@ -218,7 +218,7 @@ namespace TorvitroController
                     int length = Int16(data, 0), position = (int)Int32(data, 2);
                     lock (Files)
                     {
-                        if (!Files.TryGetValue(_activeFile, out var file)) return Reply(fcs, 0x81, Bytes16(4).Concat(new[] { command }));
+                        if (!Files.TryGetValue(_activeFile, out var file)) return Error(fcs, 4, command);
                         if (command == 0x64)
                         {
                             if (position == 0) file.Clear();
@@ -274,7 +274,7 @@ namespace TorvitroController
                 case 0x13: case 0x14:
                 {
                     int option = Int16(data, 0);
-                    if (command == 0x14 && !Devices.Contains(Int32(data, 6))) return Reply(fcs, 0x81, Bytes16(5).Concat(new[] { command }));
+                    if (command == 0x14 && !Devices.Contains(Int32(data, 6))) return Error(fcs, 5, command);
                     byte[][] fields;
                     lock (Pours) lock (Credits)
                         fields = new[] { new[] { (byte)Devices.Count }, BitConverter.GetBytes(Pours.Count), BitConverter.GetBytes(Infos.Count), Bytes16(Credits.Count) };
@@ -285,7 +285,7 @@ namespace TorvitroController
                     int option = Int16(data, 0);
                     Record record;
                     lock (Pours) record = (command == 0x11 ? Pours : Infos).FirstOrDefault();
-                    if (record == null) return Reply(fcs, 0x81, Bytes16(1).Concat(new[] { command }));
+                    if (record == null) return Error(fcs, 1, command);
                     var date = new[] { (byte)(record.When.Year % 100), (byte)record.When.Month, (byte)record.When.Day };
                     var time = new[] { (byte)record.When.Hour, (byte)record.When.Minute, (byte)record.When.Second };
                     // The fields in Protocol.xml's order, each present when its option bit is set.
@@ -305,7 +305,7 @@ namespace TorvitroController
                                 int option = Int16(data, 0), at = 2, type = 0, value = 0;
                                 if ((option & 1) == 1) type = data[at++];
                                 if ((option & 2) == 2) value = (int)Int32(data, at);
-                                if (Credits.Count >= CreditMax) return Reply(fcs, 0x81, Bytes16(3).Concat(new[] { command }));
+                                if (Credits.Count >= CreditMax) return Error(fcs, 3, command);
                                 Credits.Add(new Credit { Serial = ++_serials, Type = type, Value = value });
                                 return Reply(fcs, 0xA1, Bytes16(Credits.Count).Concat(Bytes16(CreditMax)));
                             }
@@ -314,7 +314,7 @@ namespace TorvitroController
                             case 0x25: case 0x26:
                             {
                                 int position = command == 0x25 ? Int16(data, 0) : Credits.FindIndex(c => c.Serial == Int16(data, 0)) + 1;
-                                if (position < 1 || position > Credits.Count) return Reply(fcs, 0x81, Bytes16(1).Concat(new[] { command }));
+                                if (position < 1 || position > Credits.Count) return Error(fcs, 1, command);
                                 var credit = Credits[position - 1];
                                 return Reply(fcs, (byte)(command | 0x80), Bytes16(position).Concat(Bytes16(credit.Serial)).Concat(new[] { (byte)credit.Type }).Concat(BitConverter.GetBytes(credit.Value)));
                             }
@@ -338,9 +338,14 @@ namespace TorvitroController
                         return Reply(fcs, (byte)(command | 0x80), Bytes16(before - Credits.Count).Concat(Bytes16(Credits.Count)));
                     }
                 default:
-                    return Reply(fcs, 0x81, Bytes16(2).Concat(new[] { command }));
+                    return Error(fcs, 2, command);
             }
         }
+
+        /// <summary>
+        /// The error reply 81: its code (1 failed, 2 command, 3 overflow, 4 file, 5 device link) and the command.
+        /// </summary>
+        private byte[] Error(byte fcs, int code, byte command) => Reply(fcs, 0x81, Bytes16(code).Concat(new[] { command }));
 
         private byte[] Reply(byte fcs, byte command, IEnumerable<byte> data)
         {
