@@ -26,7 +26,7 @@ namespace Tests.Net48.Torvitro
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             Assert.Equal(0, _api.ConfigDirSet(""));
             Assert.Equal(0, _api.HLModeSet(2));
-            Assert.Equal(0, _api.HLNetWorkSet("127.0.0.1", _controller.Port, 1000));
+            Assert.Equal(0, _api.HLNetWorkSet("127.0.0.1", _controller.Port, 5000));
             Assert.Equal(0, _api.HLOpen(0));
         }
 
