@@ -1,0 +1,3 @@
+// Namespaces that MainForm's usings name and nothing else fills.
+namespace PrideVia.Solneren.Notes { }
+namespace PrideVia.Printer { }
