@@ -357,7 +357,7 @@ namespace PrideVia
 
                 _logger.LogInformation("Launching collect window...");
                 operationDialogService.ShowCollectAsync(
-                    isBackoffice: true,
+                    autoCollect: true,
                     inventory: sessionManager.CurrentInventory,
                     showBackground: ShowBackground).GetAwaiter().GetResult();
 

@@ -77,7 +77,7 @@ namespace PrideVia
 
         /// <summary>Abre o backoffice com as permissões indicadas.</summary>
         [return: MarshalAs(UnmanagedType.I4)]
-        public int BackofficeWithPermissions([In] ref BackofficePermissions permissions)
+        public int BackofficeWithPermissions([In] in BackofficePermissions permissions)
         {
             lock (_lock)
             {

@@ -145,8 +145,17 @@ namespace PrideVia.Solneren
         {
             string Device(string devid) => SolnerenStatusCodes.GetTranslatedDeviceState(status.Status?.DevStatus?.FirstOrDefault(d => d.devid == devid)?.st);
             var counted = Denominations(status.Cash?.Denomination);
-            return new StatusModel(_romVersion, _rbwModel, _rcwModel, SolnerenStatusCodes.GetTranslatedFCCState(status.Status?.Code),
+            var model = new StatusModel(_romVersion, _rbwModel, _rcwModel, SolnerenStatusCodes.GetTranslatedFCCState(status.Status?.Code),
                 Device("2"), Device("1"), counted, counted.Sum(d => d.Value * d.Count));
+#if NET
+            // 004's status model (the WPF build) also carries the raw state and each unit's condition.
+            string State(string devid) => status.Status?.DevStatus?.FirstOrDefault(d => d.devid == devid)?.st;
+            model.FccCode = status.Status?.Code ?? "";
+            model.FccCondition = SolnerenStatusCodes.GetFCCCondition(status.Status?.Code);
+            model.NotesCondition = SolnerenStatusCodes.GetDeviceCondition(State("1"));
+            model.CoinsCondition = SolnerenStatusCodes.GetDeviceCondition(State("2"));
+#endif
+            return model;
         }
 
         private static InventoryModel ToInventory(InventoryResponseType inventory)
@@ -155,8 +164,12 @@ namespace PrideVia.Solneren
             var all = Denominations(units.SelectMany(u => u.Denomination ?? new DenominationType[0]));
             var dispensable = Denominations(units.Where(u => !CollectionUnits.Contains(u.unitno)).SelectMany(u => u.Denomination ?? new DenominationType[0]));
             var collected = Denominations(units.Where(u => CollectionUnits.Contains(u.unitno)).SelectMany(u => u.Denomination ?? new DenominationType[0]));
-            return new InventoryModel(all, dispensable, collected, all.Sum(d => d.Value * d.Count),
+            var model = new InventoryModel(all, dispensable, collected, all.Sum(d => d.Value * d.Count),
                 dispensable.Sum(d => d.Value * d.Count), collected.Sum(d => d.Value * d.Count));
+#if NET
+            model.CashUnitsReported = units.Count > 0;
+#endif
+            return model;
         }
 
         /// <summary>The euro denominations, one entry per value with the pieces added up.</summary>

@@ -30,7 +30,7 @@ public sealed class TransactionHistoryRow
             ? log.ResultText ?? log.Result ?? LocalizedText.Get(nameof(Resources.HistoryFailure), "Erro")
             : log.ResultText ?? LocalizedText.Get(nameof(Resources.HistorySuccess), "OK");
         Details = TransactionDisplay.SafeDetails(log, cents => LocalizedText.FormatCurrency(cents / 100m))
-            .Select(detail => new TransactionHistoryDetail(detail.Label, detail.Value))
+            .Select(detail => new TransactionHistoryDetail(detail.Detail, detail.Amount))
             .ToList();
         DenominationLines = BuildDenominationLines(log);
     }
