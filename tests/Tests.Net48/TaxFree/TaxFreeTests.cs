@@ -31,7 +31,12 @@ namespace Tests.Net48.TaxFree
         public void Dispose() => Server.Dispose();
     }
 
-    public class TravelTests : IClassFixture<TaxFreeServiceFixture>
+    // One service for both classes: the libraries find it through process-wide variables.
+    [CollectionDefinition("TaxFreeService")]
+    public class TaxFreeServiceCollection : ICollectionFixture<TaxFreeServiceFixture> { }
+
+    [Collection("TaxFreeService")]
+    public class TravelTests
     {
         private readonly string baseUrl;
 
@@ -103,7 +108,8 @@ namespace Tests.Net48.TaxFree
         }
     }
 
-    public class ZSTaxFreeTests : IClassFixture<TaxFreeServiceFixture>
+    [Collection("TaxFreeService")]
+    public class ZSTaxFreeTests
     {
         public ZSTaxFreeTests(TaxFreeServiceFixture fixture) { }
 
