@@ -57,9 +57,12 @@ namespace Tests.Net48.PrideVia
         public void Dispose()
         {
             _services.GetRequiredService<SolnerenClient>().Abort();
-            // The forms save the settings: the thread ends before the next test (or the run) does.
-            OnUi(() => { foreach (var form in Application.OpenForms.Cast<Form>().Reverse().ToList()) form.Close(); });
-            _ui.Join(10000);
+            // The forms save the settings: the thread ends before the next test (or the run) does. The front form is
+            // closed first, so that a dialog's loop ends before its owner's.
+            for (var i = 0; i < 50 && !_ui.Join(200); i++)
+            {
+                try { OnUi(() => Application.OpenForms.Cast<Form>().LastOrDefault()?.Close()); } catch (Exception) { }
+            }
             _device.Dispose();
         }
 
@@ -109,6 +112,18 @@ namespace Tests.Net48.PrideVia
         }
 
         [Fact]
+        public void ACancelledSaleKeepsNothing()
+        {
+            Click("MainForm", "btDepositar");
+            Pick(10m);
+            WaitFor(() => _device.State == "3");
+            _device.Insert(500, 1);
+            Click("DepositForm", "btCancel");
+            WaitFor(() => _device.State == "1");
+            Assert.Equal(10, _device.Recycle[500]);
+        }
+
+        [Fact]
         public void ADispenseIsPaidOutAndLimitedToWhatIsDispensable()
         {
             Click("MainForm", "btSaida");
@@ -147,6 +162,18 @@ namespace Tests.Net48.PrideVia
             _device.Insert(100, 20);
             Click("ReplenishmentForm", "btEndReplenishment");
             WaitFor(() => _device.Recycle[100] == 30);
+        }
+
+        [Fact]
+        public void AReplenishmentFromTheBillsCassetteMovesItsNotesBack()
+        {
+            _device.Cassette[2000] = 5;
+            Click("MainForm", "btEntrada");
+            Click("ReplenishOriginSelector", "btBillsCassette");
+            WaitFor(() => _device.State == "17");
+            Click("ReplenishmentForm", "btEndReplenishment");
+            WaitFor(() => _device.Recycle[2000] == 15);
+            Assert.Equal(0, _device.Cassette[2000]);
         }
 
         [Fact]
