@@ -133,7 +133,7 @@ public sealed class WpfDialogService : IWpfDialogService
         return result == true ? window!.ViewModel.Selection : defaultSelection;
     }
 
-    private T Prepare<T>(T window) where T : Window
+    internal T Prepare<T>(T window) where T : Window
     {
         WindowChromeHelper.HideCloseButton(window);
         WorkAreaFitter.Attach(window);

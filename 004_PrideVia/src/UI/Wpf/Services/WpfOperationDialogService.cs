@@ -4,7 +4,6 @@ using PrideVia.Data;
 using PrideVia.Printing;
 using PrideVia.Solneren;
 using PrideVia.UI.Wpf.Hosting;
-using PrideVia.UI.Wpf.Theming;
 using PrideVia.UI.Wpf.ViewModels;
 using PrideVia.UI.Wpf.Views;
 
@@ -47,7 +46,8 @@ public sealed class WpfOperationDialogService : IWpfOperationDialogService
 
     private ILogger Logger<T>() => _loggers.CreateLogger<T>();
 
-    private async Task<bool> ShowAsync(Func<Window> window) => await _uiHost.ShowDialogAsync(() => Prepare(window())) == true;
+    /// <summary>Shows the window as a dialog with the shared dialogs' chrome, owner and placement.</summary>
+    private async Task<bool> ShowAsync(Func<Window> window) => await _uiHost.ShowDialogAsync(() => ((WpfDialogService)_dialogs).Prepare(window())) == true;
 
     public Task<bool> ShowConnectionProgressAsync(Func<IProgress<string>, Task<bool>> connectAsync) =>
         ShowAsync(() => new ConnectionProgressWindow(new ConnectionProgressViewModel(connectAsync)));
@@ -104,24 +104,5 @@ public sealed class WpfOperationDialogService : IWpfOperationDialogService
             if (background != null)
                 await _uiHost.InvokeAsync(background.Close);
         }
-    }
-
-    private T Prepare<T>(T window) where T : Window
-    {
-        WindowChromeHelper.HideCloseButton(window);
-        WorkAreaFitter.Attach(window);
-        ThemeManager.Attach(window);
-        var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(candidate => candidate.IsActive && !ReferenceEquals(candidate, window));
-        if (owner != null)
-        {
-            window.Owner = owner;
-            window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-        }
-        else
-        {
-            window.Topmost = _windowOptions.KeepWindowsOnTop;
-            window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-        }
-        return window;
     }
 }
