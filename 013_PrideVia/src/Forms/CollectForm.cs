@@ -135,10 +135,7 @@ namespace PrideVia.Forms
             var destination = cbDestination.SelectedIndex == 1 ? 3 : 1;
             App.Default.collect_destination = destination;
             var denominations = gvDenominations.Rows.Cast<DataGridViewRow>().Where(row => Convert.ToInt32(row.Cells["Collect"].Value) > 0)
-                .Select(row => new JalbeNo.DenominationType
-                {
-                    cc = "EUR", fv = row.Tag.ToString(), Piece = row.Cells["Collect"].Value.ToString(), devid = (int)row.Tag >= 500 ? "1" : "2", Status = "0"
-                }).ToArray();
+                .Select(row => SolnerenClient.EuroPieces((int)row.Tag, Convert.ToInt32(row.Cells["Collect"].Value))).ToArray();
             foreach (DataGridViewRow row in gvDenominations.Rows)
                 App.Default[$"keep_{row.Tag}"] = Convert.ToInt32(row.Cells["Keep"].Value);
             App.Default.Save();

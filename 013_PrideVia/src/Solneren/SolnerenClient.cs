@@ -226,8 +226,11 @@ namespace PrideVia.Solneren
         public Task<PowerControlResponse> PowerControl(int option) =>
             Call(port => port.PowerControlOperation(new PowerControlRequest { PowerControlRequest1 = Request(Option(option)) }));
 
-        public Task<CashoutOperationResponse> CashOut(int value, int pieces) =>
-            CashOut(new[] { new DenominationType { cc = "EUR", fv = value.ToString(), Piece = pieces.ToString(), devid = value >= 500 ? "1" : "2", Status = "0" } });
+        /// <summary>Pieces of one euro value as the device takes them: notes (500 cents and up) on device 1, coins on 2.</summary>
+        public static DenominationType EuroPieces(int valueCents, int pieces) =>
+            new DenominationType { cc = "EUR", fv = valueCents.ToString(), Piece = pieces.ToString(), devid = valueCents >= 500 ? "1" : "2", Status = "0" };
+
+        public Task<CashoutOperationResponse> CashOut(int value, int pieces) => CashOut(new[] { EuroPieces(value, pieces) });
 
         public Task<CashoutOperationResponse> CashOut(DenominationType[] denominations) =>
             Call(port => port.CashoutOperation(new CashoutOperationRequest { CashoutRequest = Request(new CashoutRequestType { Cash = Cash(denominations) }) }));

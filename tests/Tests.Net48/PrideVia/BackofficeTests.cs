@@ -79,19 +79,27 @@ namespace Tests.Net48.PrideVia
 
         private string Text(string control) => OnUi(() => _main.Controls.Find(control, true).Single().Text);
 
+        /// <summary>Waits for the front-most open form that matches.</summary>
+        private Form Front(Func<Form, bool> match)
+        {
+            Form form = null;
+            WaitFor(() => (form = OnUi(() => Application.OpenForms.Cast<Form>().LastOrDefault(match))) != null);
+            return form;
+        }
+
         /// <summary>Clicks a button on the front form, asynchronously: the click may open a modal dialog.</summary>
         private void Click(string form, string button)
         {
-            Form target = null;
-            WaitFor(() => (target = OnUi(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == form || f.Text == form))) != null
-                          && OnUi(() => target.Controls.Find(button, true).FirstOrDefault()?.Enabled == true));
+            Form target = Front(f => f.GetType().Name == form || f.Text == form);
+            WaitFor(() => OnUi(() => target.Controls.Find(button, true).FirstOrDefault()?.Enabled == true));
             _main.BeginInvoke(new Action(() => ((Button)target.Controls.Find(button, true).Single()).PerformClick()));
         }
 
+        private Form Picker() => Front(f => f.Controls.ContainsKey("nudAmount"));
+
         private void Pick(decimal amount)
         {
-            Form picker = null;
-            WaitFor(() => (picker = OnUi(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Controls.ContainsKey("nudAmount")))) != null);
+            Form picker = Picker();
             OnUi(() => ((NumericUpDown)picker.Controls["nudAmount"]).Value = amount);
             Click(picker.Text, "btOK");
         }
@@ -132,8 +140,7 @@ namespace Tests.Net48.PrideVia
             WaitFor(() => Closed("DispenseForm"));
             // One denomination's button asks for at most what that denomination holds.
             Click("MainForm", "btDenom50000");
-            Form picker = null;
-            WaitFor(() => (picker = OnUi(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Controls.ContainsKey("nudAmount")))) != null);
+            Form picker = Picker();
             Assert.Equal(5000m, OnUi(() => ((NumericUpDown)picker.Controls["nudAmount"]).Maximum));
         }
 
@@ -204,8 +211,7 @@ namespace Tests.Net48.PrideVia
             Click("MainForm", "btRestartFCC");
             WaitFor(() => _device.State == "1");
             Click("MainForm", "btSettings");
-            Form settings = null;
-            WaitFor(() => (settings = OnUi(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "SettingsForm"))) != null);
+            Form settings = Front(f => f.GetType().Name == "SettingsForm");
             OnUi(() => settings.Controls["tbHost"].Text = "127.0.0.1:1");
             Click("SettingsForm", "btOK");
             WaitFor(() => OnUi(() => Field<StatusStrip>(_main, "statusStrip1").Items["lbHost"].Text) == "127.0.0.1:1 (http)");

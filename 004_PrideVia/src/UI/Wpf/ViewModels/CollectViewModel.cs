@@ -85,10 +85,7 @@ public sealed class CollectViewModel : ViewModelBase, IDisposable
 
     public async Task CollectAsync()
     {
-        var denominations = Denominations.Where(d => d.Picked > 0).Select(d => new DenominationType
-        {
-            cc = "EUR", fv = d.ValueCents.ToString(), Piece = d.Picked.ToString(), devid = d.ValueCents >= 500 ? "1" : "2", Status = "0",
-        }).ToArray();
+        var denominations = Denominations.Where(d => d.Picked > 0).Select(d => SolnerenClient.EuroPieces(d.ValueCents, d.Picked)).ToArray();
         if (denominations.Length == 0) return;
         IsBusy = true;
         foreach (var denomination in Denominations)

@@ -112,10 +112,7 @@ public sealed class ExchangeViewModel : ViewModelBase, IDisposable
 
     public Task DispenseAsync()
     {
-        var denominations = Denominations.Where(d => d.Picked > 0).Select(d => new DenominationType
-        {
-            cc = "EUR", fv = d.ValueCents.ToString(), Piece = d.Picked.ToString(), devid = d.ValueCents >= 500 ? "1" : "2", Status = "0",
-        }).ToArray();
+        var denominations = Denominations.Where(d => d.Picked > 0).Select(d => SolnerenClient.EuroPieces(d.ValueCents, d.Picked)).ToArray();
         return PayOutAsync(denominations, TransactionOperations.Exchange, true);
     }
 

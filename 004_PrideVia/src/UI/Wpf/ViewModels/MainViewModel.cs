@@ -101,17 +101,20 @@ public sealed class MainViewModel : ViewModelBase, IDisposable
     private void ShowInventory()
     {
         if (_inventory == null) return;
-        var (denominations, total) = _inventoryType switch
-        {
-            0 => (_inventory.InternalDenominations, _inventory.TotalCentsInternal),
-            2 => (_inventory.CollectedDenominations, _inventory.TotalCentsCollected),
-            _ => (_inventory.DispensableDenominations, _inventory.TotalCentsDispensable),
-        };
+        var (denominations, total) = ShownInventory(_inventory);
         Denominations.Clear();
         foreach (var denomination in denominations.OrderBy(d => d.Value))
             Denominations.Add(new DenominationItemViewModel(denomination.Value, denomination.Count, denomination.Status));
         TotalText = LocalizedText.FormatCurrency(total / 100m);
     }
+
+    /// <summary>The denominations and total of the inventory view chosen.</summary>
+    private (List<DenominationModel> Denominations, int TotalCents) ShownInventory(InventoryModel inventory) => _inventoryType switch
+    {
+        0 => (inventory.InternalDenominations, inventory.TotalCentsInternal),
+        2 => (inventory.CollectedDenominations, inventory.TotalCentsCollected),
+        _ => (inventory.DispensableDenominations, inventory.TotalCentsDispensable),
+    };
 
     /// <summary>Runs one operation at a time; a failure is shown, not thrown.</summary>
     private async Task RunAsync(bool allowed, Func<Task> operation)
@@ -238,8 +241,7 @@ public sealed class MainViewModel : ViewModelBase, IDisposable
     public Task PrintInventoryAsync() => RunAsync(true, async () =>
     {
         if (_inventory == null) return;
-        var denominations = _inventoryType switch { 0 => _inventory.InternalDenominations, 2 => _inventory.CollectedDenominations, _ => _inventory.DispensableDenominations };
-        var total = _inventoryType switch { 0 => _inventory.TotalCentsInternal, 2 => _inventory.TotalCentsCollected, _ => _inventory.TotalCentsDispensable };
+        var (denominations, total) = ShownInventory(_inventory);
         if (!await Task.Run(() => _inventoryPrinter.Print(InventoryTypes[_inventoryType], denominations, total)))
             WarningOccurred?.Invoke(this, LocalizedText.Get("WpfPrintFailed"));
     });
