@@ -83,7 +83,6 @@ namespace PrideVia.Solneren
         {
             var wasLoggedIn = IsLoggedIn;
             _polling?.Cancel();
-            IsLoggedIn = false;
             if (wasLoggedIn)
             {
                 try
@@ -109,36 +108,38 @@ namespace PrideVia.Solneren
             _factory = null;
         }
 
+        /// <summary>
+        /// Raises the status and the inventory until stopped. A status the device refuses (the session expired or was
+        /// taken) is shown once and, like a dropped connection, ends the session.
+        /// </summary>
         private async Task Poll(CancellationToken token)
         {
-            while (!token.IsCancellationRequested)
+            try
             {
-                try
+                while (!token.IsCancellationRequested)
                 {
                     var status = (await GetStatus().ConfigureAwait(false)).StatusResponse;
                     if (status.result != "0")
                     {
                         OnError?.Invoke(this, new ErrorModel(status.result, SolnerenStatusCodes.GetTranslatedResultStatus(status.result)));
+                        break;
                     }
-                    else
-                    {
-                        OnStatusUpdated?.Invoke(this, ToStatus(status));
-                    }
+                    OnStatusUpdated?.Invoke(this, ToStatus(status));
                     var inventory = (await GetInventory().ConfigureAwait(false)).InventoryResponse;
                     if (inventory.result == "0")
                     {
                         OnInventoryUpdated?.Invoke(this, ToInventory(inventory));
                     }
+                    await Task.Delay(PollInterval).ConfigureAwait(false);
                 }
-                catch (Exception ex) when (!token.IsCancellationRequested)
-                {
-                    _logger.LogError(ex, "Connection lost");
-                    IsLoggedIn = false;
-                    OnConnectionLost?.Invoke(this, EventArgs.Empty);
-                    return;
-                }
-                await Task.Delay(PollInterval).ConfigureAwait(false);
             }
+            catch (Exception ex) when (!token.IsCancellationRequested)
+            {
+                _logger.LogError(ex, "Connection lost");
+            }
+            if (token.IsCancellationRequested) return;
+            IsLoggedIn = false;
+            OnConnectionLost?.Invoke(this, EventArgs.Empty);
         }
 
         private StatusModel ToStatus(StatusResponseType status)
