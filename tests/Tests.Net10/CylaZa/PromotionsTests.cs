@@ -5,11 +5,11 @@ namespace Tests.Net10.CylaZa;
 
 public class PromotionsTests
 {
-    // A sale of 2 x A at 10 and 1 x B at 5, in location L1.
-    private static string Sale() => new JsonObject
+    // A sale in location L1, by default of 2 x A at 10 and 1 x B at 5.
+    private static string Sale(JsonArray? lines) => new JsonObject
     {
         ["location"] = "L1", ["taxIncluded"] = true, ["globalDiscount"] = 0,
-        ["items"] = new JsonArray(Line("A", 10, 2), Line("B", 5, 1)),
+        ["items"] = lines ?? new JsonArray(Line("A", 10, 2), Line("B", 5, 1)),
     }.ToJsonString();
 
     private static JsonObject Line(string code, double price, double qty) => new()
@@ -18,9 +18,14 @@ public class PromotionsTests
         ["qty"] = qty, ["value"] = price * qty, ["discount"] = 0, ["alreadyCalc"] = false,
     };
 
-    private static JsonObject Item(string id, string offer = "", double valueX = 0) => new()
+    private static JsonObject Item(string id, string offer = "", double valueX = 0, int parentType = 0, string parentId = "") => new()
     {
-        ["itemId"] = id, ["parentType"] = 0, ["parentId"] = "", ["valueX"] = valueX, ["offerItemId"] = offer,
+        ["itemId"] = id, ["parentType"] = parentType, ["parentId"] = parentId, ["valueX"] = valueX, ["offerItemId"] = offer,
+    };
+
+    private static JsonObject Tier(double qtyX, double qtyY, double valueX) => new()
+    {
+        ["qtyX"] = qtyX, ["qtyY"] = qtyY, ["valueX"] = valueX, ["valueY"] = 0,
     };
 
     private static JsonObject Promo(int code, JsonArray? items = null, double valueX = 0, double valueY = 0,
@@ -42,9 +47,11 @@ public class PromotionsTests
         };
     }
 
-    private static JsonArray Calc(params JsonObject[] promotions)
+    private static JsonArray Calc(params JsonObject[] promotions) => CalcSale(null, promotions);
+
+    private static JsonArray CalcSale(JsonArray? lines, params JsonObject[] promotions)
     {
-        string result = new global::CylaZa.Promotions().Calc(Sale(), new JsonObject { ["items"] = new JsonArray(promotions) }.ToJsonString());
+        string result = new global::CylaZa.Promotions().Calc(Sale(lines), new JsonObject { ["items"] = new JsonArray(promotions) }.ToJsonString());
         return JsonNode.Parse(result)!["items"]!.AsArray();
     }
 
@@ -66,6 +73,7 @@ public class PromotionsTests
     {
         // line discounts: %, value per unit, flyer fixed price
         { Promo(1, new JsonArray(Item("A")), discountPerc: 10), 18, 5 },
+        { Promo(1, discountPerc: 10), 18, 4.5 }, // no items: every item
         { Promo(2, new JsonArray(Item("A")), discountValue: 1), 18, 5 },
         { Promo(24, new JsonArray(Item("A", valueX: 7))), 14, 5 },
         // buy X pay Y; buy X take Y with % and with a fixed price
@@ -89,6 +97,56 @@ public class PromotionsTests
     public void CalcAppliesEachPromotionFamily(JsonObject promotion, double a, double b)
     {
         AssertValues(Calc(promotion), a, b);
+    }
+
+    [Fact]
+    public void ALineDiscountedByValueKeepsItsFamilyForAProgressiveFamilyPromotion()
+    {
+        var items = CalcSale(new JsonArray(Line("A", 10, 1)),
+            Promo(2, new JsonArray(Item("A")), discountValue: 1, priority: 1),
+            Promo(1, new JsonArray(Item("", parentType: 1, parentId: "F")), discountPerc: 10, progressive: true, priority: 2));
+        Assert.Equal(8.1, (double)items[0]!["value"]!, 2);
+    }
+
+    [Fact]
+    public void AllItemsFromNPurchasedCapsTheDiscountedUnitsAndNeverRaisesAPrice()
+    {
+        // 5 x 10, the 2 units past the first 2 at 10 % off
+        var capped = CalcSale(new JsonArray(Line("A", 10, 5)), Promo(16, new JsonArray(Item("A")), discountPerc: 10, qtyX: 2, qtyY: 2));
+        Assert.Equal(48, (double)capped[0]!["value"]!, 2);
+        // a fixed price of 7: B at 5 keeps its price
+        AssertValues(Calc(Promo(18, new JsonArray(Item("A"), Item("B")), valueX: 7)), 14, 5);
+    }
+
+    [Fact]
+    public void BuyOneTakeAnotherOfTheSameItemDiscountsOneUnitInEachWholePair()
+    {
+        var items = CalcSale(new JsonArray(Line("A", 10, 3)), Promo(8, new JsonArray(Item("A", "A")), discountPerc: 50));
+        Assert.Equal(25, (double)items[0]!["value"]!, 2);
+    }
+
+    public static TheoryData<JsonObject, double, double> TiersAcrossLines() => new()
+    {
+        // A 4 x 10 and B 2 x 10: two tiers of 3 units, the second begun on A and ended on B
+        { Promo(19, new JsonArray(Item("A"), Item("B")), baselines: new JsonArray(Tier(1, 3, 10))), 36, 18 },
+        { Promo(20, new JsonArray(Item("A"), Item("B")), baselines: new JsonArray(Tier(1, 3, 7))), 28, 14 },
+        { Promo(22, new JsonArray(Item("A"), Item("B")), baselines: new JsonArray(Tier(1, 3, 1))), 36, 18 },
+    };
+
+    [Theory]
+    [MemberData(nameof(TiersAcrossLines))]
+    public void ATierBegunOnOneLineEndsOnTheNext(JsonObject promotion, double a, double b)
+    {
+        AssertValues(CalcSale(new JsonArray(Line("A", 10, 4), Line("B", 10, 2)), promotion), a, b);
+    }
+
+    [Fact]
+    public void ATierOfValueTakesItsAmountOnceAcrossLines()
+    {
+        // 6 units: the tier of 4 takes 10 off (7.5 on A's 3, 2.5 on B), then 2 off for B's other 2
+        var items = CalcSale(new JsonArray(Line("A", 10, 3), Line("B", 10, 3)),
+            Promo(23, new JsonArray(Item("A"), Item("B")), baselines: new JsonArray(Tier(4, 4, 10), Tier(1, 3, 2))));
+        AssertValues(items, 22.5, 25.5);
     }
 
     [Fact]

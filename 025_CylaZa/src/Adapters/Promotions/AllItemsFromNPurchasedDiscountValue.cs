@@ -92,7 +92,7 @@ public class AllItemsFromNPurchasedDiscountValue : IPromotionPort
                 tmp = item.Qty - (_configuration.QtyX - count);
 
             if (_configuration.QtyY > 0 && discounted + tmp > _configuration.QtyY)
-                tmp = _configuration.QtyY - discounted - (_configuration.QtyX - count);
+                tmp = _configuration.QtyY - discounted;
 
             GiveItemDiscount(item, tmp);
             changed = true;

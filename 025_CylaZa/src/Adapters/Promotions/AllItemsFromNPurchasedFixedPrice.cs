@@ -36,6 +36,10 @@ public class AllItemsFromNPurchasedFixedPrice : IPromotionPort
             return; // Itens com valor 0 não recebem desconto                
         }
 
+        // A line whose unit price is already at or below ValueX is not repriced.
+        if (item.Value / item.Qty <= _configuration.ValueX)
+            return;
+
         // Example: value 30, qty 3, ValueX 5, repricing 2 units gives 10 + 10 = 20.
         var newValue = (item.Value / item.Qty * (item.Qty - qty)) ;
         newValue += _configuration.ValueX * qty;
@@ -46,7 +50,7 @@ public class AllItemsFromNPurchasedFixedPrice : IPromotionPort
         item.PriceNet = _configuration.TaxIncluded ? item.PriceNet : _configuration.ValueX;
 
 
-        // Discount is not updated here, and Value may rise if ValueX exceeds the unit value.
+        // Discount is not updated here.
         item.Value = Math.Round(newValue, 2);
 
         item.AlreadyCalc = true;
@@ -90,7 +94,7 @@ public class AllItemsFromNPurchasedFixedPrice : IPromotionPort
                 tmp = item.Qty - (_configuration.QtyX - count);
 
             if (_configuration.QtyY > 0 && discounted + tmp > _configuration.QtyY)
-                tmp = _configuration.QtyY - discounted - (_configuration.QtyX - count);
+                tmp = _configuration.QtyY - discounted;
 
             GiveItemDiscount(item, tmp);
             changed = true;

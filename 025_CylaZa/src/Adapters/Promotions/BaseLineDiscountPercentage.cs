@@ -129,8 +129,8 @@ public class BaseLineDiscountPercentage : BaseLineAbstract, IPromotionPort
             // A zero-value line gets no discount but still uses up tier quantity.
             if (item.Value > 0)
             {
-                var discPrice = item.Value / item.Qty / 100 * (100 - baseline.Value) * restQty +
-                                item.Value / item.Qty * (item.Qty - restQty);
+                // The rest of the line takes the percentage on its undiscounted price.
+                var discPrice = item.Value - (item.Value + discounts) / item.Qty * restQty / 100 * baseline.Value;
 
                 item.Discount += item.Value - discPrice;
                 item.Value = Math.Round(discPrice, 2);
@@ -138,7 +138,7 @@ public class BaseLineDiscountPercentage : BaseLineAbstract, IPromotionPort
                 changed = true;
             }
 
-            baseline.Qty -= item.Qty;
+            baseline.Qty -= restQty;
         }
         else
         {

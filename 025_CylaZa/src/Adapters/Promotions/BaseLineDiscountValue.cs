@@ -24,7 +24,7 @@ public class BaseLineDiscountValue : BaseLineAbstract, IPromotionPort
     /// tier for the remaining units. Value and discount are then rounded to two decimals, and the
     /// caller collects the remainders.
     /// </summary>
-    private void CalcItem(List<BaseLine> baselines, BaseLine baseline, TransactionItem item,
+    private void CalcItem(List<BaseLine> baselines, ref BaseLine baseline, TransactionItem item,
         ref double restDiscount, ref double restValue, ref bool changed)
     {
         var restQty = item.Qty;
@@ -54,17 +54,23 @@ public class BaseLineDiscountValue : BaseLineAbstract, IPromotionPort
             }
         }
 
+        // Prorated share of the tier amount. Example: a tier of 4 units worth 10 off gives 5
+        // off for 2 remaining units.
+        var share = baseline.Value / baseline.Qty * restQty;
+
         if (item.Value > 0)
         {
-            // Prorated share of the tier amount. Example: a tier of 4 units worth 10 off gives 5
-            // off for 2 remaining units.
-            var baselineValue = item.Value - (baseline.Value / baseline.Qty * restQty);
+            var baselineValue = item.Value - share;
 
             item.Discount += item.Value - baselineValue;
             item.Value = baselineValue;
             item.AlreadyCalc = true;
             changed = true;
         }
+
+        // The next line takes what is left of the tier.
+        baseline.Value -= share;
+        baseline.Qty -= restQty;
 
         // Remainders are summed across lines and put back on one line at the end, so they are not
         // lost.
@@ -99,7 +105,7 @@ public class BaseLineDiscountValue : BaseLineAbstract, IPromotionPort
 
             foreach (var item in items)
             {
-                CalcItem(baselines, baseline, item, ref restDiscount, ref restValue, ref changed);
+                CalcItem(baselines, ref baseline, item, ref restDiscount, ref restValue, ref changed);
             }
 
             // The line with the largest quantity takes the summed remainder. On equal quantities
@@ -133,7 +139,7 @@ public class BaseLineDiscountValue : BaseLineAbstract, IPromotionPort
 
         foreach (var item in items)
         {
-            CalcItem(baselines, baseline, item, ref restDiscount, ref restValue, ref changed);
+            CalcItem(baselines, ref baseline, item, ref restDiscount, ref restValue, ref changed);
         }
 
         var firstItem = items.OrderByDescending(item => item.Qty).FirstOrDefault();

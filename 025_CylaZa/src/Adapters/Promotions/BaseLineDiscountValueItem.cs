@@ -115,7 +115,7 @@ public class BaseLineDiscountValueItem : BaseLineAbstract, IPromotionPort
         // A zero-value line gets no discount but still uses up tier quantity.
         if (item.Value > 0)
         {
-            var value = item.Value - (baseline.Value * item.Qty);
+            var value = item.Value - (baseline.Value * restQty);
 
             item.Discount += item.Value - value;
             item.Value = Math.Round(value, 2);
@@ -124,7 +124,7 @@ public class BaseLineDiscountValueItem : BaseLineAbstract, IPromotionPort
         }
 
         // Lowers the tier's remaining quantity so the next line is measured against what is left.
-        baseline.Qty -= item.Qty;
+        baseline.Qty -= restQty;
     }
 
     #endregion

@@ -110,13 +110,13 @@ public class BaseLineFixedPrice(Transaction transaction, PromotionConfig config)
                 return;
             }
             
-            var itemValue = baseline.Value * qtyRest + (item.Value / item.Qty) * (item.Qty - qtyRest);
+            var itemValue = baseline.Value * qtyRest + item.Value - (item.Value + discountAcum) / item.Qty * qtyRest;
             item.Value = Math.Round(itemValue, 2);
             item.Price = _configuration.TaxIncluded ? Math.Round(itemValue / item.Qty, 2) : item.Price;
             item.PriceNet = _configuration.TaxIncluded ? item.PriceNet : Math.Round(itemValue / item.Qty, 2);
             item.AlreadyCalc = true;
             changed = true;
-            baseline.Qty -= item.Qty;
+            baseline.Qty -= qtyRest;
             return;
         }
             

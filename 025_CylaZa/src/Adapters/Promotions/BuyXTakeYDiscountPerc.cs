@@ -40,7 +40,7 @@ namespace CylaZa.Adapters.Promotions
                 //Compre X Leve Y no mesmo produto => Ex: Compre 1 leve 2, Compre 2 leve 4.Quando é no mesmo item divide  por 2
                 if (x.ItemId == x.OfferItemId)
                 {
-                    qty = Math.Round((qty / 2), 0);
+                    qty = Math.Floor(qty / 2);
                 }
 
                 // aqui tem que fazer um for e calcular item por item

@@ -39,9 +39,8 @@ namespace CylaZa.Adapters.Promotions
                 //Compre X Leve Y no mesmo produto => Ex: Compre 1 leve 2, Compre 2 leve 4.Quando é no mesmo item divide  por 2
                 if (x.ItemId == x.OfferItemId)
                 {
-                    // Same product on both sides: half of the bought quantity, rounded to even, is
-                    // discounted.
-                    qty = Math.Round((qty / 2), 0);
+                    // Same product on both sides: one unit in each whole pair bought is discounted.
+                    qty = Math.Floor(qty / 2);
                 }
 
                 // aqui tem que fazer um for e calcular item por item

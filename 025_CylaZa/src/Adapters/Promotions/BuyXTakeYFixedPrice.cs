@@ -45,7 +45,7 @@ namespace CylaZa.Adapters.Promotions
                 {
                     // For the same product this overrides the cap above with half the bought
                     // quantity.
-                    offerQty = Math.Round((qty / 2), 0);
+                    offerQty = Math.Floor(qty / 2);
                 }
 
                 // aqui tem que fazer um for e calcular item por item

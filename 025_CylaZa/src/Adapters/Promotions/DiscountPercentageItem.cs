@@ -40,13 +40,12 @@ namespace CylaZa.Adapters.Promotions
         
 
         /// <summary>
-        /// Needs a percentage in (0, 100] and at least one configured item.
+        /// Needs a percentage in (0, 100]; with no configured item it applies to every item.
         /// </summary>
         public bool CanCalculate()
         {
             return _configuration.Code == 1 
-                && _configuration.DiscountPerc >0 && _configuration.DiscountPerc <= 100 
-                && _configuration.Items.Count >0;
+                && _configuration.DiscountPerc >0 && _configuration.DiscountPerc <= 100;
         }
 
     }

@@ -2,10 +2,6 @@ namespace CylaZa.Domain.Entities;
 
 public class TransactionItem
 {   
-   /// <summary>
-   /// FamilyId and SubFamilyId are not copied, so a clone never matches family or sub-family
-   /// filters.
-   /// </summary>
    public TransactionItem Clone()
    {
       var item = new TransactionItem               
@@ -16,6 +12,8 @@ public class TransactionItem
          PriceNet = PriceNet,
          Qty = Qty,
          Code = Code,
+         FamilyId = FamilyId,
+         SubFamilyId = SubFamilyId,
          AlreadyCalc = AlreadyCalc
       };
       return item;
