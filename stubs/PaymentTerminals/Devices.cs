@@ -35,11 +35,12 @@ public static class Devices
             return Results.Json(Ticket(terminal.Run(body["Amount"] == null ? 0 : Cents(body["Amount"]), (string?)body["OrderId"], true)));
         });
         app.MapGet("/v1/transactions/last", () => terminal.Last() is { } t ? Results.Json(Ticket(t)) : Results.Json(new { resultCode = 1, resultMessage = "SEM TRANSAÇÕES" }));
-        app.MapGet("/v1/reporting/closure", () => Results.Json(new
+        // A period with nothing to close is refused.
+        app.MapGet("/v1/reporting/closure", () => terminal.ClosePeriod() is { Count: > 0 } closed ? Results.Json(new
         {
             resultCode = 0,
-            report = new { operation = new { payload = new { report = new { transactions = terminal.ClosePeriod().Select(t => new { Id = t.Id, Status = "0", SignatureIndicator = 0 }) } } } },
-        }));
+            report = new { operation = new { payload = new { report = new { transactions = closed.Select(t => new { Id = t.Id, Status = "0", SignatureIndicator = 0 }) } } } },
+        }) : Results.Json(new { resultCode = 3001, resultMessage = "SEM TRANSAÇÕES PARA FECHAR" }));
     }
 
     // MB Connect device API (its port is 8080).
@@ -259,7 +260,10 @@ public static class Devices
         app.MapPost("/checkout/v2/orders", async (HttpRequest r) =>
         {
             var body = await Body(r);
-            return Results.Json(new { orderCode = long.Parse(terminal.Start((int)(body["Amount"] ?? body["amount"])!, null, false).Id) });
+            int amount = (int)(body["Amount"] ?? body["amount"])!;
+            // An order of no amount is refused.
+            if (amount <= 0) return Results.BadRequest(new { message = "invalid amount" });
+            return Results.Json(new { orderCode = long.Parse(terminal.Start(amount, null, false).Id) });
         });
         app.MapGet("/api/orders/{code}", (string code) => terminal.Read(code) is { } t
             ? Results.Json(new { OrderCode = long.Parse(t.Id), RequestAmount = t.AmountCents, StateId = !t.Finished ? 0 : t.Approved ? 3 : 2 })
@@ -267,7 +271,8 @@ public static class Devices
         app.MapDelete("/api/orders/{code}", (string code) =>
         {
             var paid = terminal.Find(code);
-            var t = terminal.Run(paid?.AmountCents ?? 0, code, true);
+            if (paid == null) return Results.NotFound();
+            var t = terminal.Run(paid.AmountCents, code, true);
             return Results.Json(new { OrderCode = long.TryParse(code, out var c) ? c : 0, Success = t.Approved, ErrorCode = t.Approved ? 0 : 404, ErrorText = t.Approved ? null : t.Message });
         });
     }

@@ -1,7 +1,7 @@
 // The serial Verifone terminals (VX and P400) over the shared Terminal ledger: each listens on loopback TCP and socat
 // links a pty to it at the path the driver opens (COM<n> in the host's working directory). A frame from the driver is
 // "18" (VX) or DLE STX (P400), the command, DLE ETX and an LRC; the terminal answers ACK (NACK if the LRC is wrong),
-// then its reply framed STX ... ETX (VX) or DLE STX ... DLE ETX (P400). A command that the driver follows at once with
+// then its reply framed STX ... ETX (VX) or DLE STX ... DLE ETX (P400; a long reply in two parts). A command that the driver follows at once with
 // another (a status it does not read) gets only its ACK.
 // Start: PaymentTerminals.dll ... [--VerifoneVX /path/COM7] [--VerifoneP400 /path/COM8]
 using System.Diagnostics;
@@ -71,7 +71,16 @@ public class SerialTerminal : IDisposable
                         if (reply == null || pending.Trim('\u0006').Length > 0) continue;
                         // The LRC covers the reply and its end marker.
                         string end = _p400 ? DleEtx : "\u0003";
-                        await stream.WriteAsync(Encoding.Latin1.GetBytes((_p400 ? DleStx : "\u0002") + reply + end + (char)Lrc(reply + end)));
+                        var framed = Encoding.Latin1.GetBytes((_p400 ? DleStx : "\u0002") + reply + end + (char)Lrc(reply + end));
+                        // A long P400 reply comes as a slow line delivers it: in two parts, the second after the
+                        // driver's next read (it waits 1 s when nothing has arrived).
+                        int part = _p400 && framed.Length > 64 ? framed.Length / 2 : framed.Length;
+                        await stream.WriteAsync(framed.AsMemory(0, part));
+                        if (part < framed.Length)
+                        {
+                            await Task.Delay(1500);
+                            await stream.WriteAsync(framed.AsMemory(part));
+                        }
                     }
                 }
             }

@@ -129,7 +129,7 @@ namespace Bravanor.TPAs.Comercia
     /// Closure reply nests Report, then Operation, Payload, Report and Transactions. Without
     /// JsonProperty, Newtonsoft matches these names case-insensitively.
     /// </summary>
-    public class ComerciaClosureResponse
+    public class ComerciaClosureResponse : ComerciaBaseResponse
     {
         /// <summary>
         /// Relatório com resumo do fecho

@@ -248,7 +248,7 @@ namespace Bravanor.TPAs.Comercia
         }
 
         /// <summary>
-        /// Returns true whenever a closure body was parsed; its contents are not inspected.
+        /// Success requires a closure body with ResultCode 0.
         /// </summary>
         public bool Closure(out string msgError)
         {
@@ -257,7 +257,10 @@ namespace Bravanor.TPAs.Comercia
 
             try
             {
-                return SendRequest(HttpMethod.Get, REPORTING + CLOSURE_METHOD, null, out obj, out msgError);
+                if (!SendRequest(HttpMethod.Get, REPORTING + CLOSURE_METHOD, null, out obj, out msgError))
+                    return false;
+                msgError = obj.ResultMessage;
+                return obj.ResultCode == 0;
             }
             catch (Exception ex)
             {

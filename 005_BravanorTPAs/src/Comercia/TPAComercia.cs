@@ -31,7 +31,7 @@ namespace Bravanor.TPAs.Comercia
         /// Executa a sincronização para este tpa
         /// </summary>
         /// <returns></returns>
-        public bool Connect()
+        public override async Task<bool> Connect()
         {
             if (!_service.Init("user", "8vh#pioW^66_".Decrypt(170), out string error))
             {
@@ -59,7 +59,7 @@ namespace Bravanor.TPAs.Comercia
         /// <summary>
         /// Repete a ultima transação de um pagamento anterior
         /// </summary>
-        public void LastTransaction(string originalId)
+        public override async Task LastTransaction(string originalId)
         {
             _state.Processing(_languagePack.PAYMENT);
 
@@ -77,6 +77,8 @@ namespace Bravanor.TPAs.Comercia
                 _logger.Information("==ERROR_ONPURCHASE== " + error);
                 _state.Failure(_languagePack.ERROR + error);
             }
+
+            await Task.CompletedTask;
         }
 
         public override async Task Refund(string reference, int returnAmountCents)

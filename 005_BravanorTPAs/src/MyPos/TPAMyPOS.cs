@@ -13,7 +13,8 @@ namespace Bravanor.TPAs.MyPos
     {
         private IMyPOS? _myPOS;
 
-        public TPAMyPOS(TPARequestBaseCOM request, ITPAState state) : base(request, TPAModelEnum.MYPOS)
+        // The bridge opens the serial port itself: the base is given no request, so it leaves the port closed.
+        public TPAMyPOS(TPARequestBaseCOM request, ITPAState state) : base(null, TPAModelEnum.MYPOS)
         {
             _state = state;
             _printMode = 1;

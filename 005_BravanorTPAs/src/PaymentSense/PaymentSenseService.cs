@@ -62,9 +62,8 @@ namespace Bravanor.TPAs.PaymentSense
         {
             using (HttpClient client = this.CreateHttpClient())
             {
-                // True adds the status=AVAILABLE filter; false requests ApiUrl itself with no
-                // query.
-                HttpResponseMessage response = await client.GetAsync(allTerminals ? "?status=AVAILABLE" : string.Empty);
+                // True adds the status=AVAILABLE filter; false lists every terminal.
+                HttpResponseMessage response = await client.GetAsync(METHOD_PREFIX + (allTerminals ? "?status=AVAILABLE" : string.Empty));
                 if (response.IsSuccessStatusCode)
                 {
                     string strTerminalList = await response.Content.ReadAsStringAsync();

@@ -119,7 +119,7 @@ namespace Bravanor.TPAs.PaymentSense
                 TerminalList terminalList = _service.GetTerminalList(allTerminals: false).Result;
                 if (terminalList == null || terminalList.Terminals.Count == 0)
                     throw new Exception(_languagePack.NO_TPA_AVAILABLE);
-                _state.Success(_languagePack.PLEASE_SELECT_TPA);
+                _state.Failure(_languagePack.PLEASE_SELECT_TPA);
                 return false;
             }
             return true;
@@ -238,9 +238,9 @@ namespace Bravanor.TPAs.PaymentSense
 
             if (cancelled)
                 CancelTransaction(requestId);
+            else
+                _state.Failure(_languagePack.UNSUCCESSFUL);
 
-            // After 30 polls with no final result, the method returns without setting success or
-            // failure.
             await Task.CompletedTask;
         }
 
@@ -299,6 +299,8 @@ namespace Bravanor.TPAs.PaymentSense
 
             if (cancelled)
                 CancelTransaction(string.Empty);
+            else
+                _state.Failure(_languagePack.UNSUCCESSFUL);
 
             await Task.CompletedTask;
         }

@@ -105,6 +105,7 @@ public class TPASumUp : TPAZSPayBase
             // Stops before any charge is sent if the terminal does not answer.
             if (!await Connect())
             {
+                _state.Failure("SEM LIGAÇÃO AO DISPOSITIVO");
                 return;
             }
 
@@ -182,6 +183,7 @@ public class TPASumUp : TPAZSPayBase
             // Purchase.
             if (!await Connect())
             {
+                _state.Failure("SEM LIGAÇÃO AO DISPOSITIVO");
                 return;
             }
 

@@ -114,7 +114,7 @@ public abstract class TPAVerifone : BaseCOMTPA
   {
     try
     {
-      if (!GetStatus(true))
+      if (!Ready(true))
         return;
 
       _state.Processing("FECHO PERIODO");
@@ -149,7 +149,7 @@ public abstract class TPAVerifone : BaseCOMTPA
   {
     try
     {
-      if (!GetStatus(true))
+      if (!Ready(true))
         return;
 
       _state.Processing("COMUNICAÇÃO");
@@ -173,7 +173,7 @@ public abstract class TPAVerifone : BaseCOMTPA
   {
     try
     {
-      if (!GetStatus(true))
+      if (!Ready(true))
         return;
 
       _state.Processing("COMUNICAÇÃO");
@@ -206,7 +206,7 @@ public abstract class TPAVerifone : BaseCOMTPA
     try
     {
       var purchaseResult = false;
-      if (!GetStatus(false))
+      if (!Ready(false))
         return;
 
       _state.Processing("COMUNICAÇÃO");
@@ -232,12 +232,8 @@ public abstract class TPAVerifone : BaseCOMTPA
           _state
             .SetCustomerReceipt(responseObj.ReceiptDataCustomer ?? responseObj.PrinterText)
             .SetMerchantReceipt(responseObj.ReceiptDataMerchant ?? responseObj.PrinterText)
-            .Success("SUCESSO");
-          // Any receipt format other than "0" adds a signature-check message after success.
-          if (responseObj.ReceiptFormat != "0")
-          {
-            _state.Success("Verifique a Assinatura");
-          }
+            // Any receipt format other than "0" tells the operator to check the signature.
+            .Success(responseObj.ReceiptFormat != "0" ? "Verifique a Assinatura" : "SUCESSO");
         }
         else
         {
@@ -275,7 +271,7 @@ public abstract class TPAVerifone : BaseCOMTPA
   {
     try
     {
-      if (!GetStatus(false))
+      if (!Ready(false))
         return;
 
       _state.Processing("COMUNICAÇÃO");
@@ -308,7 +304,7 @@ public abstract class TPAVerifone : BaseCOMTPA
   {
     try
     {
-      if (!GetStatus(false))
+      if (!Ready(false))
         return;
 
       _state.Processing("COMUNICAÇÃO");
@@ -352,6 +348,17 @@ public abstract class TPAVerifone : BaseCOMTPA
     var end = "\u0010\u0003";
     msg = msg + end;
     return start + msg + (char)Lrc(msg);
+  }
+
+  /// <summary>
+  /// The terminal's status; a terminal that is not ready ends the job.
+  /// </summary>
+  private bool Ready(bool onlyActivate)
+  {
+    if (GetStatus(onlyActivate))
+      return true;
+    _state.Failure("TPA INDISPONÍVEL");
+    return false;
   }
 
   protected override bool GetStatus(bool onlyActivate = false)

@@ -267,6 +267,7 @@ public class TPAVerifoneP400 : TPAVerifone
         var hasEndSecond = false;
 
         var response = string.Empty;
+        var strData = string.Empty;
 
         try
         {
@@ -275,7 +276,7 @@ public class TPAVerifoneP400 : TPAVerifone
                 ReadBuffer();
                 if (_bufferRead.Any())
                 {
-                    var strData = System.Text.Encoding.ASCII.GetString(_bufferRead.ToArray());
+                    strData += System.Text.Encoding.ASCII.GetString(_bufferRead.ToArray());
 
                     // A frame runs from DLE STX to DLE ETX. The loop keeps reading until both are
                     // in the buffer, so a frame split across reads is only taken once it is
@@ -302,10 +303,9 @@ public class TPAVerifoneP400 : TPAVerifone
                 _serialPort.Write('\u0006'.ToString());
                 _logger.Information("<<RCVD<< " + response);
 
-                var baseResponse = ParseBasicResponse(response);
                 // Status frames still go back to the caller as raw text. Their prompt is also
                 // pushed to the state as an in-progress message.
-                if (baseResponse.CommandCode == "GS33")
+                if (response.IndexOf("GS33", StringComparison.Ordinal) == 3)
                 {
                     var strMessage = ParsePOSStatusResponse(response);
                     if (!string.IsNullOrWhiteSpace(strMessage))
@@ -352,7 +352,7 @@ public class TPAVerifoneP400 : TPAVerifone
 
         if (messageType == "GS33")
         {
-            var messageCode = rawMessage.Substring(8, 1);
+            var messageCode = rawMessage.Substring(8, 2);
 
             switch (messageCode)
             {

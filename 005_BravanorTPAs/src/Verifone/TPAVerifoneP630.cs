@@ -435,7 +435,7 @@ namespace Bravanor.TPAs.Verifone
             }
         }
 
-        public void SupervisorMode()
+        public override async Task SupervisorMode()
         {
             // On this terminal, supervisor mode only ends a session left at
             // requestingSecurityToken.

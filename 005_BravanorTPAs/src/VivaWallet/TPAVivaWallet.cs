@@ -22,8 +22,8 @@ namespace Bravanor.TPAs.VivaWallet
             {
                 _state.Processing("INICIA PAGAMENTO");
 
-                // The order code is nullable. When it is null or not above zero, the method ends
-                // without reporting success or failure.
+                // The order code is nullable. When it is null or not above zero, the service refused
+                // the order.
                 var orderCode = await _service.Purchase(cents, _request.LanguageCode, _request.SourceCode);
 
                 if (orderCode > 0)
@@ -68,10 +68,10 @@ namespace Bravanor.TPAs.VivaWallet
 
                         count++;
                     }
-
-                    // Reached only after five null order-info replies.
-                    _state.Failure($"FALHA NO PAGAMENTO");
                 }
+
+                // Reached after five null order-info replies, or when the service refused the order.
+                _state.Failure($"FALHA NO PAGAMENTO");
             }
             catch (Exception exception)
             {
@@ -88,16 +88,13 @@ namespace Bravanor.TPAs.VivaWallet
 
                 var response = await _service.Refund(reference, returnAmountCents);
 
-                // When the response is null, neither success nor failure is reported.
-                if (response != null)
+                // No response (the service refused the call) is a failed refund too.
+                if (response != null && response.Success)
                 {
-                    if (response.Success)
-                    {
-                        _state.Success("SUCESSO");
-                    }
-                    else
-                        _state.Failure("FALHA NA DEVOLUÇÃO");
+                    _state.Success("SUCESSO");
                 }
+                else
+                    _state.Failure("FALHA NA DEVOLUÇÃO");
             }
             catch (Exception exception)
             {

@@ -49,10 +49,15 @@ public class TpaDriverTests(HostFixture host)
         const string device = "{\"ApiUrl\":\"127.0.0.1\",\"LanguageCode\":\"PT-pt\"}";
         var paid = await Job("Purchase", "comercia", device, Purchase(1250));
         Assert.Equal("Success", paid.Status);
+        var last = await Job("LastTransaction", "comercia", device, ",\"LastTransaction\":{\"OriginalId\":\"\"}");
+        Assert.Equal(("Success", paid.Content), (last.Status, last.Content));
         Assert.Equal("Success", (await Job("Refund", "comercia", device, Refund(paid.Content, 1250))).Status);
         Assert.Equal("Error", (await Job("Refund", "comercia", device, Refund(paid.Content, 1))).Status);
         Assert.Equal("Error", (await Job("Purchase", "comercia", device, Purchase(200000))).Status);
+        Assert.Equal("true", await Post("Connect", $"{{\"Model\":\"comercia\",\"TPAConfigs\":{device}}}"));
         Assert.Equal("Success", (await Job("ClosePeriod", "comercia", device)).Status);
+        // nothing left to close: the terminal refuses
+        Assert.Equal("Error", (await Job("ClosePeriod", "comercia", device)).Status);
     }
 
     [Fact]
@@ -109,6 +114,8 @@ public class TpaDriverTests(HostFixture host)
         Assert.Equal("Success", (await Job("Refund", "sumup", gateway, Refund(paid.Content, 555))).Status);
         Assert.Equal("true", await Post("RemoveDevice", Model(",\"Connect\":{\"DeviceId\":\"D4321\"}")));
         Assert.Equal("false", await Post("Connect", Model()));
+        var unpaired = await Job("Purchase", "sumup", gateway, Purchase(555));
+        Assert.Equal(("Error", "SEM LIGAÇÃO AO DISPOSITIVO"), (unpaired.Status, unpaired.Message));
     }
 
     [Fact]
@@ -132,6 +139,9 @@ public class TpaDriverTests(HostFixture host)
         Assert.Equal("Success", paid.Status);
         Assert.Equal("Success", (await Job("Refund", "vivawallet", api, Refund(paid.Content, 1250))).Status);
         Assert.Equal("Canceled", (await Job("Purchase", "vivawallet", api, Purchase(200000))).Message);
+        // the service refuses an order of no amount and the cancel of an unknown order
+        Assert.Equal("FALHA NO PAGAMENTO", (await Job("Purchase", "vivawallet", api, Purchase(0))).Message);
+        Assert.Equal("FALHA NA DEVOLUÇÃO", (await Job("Refund", "vivawallet", api, Refund("1", 100))).Message);
     }
 
     [Fact]
