@@ -112,9 +112,9 @@ namespace Library
                 if (_alraTor.IsCashDrawerConnected() == 1)
                 {
                     // Subscribing only after a confirmed connection keeps failed attempts from
-                    // leaving a handler attached. Disconnect never unsubscribes, so each
-                    // disconnect and reconnect cycle adds one more subscription and duplicates
-                    // every callback.
+                    // leaving a handler attached. Disconnect never unsubscribes, so the handler is
+                    // removed first: a reconnect keeps one subscription.
+                    _alraTor.AlratorDataReady -= ProcessAlratorData;
                     _alraTor.AlratorDataReady += ProcessAlratorData; 
                     Log("Connected to AlraTor successfully.");
                 }

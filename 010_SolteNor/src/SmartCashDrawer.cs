@@ -924,8 +924,8 @@ namespace SolteNor
             // to tcp, and if it is null nothing is added.
             tcp.TcpCommsError -= DeviceCommsError;
             tcp.TcpCommsError += DeviceCommsError;
-            // Unlike the connect methods, this adds PosDataReady without removing it first, so
-            // each call adds another subscription.
+            // As in the connect methods, PosDataReady is removed first, so it is subscribed once.
+            MessageParser.DataReady -= PosDataReady;
             MessageParser.DataReady += PosDataReady;
             DeviceStatus.DataInterfaceType = (int)ConnectionTypes.Ethernet;
             udp.FindDevices();

@@ -48,16 +48,15 @@ namespace TORVITRO
                         // reply is matched to this request; 94 is the normal reply code.
                         if (CheckMID(hMid, hFcs, "94", SsendR))//正常应答
                         {
-                            // Substring(12, 16) reads the 16 characters from index 12 without a
-                            // byte swap, while ReturnValues[2] reads the same field after
-                            // LeftToRight, so the two values differ unless the field is symmetric.
-                            backount = HexToNum(SsendR.Substring(12, 16));
+                            // The option bitmap is the 2 bytes (4 characters) at index 12,
+                            // little-endian.
+                            backount = HexToNum(LeftToRight(SsendR.Substring(12, 4)));
                             string Sbind = Convert.ToString(backount, 2);
                             // ReturnValues is shared state filled in place; a caller reads it
                             // after SuccessSign, and a 93 reply clears slot 2 to "".
                             ReturnValues[0] = MID.ToString();
                             ReturnValues[1] = Convert.ToString(HexStringToByte("94"));
-                            ReturnValues[2] = Convert.ToString(HexToNum(LeftToRight(SsendR.Substring(12, 16))));
+                            ReturnValues[2] = Convert.ToString(backount);
                             // OPTString is given the bit string of backount and the reply from
                             // index 16, and fills ReturnValues by reference.
                             OPTString(Sbind, SsendR.Substring(16),"94",ref ReturnValues);
@@ -1046,9 +1045,9 @@ namespace TORVITRO
                     return ParameterSign;
                 }
                 if (setData.Length <= 0) return ParameterSign;
-                // Unlike PDEnableCredit, this keeps the whole set string and adds "21" itself, so
-                // the two methods expect different leading fields from the same config entry.
-                data = hMid + hFcs + "21" + setData;
+                // As in PDEnableCredit, the first 10 characters of the set string are replaced by
+                // the live MID and FCS.
+                data = hMid + hFcs + setData.Substring(10);
                 key = MID + "_" + FCS;
                 if (isCancelVoid) return CancelSign;
                 string SsendR = SendData();

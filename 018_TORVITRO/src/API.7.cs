@@ -298,9 +298,9 @@ namespace TORVITRO
             {
                 return ParameterSign;
             }
-            // Unlike PDCancelCreditOption, the whole XmlPDSet output is appended after a literal
-            // "29" with nothing cut off.
-            data = (MasterID + fcs + "29" + dataInfo);
+            // As in PDCancelCreditOption, the first 10 characters of the XmlPDSet output are
+            // replaced by the live MID and FCS.
+            data = (MasterID + fcs + dataInfo.Substring(10));
 
             key = MID + "_" + FCS;
 
@@ -1115,6 +1115,7 @@ namespace TORVITRO
             if(isCancelVoid)//测试是否取消
             {
                 ExecuteCancel();			
+                isEndReceive = true;
             }
             else
             {		
@@ -1130,9 +1131,9 @@ namespace TORVITRO
 
                     if (isCancelVoid)//测试是否取消
                     {
-                        // On cancel, isEndReceive is never set, so SendData stays in its wait
-                        // loop.
+                        // A cancel ends the receive too, so SendData leaves its wait loop.
                         ExecuteCancel();
+                        isEndReceive = true;
                         return;
                     }
                     if (ConnectMode == 1)
@@ -1155,7 +1156,7 @@ namespace TORVITRO
                     //超过接收次数或者接受到
                     receiveTime++;
 										// Ending the loop here is what releases SendData's wait
-										// loop; every non-cancel path must set isEndReceive.
+										// loop; every path must set isEndReceive.
 										if (hashTable.ContainsKey(key) || receiveTime >= receiveTimes||isReceive)//如果已经成功，则不再接收,或者超时，
                     {                        
                         StatusReport = "Received";

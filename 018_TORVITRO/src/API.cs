@@ -107,13 +107,13 @@ namespace TORVITRO
             }
         }
         /// <summary>
-        /// Sets the cancel flag that the send paths check before and after SendData. It also clears
-        /// LockSign.
+        /// Sets the cancel flag that the send paths check before and after SendData. It also frees
+        /// the API's lock (LockStatus).
         /// </summary>
         public void CancelVoid()
         {
             isCancelVoid= true;
-            LockSign = 0 ;
+            LockStatus = 0 ;
         }
         #region API status process
 
@@ -121,7 +121,7 @@ namespace TORVITRO
         {
             // A pending cancel is consumed by the next operation. The flag is cleared so that the
             // new operation can run.
-            if(isCancelVoid)LockSign = 0;
+            if(isCancelVoid)LockStatus = 0;
             isCancelVoid = false;
             StatusReport = "";
             MaxPackageNum = 0;
@@ -532,9 +532,9 @@ namespace TORVITRO
                 {
                     if (packge.Substring(8, 2).ToUpper() == FCSHex && packge.Substring(10, 2).ToUpper() == "82")
                     {
-                        // Unlike SyncMaster, this reads the returned ID without byte reversal, and
-                        // zero is treated as an error.
-                        answer = HexToNum(packge.Substring(0, 8));
+                        // As in SyncMaster, the returned ID is little-endian; zero is treated as an
+                        // error.
+                        answer = HexToNum(LeftToRight(packge.Substring(0, 8)));
                         if (answer > 0)
                         {
                             MID = Convert.ToUInt32(answer);

@@ -332,10 +332,10 @@ namespace TORVITRO
                                     d = d / 10;
                                 }
                             }
-                            // The scaled value is cut to a 32-bit int before the bytes are taken.
+                            // The scaled value is rounded to a 32-bit int before the bytes are taken.
                             // The eight bytes stored for DOUBLE therefore hold that int
                             // sign-extended, not an IEEE double.
-                            Int64 V = (int)d;
+                            Int64 V = (int)Math.Round(d);
                             for (int i = 0; i < 4; i++)
                             {
                                 ptmp[i] = (byte)(V & 0xFF);
@@ -359,7 +359,7 @@ namespace TORVITRO
                                     d = d / 10;
                                 }
                             }
-                            Int64 V = (int)d;
+                            Int64 V = (int)Math.Round(d);
                             for (int i = 0; i < 8; i++)
                             {
                                 ptmp[i] = (byte)(V & 0xFF);

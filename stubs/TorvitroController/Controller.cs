@@ -11,7 +11,7 @@
 // pumps left (AddPour/AddInfo; --pours N at the start), counted by 19, read oldest first by 11/12 (with the fields the
 // request's option asks for) and cleared by 1A; the credits (at most CreditMax) enabled by 21, counted by 24, read by
 // position (25) or serial (26), cancelled by type and value (29), from a position (2A) or by serial (2B); the status
-// (13: devices, records waiting, credits), also the answer to the adjustment of a device it has (14). A command it does not know, a device it does not
+// (13: devices, records waiting, credits); the adjustment of a device it has (14, answered 94). A command it does not know, a device it does not
 // have or a CRC that does not match gets the error reply 81 with its code (2: command, 5: device link, 1: failed).
 // Start: mono TorvitroController.exe --port 4001 [--master 305419896] [--devices 1001,1002]
 using System;
@@ -32,6 +32,7 @@ namespace TorvitroController
         private readonly SLIP _slip = new SLIP();
         private readonly Dictionary<(uint Device, bool Eeprom), byte[]> _memory = new Dictionary<(uint, bool), byte[]>();
         private readonly TimeSpan[] _clocks = new TimeSpan[2];
+        private readonly DateTime _started = DateTime.Now;
         private string _activeFile = "";
 
         public class Record
@@ -271,10 +272,28 @@ namespace TorvitroController
                         }
                         return Reply(fcs, (byte)(command | 0x80), BitConverter.GetBytes(Pours.Count).Concat(BitConverter.GetBytes(Infos.Count)));
                     }
-                case 0x13: case 0x14:
+                case 0x14:
+                {
+                    // The adjustment of a device: 94 with the option and, per its bits, the PD's date and time (7),
+                    // seconds and milliseconds since the start (6, 5), the device count (always), the devices
+                    // available (3), the structures and bits (2, 1: none kept) and the new and deleted devices (0).
+                    int option = Int16(data, 0);
+                    if (!Devices.Contains(Int32(data, 6))) return Error(fcs, 5, command);
+                    var now = DateTime.Now + _clocks[1];
+                    var up = DateTime.Now - _started;
+                    byte devices;
+                    lock (Devices) devices = (byte)Devices.Count;
+                    var fields = new (int Bit, byte[] Bytes)[]
+                    {
+                        (7, new[] { (byte)(now.Year % 100), (byte)now.Month, (byte)now.Day, (byte)now.Hour, (byte)now.Minute, (byte)now.Second }),
+                        (6, BitConverter.GetBytes((int)up.TotalSeconds)), (5, Bytes16(up.Milliseconds)), (-1, Bytes16(devices)),
+                        (3, new[] { devices }), (2, new byte[] { 0 }), (1, new byte[] { 0 }), (0, new byte[] { 0, 0 }),
+                    };
+                    return Reply(fcs, 0x94, Bytes16(option).Concat(fields.Where(f => f.Bit < 0 || (option >> f.Bit & 1) == 1).SelectMany(f => f.Bytes)));
+                }
+                case 0x13:
                 {
                     int option = Int16(data, 0);
-                    if (command == 0x14 && !Devices.Contains(Int32(data, 6))) return Error(fcs, 5, command);
                     byte[][] fields;
                     lock (Pours) lock (Credits)
                         fields = new[] { new[] { (byte)Devices.Count }, BitConverter.GetBytes(Pours.Count), BitConverter.GetBytes(Infos.Count), Bytes16(Credits.Count) };

@@ -1,3 +1,4 @@
+using System.Globalization;
 using SolteNor.Controllers;
 using SolteNor.Objects;
 
@@ -159,19 +160,19 @@ namespace SolteNor.Helpers
         }
 
         /// <summary>
-        /// This also posts to the Pos queue. A frame that matches here and in SendToPos, e.g.
-        /// :TIL:, is posted twice and raises DataReady twice.
+        /// Only in server mode. This also posts to the Pos queue, so in server mode a frame that
+        /// matches here and in SendToPos, e.g. :TIL:, is posted twice.
         /// </summary>
         static void SendToServer(string device_message)
         {
-            if (device_message.Contains(":CUP:") ||
+            if (SmartCashDrawer.ServerMode && (device_message.Contains(":CUP:") ||
                 device_message.Contains(":TIL:") ||
                 device_message.Contains(":FWT:") ||
                 device_message.Contains(":STA:") ||
                 device_message.Contains(":INF:") ||
                 device_message.Contains(":CUP:") ||
                 device_message.Contains(":T:A:H:") ||
-                device_message.Contains("T:A:;:"))
+                device_message.Contains("T:A:;:")))
             {
                 MessageQueues.PostQueueMessage(MessageQueues.Pos, RemoveHeadAndTail(device_message));
                 Logging.Write("SendToServer() " + device_message);
@@ -311,6 +312,8 @@ namespace SolteNor.Helpers
             }
         }
 
+        const string DrawerDate = "d/M/yyyy H:m:s";
+
         static void ProcessINF(string inf)
         {
             try
@@ -319,9 +322,8 @@ namespace SolteNor.Helpers
                 string[] one = inf.Split(':');
                 if (one.Length >= 30)
                 {
-                    // DateTime.Parse uses the current culture, so how fields 5–7 are read as day,
-                    // month and year depends on it.
-                    DeviceConfiguration.SystemDatetime = DateTime.Parse(one[5] + "/" + one[6] + "/" + one[7] + " " + one[8] + ":" + one[9] + ":" + one[10]);
+                    // Fields 5–7 are the drawer's day, month and year, whatever the current culture.
+                    DeviceConfiguration.SystemDatetime = DateTime.ParseExact(one[5] + "/" + one[6] + "/" + one[7] + " " + one[8] + ":" + one[9] + ":" + one[10], DrawerDate, CultureInfo.InvariantCulture);
                     DeviceConfiguration.TillNumber = int.Parse(one[11]);
                     DeviceConfiguration.TillName = one[12];
                     DeviceConfiguration.MACaddress = one[13];
@@ -333,7 +335,7 @@ namespace SolteNor.Helpers
                     DeviceConfiguration.DrawerOpenings = int.Parse(one[19]);
                     // Enum.GetName returns null for a number with no matching Currencies member.
                     DeviceConfiguration.Currency = Enum.GetName(typeof(DeviceConfiguration.Currencies), int.Parse(one[20]));
-                    DeviceConfiguration.LastSystemUpdate = DateTime.Parse(one[21] + "/" + one[22] + "/" + one[23] + " " + one[24] + ":" + one[25] + ":" + one[26]);
+                    DeviceConfiguration.LastSystemUpdate = DateTime.ParseExact(one[21] + "/" + one[22] + "/" + one[23] + " " + one[24] + ":" + one[25] + ":" + one[26], DrawerDate, CultureInfo.InvariantCulture);
                     DeviceConfiguration.PhysicalCompartments = int.Parse(one[28]);
                     DeviceConfiguration.ActiveCompartments = int.Parse(one[29]);
                     DeviceConfiguration.ActiveCoinCompartments = int.Parse(one[30]);

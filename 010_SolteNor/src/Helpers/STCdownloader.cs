@@ -1,3 +1,4 @@
+using System.Globalization;
 using SolteNor.Objects;
 using System;
 using System.Collections.Generic;
@@ -353,10 +354,10 @@ namespace SolteNor.Helpers
             array = stc.GramWeight.Split(',');
             foreach (string weight in array)
             {
-                // Parsing and formatting both use the current culture. The format gives 7 integer
-                // and 4 decimal digits, so 12.5 becomes "0000012.5000".
-                Logging.Write(float.Parse(weight).ToString("0000000.0000"));
-                stc_cmd += float.Parse(weight).ToString("0000000.0000");
+                // The weights are read and sent with a decimal point, whatever the current culture. The
+                // format gives 7 integer and 4 decimal digits, so 12.5 becomes "0000012.5000".
+                Logging.Write(float.Parse(weight, CultureInfo.InvariantCulture).ToString("0000000.0000", CultureInfo.InvariantCulture));
+                stc_cmd += float.Parse(weight, CultureInfo.InvariantCulture).ToString("0000000.0000", CultureInfo.InvariantCulture);
             }
 
 
@@ -435,9 +436,9 @@ namespace SolteNor.Helpers
         public static string EDDConfig(AlraTorConfiguration stc)
         {
             string stc_cmd = "";
-            // AlertTrigger is padded to 4, but EndDayHour and EndDayMinute are not. So 9 and 5
-            // give "95", while 10 and 5 give "105".
-            stc_cmd = "T:M:9:2" + stc.AlertTrigger.ToString().PadLeft(4, '0') + stc.AlertPrint.ToString() + Convert.ToInt32(Convert.ToBoolean(stc.LocalPrinter)).ToString() + Convert.ToInt32(Convert.ToBoolean(stc.LocalKeypad)).ToString() + Convert.ToInt32(Convert.ToBoolean(stc.LocalLCD)).ToString() + Convert.ToInt32(Convert.ToBoolean(stc.PrintSuspect)).ToString() + Convert.ToInt32(Convert.ToBoolean(stc.DoEndDay)).ToString() + stc.EndDayHour.ToString() + stc.EndDayMinute.ToString() + ":";
+            // AlertTrigger is padded to 4, EndDayHour and EndDayMinute to 2 each, so 9 and 5 give
+            // "0905".
+            stc_cmd = "T:M:9:2" + stc.AlertTrigger.ToString().PadLeft(4, '0') + stc.AlertPrint.ToString() + Convert.ToInt32(Convert.ToBoolean(stc.LocalPrinter)).ToString() + Convert.ToInt32(Convert.ToBoolean(stc.LocalKeypad)).ToString() + Convert.ToInt32(Convert.ToBoolean(stc.LocalLCD)).ToString() + Convert.ToInt32(Convert.ToBoolean(stc.PrintSuspect)).ToString() + Convert.ToInt32(Convert.ToBoolean(stc.DoEndDay)).ToString() + stc.EndDayHour.ToString().PadLeft(2, '0') + stc.EndDayMinute.ToString().PadLeft(2, '0') + ":";
 
             return stc_cmd;
         }

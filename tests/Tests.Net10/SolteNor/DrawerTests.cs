@@ -16,13 +16,10 @@ public sealed class DrawerTests : IDisposable
     private readonly AlraTorDrawer.Drawer _drawer = new(0);
     private readonly AlraTorDrawer.BackEnds _backEnds = new(0, ["--urls", "http://127.0.0.1:0"]);
     private readonly string _configFile = Path.GetDirectoryName(Environment.ProcessPath) + "\\modules\\AlraTor\\app.config";
-    private readonly CultureInfo _culture = CultureInfo.DefaultThreadCurrentCulture!;
     private readonly string _pty;
 
     public DrawerTests()
     {
-        // The drawer's clock comes back day first, as on the Portuguese tills the library runs on.
-        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("pt-PT");
         _backEnds.QuadaNor.StartAsync().GetAwaiter().GetResult();
         _pty = Path.Combine(_work, "COM5");
         _drawer.AddSerialLine(_pty);
@@ -30,7 +27,8 @@ public sealed class DrawerTests : IDisposable
         using (var probe = new System.Net.Sockets.TcpClient("127.0.0.1", _drawer.Port))
         {
             var stream = probe.GetStream();
-            stream.Write("AFMSMTILL:T:M:P:GST:AFMEND\n"u8);
+            // The drawer's clock, which it reports day first: a day that no month-first reading takes.
+            stream.Write("AFMSMTILL:T:M:1:225122026103000:AFMEND\nAFMSMTILL:T:M:P:GST:AFMEND\n"u8);
             new StreamReader(stream).ReadLine();
         }
         Configure(quadanor: false);
@@ -38,7 +36,6 @@ public sealed class DrawerTests : IDisposable
 
     public void Dispose()
     {
-        CultureInfo.DefaultThreadCurrentCulture = _culture;
         File.Delete(_configFile);
         _drawer.Dispose();
         _backEnds.Dispose();
@@ -84,7 +81,7 @@ public sealed class DrawerTests : IDisposable
             WaitFor(() => _drawer.TillValue == 10 * (1 + 2 + 5 + 10 + 20 + 50 + 100 + 200));
             Assert.Equal(0, library.Sale(2, 7, "2000", "350"));
             WaitFor(() => messages.Any(m => m.StartsWith("DIS:") && m.Split(':')[11] == (3880 + 1650).ToString()));
-            Assert.Contains(string.Format(new CultureInfo("pt-PT"), "Till Total: {0:#.00}", 55.30m), logs);
+            Assert.Contains(string.Format("Till Total: {0:#.00}", 55.30m), logs);
             WaitFor(() => library.GetTillCount().Split(':').Select(int.Parse).Zip(new[] { 1, 2, 5, 10, 20, 50, 100, 200, 500, 1000, 2000, 5000, 10000, 20000, 50000 }).Sum(p => p.First * p.Second) == 5530);
 
             Assert.Equal(0, library.PickUp(3, 7));
@@ -112,6 +109,17 @@ public sealed class DrawerTests : IDisposable
             drawer.Set_SerialMode();
             WaitFor(() => Received(":T:M:2:2:") && Received(":T:M:G:232:"));
             Assert.Equal("EUR", drawer.TillCurrency());
+
+            // After a reconnect, each frame reaches the callback once. (The serial workers end within 3 s of a
+            // disconnect; a connect before that finds them still busy and starts none.)
+            Assert.Equal(0, library.Disconnect());
+            Thread.Sleep(4000);
+            Assert.Equal(0, library.Connect());
+            messages.Clear();
+            Assert.Equal(0, library.TopUp(7, 7));
+            WaitFor(() => messages.Any(m => m.StartsWith("DIS:")));
+            Thread.Sleep(500);
+            Assert.Single(messages, m => m.StartsWith("DIS:"));
         }
         finally
         {
@@ -151,9 +159,25 @@ public sealed class DrawerTests : IDisposable
             Assert.Equal(1, drawer.StartShift(3));
             Assert.Equal(1, drawer.EndShift());
             WaitFor(() => Received(":T:M:P:GOS:") && Received(":T:M:P:GOE:"));
-            // A till configuration (the euro drawer shipped with the library) goes to the drawer.
-            Assert.Equal(0, drawer.UpdateTill("", Path.Combine(AppContext.BaseDirectory, "EURO15.xml")));
+            // A till count reaches the POS once.
+            var frames = new ConcurrentQueue<string>();
+            drawer.AlratorDataReady += (_, frame) => frames.Enqueue(frame);
+            Assert.Equal(1, drawer.TillCount());
+            WaitFor(() => frames.Any(f => f.Contains("TIL:")));
+            Thread.Sleep(500);
+            Assert.Single(frames, f => f.Contains("TIL:"));
+            // A till configuration (the euro drawer shipped with the library, with a weight in grams that has a
+            // fraction and an end of day at 23:05) goes to the drawer, on a till whose culture writes a decimal comma.
+            string till = Path.Combine(_work, "EURO15.xml");
+            File.WriteAllText(till, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "EURO15.xml"))
+                .Replace("<GramWeight>2,3,", "<GramWeight>2.3,3,").Replace("<EndDayMinute>30<", "<EndDayMinute>5<"));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-PT");
+            try { Assert.Equal(0, drawer.UpdateTill("", till)); }
+            finally { CultureInfo.CurrentCulture = culture; }
             WaitFor(() => drawer.TillNumber() == 3 && drawer.CupWeights()[0] == 402 && Received(":T:M:i:2:14:500 EURO:500E:50000:2:0000:"));
+            Assert.True(Received(":T:M:U:29930000002.30000000003.0000"));
+            Assert.Contains(_drawer.Received, f => f.Contains(":T:M:9:2") && f.Contains("2305:"));
             Assert.StartsWith("LOJA CENTRO    000042RUA AUGUSTA 100", _drawer.StoreDetails);
             // The drawer's transaction records go on to Dataminer.
             WaitFor(() => _backEnds.DataminerLines.Any(line => line.Contains("T:M:@")));

@@ -49,6 +49,9 @@ namespace Tests.Net48.Torvitro
         {
             Assert.Equal(0, _api.SyncMaster(Master));
             Assert.Equal((int)Master, _api.GetMasterID());
+            // The master hands its id out again, as it goes on the wire (little-endian).
+            Assert.Equal(0, _api.StartSync());
+            Assert.Equal((int)Master, _api.GetMasterID());
             Assert.Equal(0, _api.SetDeviceType(1));
             string firmware = File("firmware.bin", 300);
             Assert.Equal(0, _api.FlashWrite(firmware));
@@ -173,7 +176,7 @@ namespace Tests.Net48.Torvitro
                 {
                     db.Open();
                     new OdbcCommand("CREATE TABLE Device (subid INT PRIMARY KEY, nome NVARCHAR(20) NULL, credito DECIMAL(10,2) NULL)", db).ExecuteNonQuery();
-                    new OdbcCommand("INSERT INTO Device (subid, nome, credito) VALUES (33554433, 'Bomba 1', 12.5), (33554434, 'Bomba 2', 0)", db).ExecuteNonQuery();
+                    new OdbcCommand("INSERT INTO Device (subid, nome, credito) VALUES (33554433, 'Bomba 1', 19.99), (33554434, 'Bomba 2', 0)", db).ExecuteNonQuery();
                     new OdbcCommand("CREATE TABLE Produtos (codigo INT PRIMARY KEY, nome NVARCHAR(24) NULL, preco DECIMAL(10,2) NULL)", db).ExecuteNonQuery();
                     new OdbcCommand("INSERT INTO Produtos (codigo, nome, preco) VALUES (7, 'Gasoleo', 1.65)", db).ExecuteNonQuery();
                 }
@@ -185,7 +188,7 @@ namespace Tests.Net48.Torvitro
                 string devices = Path.Combine(_work, "devices.xml");
                 Assert.Equal(0, _api.MSTDeviceRead(devices));
                 var read = System.Xml.Linq.XDocument.Load(devices).Root.Elements("Data").ToList();
-                Assert.Equal(new[] { "Bomba 1:1250", "Bomba 2:0" }, read.Select(d => (string)d.Attribute("nome") + ":" + (string)d.Attribute("credito")).OrderBy(x => x));
+                Assert.Equal(new[] { "Bomba 1:1999", "Bomba 2:0" }, read.Select(d => (string)d.Attribute("nome") + ":" + (string)d.Attribute("credito")).OrderBy(x => x));
                 Assert.Equal(0, _api.MSTProductWrite("SELECT codigo, nome, preco FROM Produtos", false));
                 string products = Path.Combine(_work, "products.xml");
                 Assert.Equal(0, _api.MSTProductRead(products));
