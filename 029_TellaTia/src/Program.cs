@@ -74,14 +74,13 @@ namespace TellaTia
                         if (args.Length > 5)
                         {
                             // arguments
-                            var operationValue = args[2];
+                            var operationValue = args[2].Replace(".", ",");
                             var txHash = args[3];
                             var txDate = args[4];
                             var userId = args[5];
 
                             System.Console.WriteLine("Starting refund of " + operationValue + " for txId " + txHash + "...");
-                            // Unlike payment, the refund amount is parsed as given, with no
-                            // separator replacement.
+                            // As for payment, the dot becomes a comma before parsing.
                             double amount = Double.Parse(operationValue);
 
                             res = api.Refund(amount, "Devolução", txHash, txDate, userId);

@@ -237,9 +237,9 @@ namespace TellaTia
                     // The date is parsed with the current culture. An unparseable date throws and
                     // is reported through the catch below.
                     DateTime originalTraceDate = DateTime.Parse(originalTxDate);
-                    // The original operation type is always CARD_REFUND here, whatever the
-                    // original transaction was.
-                    PaymentType OriginalPaymentType = PaymentType.CARD_REFUND;
+                    // The originals this program makes are card purchases (authorisation with
+                    // capture).
+                    PaymentType OriginalPaymentType = PaymentType.Authorisation;
 
                     op = MPOSDialog.Run(PaymentInfo.buildCardRefundInfo(
                         txId, 

@@ -109,6 +109,10 @@ namespace PedSDK_Win
             {
                 result.financial.recipientTx = new PaymentTransaction { id = host.id, dateTime = host.dateTime };
                 result.financial.tx.id = host.id;
+                // The entry mode the PED read (the last word of its answer), not the one the SDK's result simulates.
+                if (card != "")
+                    result.financial.entryMode = card.EndsWith("CONTACTLESS") ? PaymentEntryMode.CARD_CHIP_CONTACTLESS
+                        : card.EndsWith("CHIP") ? PaymentEntryMode.CARD_CHIP_CONTACT : PaymentEntryMode.CARD_MAGSTRIPE;
             }
             if (reconciliation)
                 result.reconciliation = new ReconciliationResult { id = host.id, dateTime = host.dateTime, items = host.items };

@@ -26,8 +26,8 @@ namespace FennoRia.UserInterface
             _config = config;
             _ifoodService = new IfoodService(logger, auth);
 
-            // The client is only created here. ConnectMqtt runs only from WarnVelsaTo, so the
-            // subscription below takes effect after the first publish.
+            // The client connects at the start, once its handlers are set, so the subscription
+            // below takes effect before the first message.
             var factory = new MqttClientFactory();
             _mqttClient = factory.CreateMqttClient();
 
@@ -41,6 +41,7 @@ namespace FennoRia.UserInterface
                 Notify();
                 return Task.CompletedTask;
             };
+            ConnectMqtt();
         }
 
         private void ConnectMqtt()

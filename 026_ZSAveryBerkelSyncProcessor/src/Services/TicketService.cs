@@ -48,7 +48,7 @@ namespace ZSAveryBerkelSync.Processor.Services
 
     /// <summary>
     /// Splits on single spaces with quote handling, so a quoted "2024-01-01 10:00:00" stays one
-    /// field; an empty line yields null and values[0] then throws.
+    /// field; an empty line yields null, and the caller skips it.
     /// </summary>
     private static string[] ParseLine(string line)
     {
@@ -80,6 +80,7 @@ namespace ZSAveryBerkelSync.Processor.Services
       foreach (string linha in lines)
       {
         string[] values = ParseLine(linha);
+        if (values == null) continue;
         // A record starting with 59 is a ticket header: field 2 is the ticket number and field 3
         // its timestamp in yyyy-MM-dd HH:mm:ss.
         if (values[0] == "59")

@@ -58,6 +58,9 @@ public class PrintMapTests
                       "<line><column width=10>Pão de forma grande</column><column width=8 align=right>12,00</column></line></table>";
         string text = Encoding.Latin1.GetString(new ZSPrintMap(body).Map());
         Assert.Equal("Caf\u0082          1,50\nP\u00c6o de for   12,00\n", text);
+        // A separator before the table is a tag of its own: the table still prints.
+        string separated = Encoding.Latin1.GetString(new ZSPrintMap("<line>" + body).Map());
+        Assert.Equal(new string('-', ZSEscPosCommands.LineWidth) + "\n" + text, separated);
     }
 
     [Fact]

@@ -75,7 +75,6 @@ public sealed class BridgeFixture : IDisposable
         Execute("INSERT INTO VERSAO (LOJA) VALUES (3)");
         Execute($"INSERT INTO lojaifood (Codigo, ClientId, ClientSecret, Nome, MerchantId, NewInterruption) VALUES (1, '', '', 'Pizzaria Centro', '{Merchant}', " +
                 $"'{{\"action\":\"INSERT\",\"id\":\"I-1\",\"description\":\"Pausa\",\"start\":\"{DateTime.UtcNow.AddMinutes(-1):O}\",\"end\":\"{DateTime.UtcNow.AddHours(1):O}\"}}')");
-        Execute($"INSERT INTO ifood (Reference, ShortReference, CreatedAt, OrderType, MerchantId, Status, StatusConcluded) VALUES ('{ConfirmedOrder}', '0002', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', 'DELIVERY', '{Merchant}', 'CONFIRMED', 'N')");
 
         _listener = new MqttClientFactory().CreateMqttClient();
         _listener.ApplicationMessageReceivedAsync += e => { lock (Topics) Topics.Add(e.ApplicationMessage.Topic); return Task.CompletedTask; };
@@ -93,6 +92,8 @@ public sealed class BridgeFixture : IDisposable
         });
         _ = _bridge.Services;
     }
+
+    public Task Publish(string topic) => _listener.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(topic).WithPayload(topic).Build());
 
     public void Execute(string sql)
     {
@@ -156,9 +157,16 @@ public class BridgeTests(BridgeFixture bridge) : IClassFixture<BridgeFixture>
     [Fact]
     public async Task AStatusTheUserChangedGoesBackToTheMarketplace()
     {
+        // After the first pass found nothing to send, the POS confirms the order and says so on the broker: the status
+        // goes out at once, not on the next 60 s pass.
+        string log = Path.Combine(AppContext.BaseDirectory, "logs", $"FennoRia-{DateTime.Now:yyyyMMdd}.log");
+        await BridgeFixture.Until(() => File.Exists(log) && File.ReadAllText(log).Contains("notificar ao Ifood. Total: 0"));
+        bridge.Execute($"INSERT INTO ifood (Reference, ShortReference, CreatedAt, OrderType, MerchantId, Status, StatusConcluded) VALUES ('{bridge.ConfirmedOrder}', '0002', '{DateTime.Now:yyyy-MM-dd HH:mm:ss}', 'DELIVERY', '{BridgeFixture.Merchant}', 'CONFIRMED', 'N')");
+        await bridge.Publish("ifood_notify");
         await BridgeFixture.Until(() => { lock (bridge.Market) return (string?)bridge.Market.Orders[bridge.ConfirmedOrder]["status"] == "CONFIRMED"; });
         await BridgeFixture.Until(() => "S".Equals(bridge.Scalar($"SELECT StatusConcluded FROM ifood WHERE Reference = '{bridge.ConfirmedOrder}'")));
-        await BridgeFixture.Until(() => { lock (bridge.Topics) return bridge.Topics.Contains("ifood_notify"); });
+        // The bridge says so in turn.
+        await BridgeFixture.Until(() => { lock (bridge.Topics) return bridge.Topics.Count(t => t == "ifood_notify") >= 2; });
     }
 
     [Fact]

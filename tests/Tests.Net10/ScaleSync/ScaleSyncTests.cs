@@ -86,7 +86,8 @@ public sealed class ScaleSyncTests : IDisposable
         ZSAveryBerkelSync.Processor.Helpers.ConfigHelper.SaveConfig(new() { PathFiles = _files, PathXDL = LinkFile(170) });
         string F(string plu, string type, string price, string qty) =>
             $"61 0 0 0 0 {plu} {type} 0 0 {price} 0 {qty} 0 0 0 0 0 0 0 0 0 3";
-        string ticket = string.Join("\n", "59 0 123 \"2026-12-13 10:15:00\"", F("41", "0", "349", "1250"), "99 unknown record", F("7", "1", "120", "2"));
+        // With a blank line, and a trailing one.
+        string ticket = string.Join("\n", "59 0 123 \"2026-12-13 10:15:00\"", F("41", "0", "349", "1250"), "", "99 unknown record", F("7", "1", "120", "2")) + "\n\n";
 
         await Run(ZSAveryBerkelSync.Worker.Program.CreateHost([], _log.Add), async () =>
         {

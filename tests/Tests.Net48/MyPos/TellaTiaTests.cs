@@ -58,7 +58,8 @@ namespace Tests.Net48.MyPos
             Assert.Equal(1, (int)paid["StatusCode"]);
             string id = (string)paid["PaymentResult"]["financial"]["recipientTx"]["id"];
             Assert.Equal(12.5m, _host.Payments.Single(p => p.Id == id).Amount);
-            Assert.Equal(1, (int)Run("MIURA M010", "refund", "5,00", "X", "2026-12-13", id)["StatusCode"]);
+            // The amount as the payment takes it, with a dot.
+            Assert.Equal(1, (int)Run("MIURA M010", "refund", "5.00", "X", "2026-12-13", id)["StatusCode"]);
             // Only 7.50 is left of the payment.
             Assert.Equal("RECUSADO", (string)Run("MIURA M010", "refund", "10,00", "X", "2026-12-13", id)["StatusMessage"]);
             var totals = Run("MIURA M010", "reconciliation")["PaymentResult"]["reconciliation"]["items"];

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.Extensions.Logging;
 using FennoRia.Domain.Entities;
 using FennoRia.Persistense.Context;
@@ -320,15 +321,15 @@ namespace FennoRia.Persistense.Services
             model.DeliveryStreetName = order.delivery.deliveryAddress.streetName;
             model.DeliveryStreetNumber = order.delivery.deliveryAddress.streetNumber;
 
-            // Only latitude is checked for emptiness. Convert.ToDecimal parses with the current
-            // culture. A failure is only logged, may leave latitude set without longitude, and
+            // Only latitude is checked for emptiness. The coordinates are read with a decimal point,
+            // whatever the current culture. A failure is only logged, may leave latitude set without longitude, and
             // does not stop the order.
             if (!string.IsNullOrEmpty(order.delivery.deliveryAddress.coordinates.latitude))
             {
                 try
                 {
-                    model.DeliveryLatitude = Convert.ToDecimal(order.delivery.deliveryAddress.coordinates.latitude);
-                    model.DeliveryLongitude = Convert.ToDecimal(order.delivery.deliveryAddress.coordinates.longitude);
+                    model.DeliveryLatitude = Convert.ToDecimal(order.delivery.deliveryAddress.coordinates.latitude, CultureInfo.InvariantCulture);
+                    model.DeliveryLongitude = Convert.ToDecimal(order.delivery.deliveryAddress.coordinates.longitude, CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {

@@ -9,8 +9,9 @@ namespace Bravanor.Print.Tags
     /// </summary>
     public class ZSPrintMap : IZSTagMapping
     {
-        // A self-closing tag, a tag with its closing tag (content may hold other tags), or a lone opening tag.
-        private static readonly Regex TopLevelTag = new(@"<(\w+)[^>]*/>|<(\w+)[^>]*>.*?</\2>|<(\w+)[^>]*>", RegexOptions.Singleline);
+        // A self-closing tag, a tag with its closing tag (content may hold other tags), or a lone opening tag. Outside a
+        // table a <line> is a separator, a lone tag: it is never paired with a table row's </line>.
+        private static readonly Regex TopLevelTag = new(@"<(\w+)[^>]*/>|<(?!line\b)(\w+)[^>]*>.*?</\2>|<(\w+)[^>]*>", RegexOptions.Singleline);
 
         private readonly string _body;
         private readonly IZSBuildCommands _commands;

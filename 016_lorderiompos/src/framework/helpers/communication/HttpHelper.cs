@@ -31,23 +31,24 @@ namespace lorderio.mpos.framework.helpers.communication
                     isHex = true;
                 }
 
-                // Convert request from Hex to octet-stream format
-                if (isHex)
-                {
-                    byte[] requestBytes = lorderio.mpos.framework.modifiers.helpers.HexHelper.toBytes(request);
-                    // Maps each byte to the char with the same code. UTF-8 encoding then turns
-                    // bytes of 0x80 and above into two bytes.
-                    request = lorderio.mpos.framework.modifiers.helpers.StringHelper.toString(requestBytes);
-                }
-
                 var handler = new HttpClient();
                 // Process-wide setting that applies to every later connection in the app.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                var content = new StringContent(request, System.Text.Encoding.UTF8, mediaType);
+                // Convert request from Hex to octet-stream format: the bytes go on the wire as they are.
+                System.Net.Http.HttpContent content;
+                if (isHex)
+                {
+                    content = new ByteArrayContent(HexHelper.toBytes(request));
+                    content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(mediaType);
+                }
+                else
+                    content = new StringContent(request, System.Text.Encoding.UTF8, mediaType);
                 client.Timeout = System.TimeSpan.FromMilliseconds(timeoutMillis);
                 HttpResponseMessage httpResponse = await client.PostAsync(uri, content);
 
-                result = await httpResponse.Content.ReadAsStringAsync();
+                // Convert response from octet-stream to Hex format
+                result = isHex ? HexHelper.toHexString(await httpResponse.Content.ReadAsByteArrayAsync())
+                    : await httpResponse.Content.ReadAsStringAsync();
 
                 // Checked only after the body is read, so a cancelled token still does not stop
                 // the request itself.
@@ -68,13 +69,6 @@ namespace lorderio.mpos.framework.helpers.communication
                     {
                         commResult.Status = CommStatus.Error;
                     }        
-                }
-
-                // Convert response from octet-stream to Hex format
-                if (isHex && result.Length > 0)
-                {
-                    byte[] resultBytes = ByteHelper.toBytes(result);
-                    result = HexHelper.toHexString(resultBytes);
                 }
 
                 return result == null ? string.Empty : result;

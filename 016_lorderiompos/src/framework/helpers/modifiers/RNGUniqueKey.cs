@@ -10,18 +10,16 @@ namespace lorderio.mpos.framework.helpers.modifiers
 
         private static string GetKey(this string characterSet, uint length)
         {
-            // This array is replaced at once by the 16 GUID bytes, so indexes from 16 upward do
-            // not exist.
+            // One random byte for each character of the key.
             byte[] bytes = new byte[length];
-            bytes = Guid.NewGuid().ToByteArray();
+            using (var rng = RandomNumberGenerator.Create())
+                rng.GetBytes(bytes);
 
             char[] hex = new char[length];
             char[] chars = characterSet.ToCharArray();
             int charSetLength = chars.Length;
 
-            // Only length - 3 chars are filled, and the rest stay '\0'. length must be at least 3,
-            // because uint subtraction wraps, and bytes only exists up to index 15.
-            for (int i = 0; i < length - 3; i++)
+            for (int i = 0; i < length; i++)
             {
                 // The modulo gives a small bias toward the first chars of the set, since 256 is
                 // not a multiple of its length.
