@@ -1147,6 +1147,7 @@ namespace TORVITRO
                     if (isCancelVoid)
                     {
                         ExecuteCancel();
+                        isEndReceive = true;
                         return;
                     }
                     //如果rt不为空,将其沉积

@@ -97,7 +97,7 @@ public static class Devices
     public static void MapPaymentSense(WebApplication app, Terminal terminal)
     {
         object Lines(string text) => text.Split('\n').Select(line => new { format = Array.Empty<string>(), type = "TEXT", value = line });
-        app.MapGet("/", () => Results.Json(new { terminals = new[] { new { tid = "PS1", status = "AVAILABLE" } } }));
+        app.MapGet("/pac/terminals", () => Results.Json(new { terminals = new[] { new { tid = "PS1", status = "AVAILABLE" } } }));
         app.MapPost("/pac/terminals/{tid}/transactions", async (HttpRequest r) =>
         {
             var body = await Body(r);

@@ -440,6 +440,7 @@ namespace Bravanor.TPAs.Verifone
             // On this terminal, supervisor mode only ends a session left at
             // requestingSecurityToken.
             EndSession();
+            _state.Success("SUPERVISOR");
         }
 
         /// <summary>

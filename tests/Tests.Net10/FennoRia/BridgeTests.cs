@@ -40,11 +40,11 @@ public sealed class BridgeFixture : IDisposable
         return port;
     }
 
-    public static string OrderJson(string customerId, string street) => $$"""
+    public static string OrderJson(string customerId, string street, string latitude = "", string longitude = "") => $$"""
         {"merchant": {"id": "{{Merchant}}"}, "orderType": "DELIVERY", "orderTiming": "IMMEDIATE", "preparationStartDateTime": "{{DateTime.Now:O}}",
          "customer": {"id": "{{customerId}}", "name": "Ana Souza", "documentNumber": "12345678909", "phone": {"number": "11999990000"}, "ordersCountOnMerchant": 2},
          "delivery": {"deliveryDateTime": "{{DateTime.Now.AddMinutes(40):O}}", "deliveryAddress": {"streetName": "{{street}}", "streetNumber": "100",
-           "neighborhood": "Centro", "city": "São Paulo", "state": "SP", "country": "BR", "postalCode": "01310-100", "coordinates": {"latitude": "", "longitude": ""} } },
+           "neighborhood": "Centro", "city": "São Paulo", "state": "SP", "country": "BR", "postalCode": "01310-100", "coordinates": {"latitude": "{{latitude}}", "longitude": "{{longitude}}"} } },
          "items": [{"index": 1, "name": "Pizza", "unitPrice": 40.0, "price": 40.0, "quantity": 1, "totalPrice": 45.0, "addition": 0, "discount": 0,
            "options": [{"name": "Borda", "price": 5.0, "quantity": 1, "totalPrice": 5.0, "addition": 0, "discount": 0}]}],
          "benefits": [{"target": "CART", "value": 4.5, "sponsorshipValues": [{"name": "MERCHANT", "value": 4.5}]}],
@@ -67,7 +67,7 @@ public sealed class BridgeFixture : IDisposable
 
         var client = new HttpClient { BaseAddress = new Uri(_api.Urls.First()) };
         string Place(string json) => (string)JsonNode.Parse(client.PostAsync("/orders", new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result)!["id"]!;
-        NewOrder = Place(OrderJson("C-1", "Avenida Paulista"));
+        NewOrder = Place(OrderJson("C-1", "Avenida Paulista", "-23.5505", "-46.633308"));
         SecondOrder = Place(OrderJson("C-1", "Rua do Ouro"));
         // An order the POS took earlier (its event was acknowledged then) and has since confirmed.
         ConfirmedOrder = Place(OrderJson("C-2", "Rua Augusta"));
@@ -140,6 +140,8 @@ public class BridgeTests(BridgeFixture bridge) : IClassFixture<BridgeFixture>
         Assert.Equal(300001, bridge.Scalar("SELECT Codigo FROM clientes_opcoes WHERE Opcao = 'IFOOD' AND Valor = 'C-1'"));
         // The merchant's benefit is split over the item's option (the item itself is priced).
         Assert.Equal(4.5, Convert.ToDouble(bridge.Scalar($"SELECT Voucher FROM ifood WHERE Reference = '{bridge.NewOrder}'")));
+        // The coordinates keep the six decimals of their columns.
+        Assert.Equal("-23.5505|-46.633308", bridge.Scalar($"SELECT DeliveryLatitude || '|' || DeliveryLongitude FROM ifood WHERE Reference = '{bridge.NewOrder}'"));
         await BridgeFixture.Until(() => bridge.Market.Events.Count == 0);
         await BridgeFixture.Until(() => { lock (bridge.Topics) return bridge.Topics.Contains("ifood_velsato_notify"); });
     }

@@ -161,6 +161,7 @@ public class TpaDriverTests(HostFixture host)
         string reference = (string)JsonNode.Parse(paid.Content!)!["reference"]!;
         Assert.Equal("Success", (await Job("Refund", "verifone_p630", device, Refund(reference, 100))).Status);
         Assert.Equal("DECLINED", (await Job("Refund", "verifone_p630", device, Refund(reference, 100))).Message);
+        Assert.Equal("SUPERVISOR", (await Job("SupervisorMode", "verifone_p630", device)).Message);
         Assert.Equal("tcpip", (string)JsonNode.Parse(await User().GetStringAsync("/TPAs/Details/verifone_p630?deviceIp=127.0.0.1"))!["connectionType"]!);
     }
 

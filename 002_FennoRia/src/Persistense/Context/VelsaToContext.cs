@@ -45,6 +45,8 @@ public class VelsaToContext : DbContext
             e.HasKey(x => x.Reference);
             foreach (var column in new[] { "CustomerId", "CustomerName", "CustomerContribuinte", "CustomerPhone", "DeliveryAddressFormat", "DeliveryCountry" })
                 e.Property(column).IsRequired(false);
+            e.Property(x => x.DeliveryLatitude).HasPrecision(18, 6);
+            e.Property(x => x.DeliveryLongitude).HasPrecision(18, 6);
         });
         modelBuilder.Entity<IfoodItem>(e => { e.ToTable("ifood_items", t => t.UseSqlOutputClause(false)); e.HasKey(x => x.CodeId); });
         modelBuilder.Entity<Ifoodpagto>(e => { e.ToTable("ifoodpagto"); e.HasKey(x => x.Codigo); });
