@@ -72,6 +72,16 @@ public sealed class ScaleSyncTests : IDisposable
         Assert.True(done());
     }
 
+    /// <summary>
+    /// Drops a finished file into the watched folder at once (written beside it, then moved in).
+    /// </summary>
+    private void Drop(string name, string text)
+    {
+        string written = Path.Combine(_work, name);
+        File.WriteAllText(written, text);
+        File.Move(written, Path.Combine(_files, name));
+    }
+
     private async Task Run(IHost? host, Func<Task> job)
     {
         Assert.NotNull(host);
@@ -91,12 +101,12 @@ public sealed class ScaleSyncTests : IDisposable
 
         await Run(ZSAveryBerkelSync.Worker.Program.CreateHost([], _log.Add), async () =>
         {
-            File.WriteAllText(Path.Combine(_files, "ticket1.txt"), ticket);
+            Drop("ticket1.txt", ticket);
             await WaitUntil(() => File.Exists(Path.Combine(_files, "FicheirosProcessados", "ticket1.txt")));
             Assert.Equal(["123 0 3 41 1.25 3.49 1", "123 1 3 7 2 1.2 0"], Rows("averyberkelregisters"));
 
             // The same ticket imported again replaces its rows.
-            File.WriteAllText(Path.Combine(_files, "ticket1.txt"), ticket);
+            Drop("ticket1.txt", ticket);
             await WaitUntil(() => !File.Exists(Path.Combine(_files, "ticket1.txt")));
             Assert.Equal(2, Rows("averyberkelregisters").Count);
         });
@@ -120,7 +130,7 @@ public sealed class ScaleSyncTests : IDisposable
 
         await Run(ZSZenithSync.Worker.Program.CreateHost([], _log.Add), async () =>
         {
-            File.WriteAllText(Path.Combine(_files, "ticket.dat"), ticket);
+            Drop("ticket.dat", ticket);
             await WaitUntil(() => File.Exists(Path.Combine(_files, "FicheirosProcessados", "ticket.dat")));
             Assert.Equal(["0456 0 5 41 1.25 3.49 1", "0456 1 5 7 2 1.2 0"], Rows("zenithregisters"));
         });
