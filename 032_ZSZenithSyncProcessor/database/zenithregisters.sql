@@ -1,7 +1,7 @@
 -- The table the processor writes the scale's ticket lines into, in the column order of its INSERT ... VALUES.
 -- The two columns the processor always sets to 0 are reserved1 and reserved2.
 CREATE TABLE zenithregisters (
-    nticket NVARCHAR(20) NOT NULL,
+    nticket INT NOT NULL,
     operation INT NOT NULL,
     terminal INT NOT NULL,
     vendor INT NOT NULL,

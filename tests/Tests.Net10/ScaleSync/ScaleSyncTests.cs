@@ -132,7 +132,12 @@ public sealed class ScaleSyncTests : IDisposable
         {
             Drop("ticket.dat", ticket);
             await WaitUntil(() => File.Exists(Path.Combine(_files, "FicheirosProcessados", "ticket.dat")));
-            Assert.Equal(["0456 0 5 41 1.25 3.49 1", "0456 1 5 7 2 1.2 0"], Rows("zenithregisters"));
+            Assert.Equal(["456 0 5 41 1.25 3.49 1", "456 1 5 7 2 1.2 0"], Rows("zenithregisters"));
+
+            // The same ticket imported again replaces its rows.
+            Drop("ticket.dat", ticket);
+            await WaitUntil(() => !File.Exists(Path.Combine(_files, "ticket.dat")));
+            Assert.Equal(2, Rows("zenithregisters").Count);
         });
     }
 
