@@ -51,7 +51,7 @@ namespace CertUtils
         {
             try
             {
-                X509Certificate2 cert = new X509Certificate2(fileName, password);
+                X509Certificate2 cert = new X509Certificate2(fileName, password, X509KeyStorageFlags.PersistKeySet);
 
                 using (X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
                 {
