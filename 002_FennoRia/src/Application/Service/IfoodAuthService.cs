@@ -23,8 +23,8 @@ public class IfoodAuthService : IIfoodAuthService
     {
         _logger = logger;
         _config = configuration;
-        // The token is fetched at construction. GetToken fetches again only while TokenObject is
-        // null, so this attempt's result is kept until Refresh runs.
+        // The token is fetched at construction. GetToken fetches again while TokenObject or its
+        // Result is null, so a successful result is kept until Refresh runs.
         Refresh();
     }
 
@@ -92,7 +92,7 @@ public class IfoodAuthService : IIfoodAuthService
 
         lock (_lock)
         {
-            if (TokenObject == null)
+            if (TokenObject == null || TokenObject.Result == null)
                 TokenObject = OathToken();
         
             return TokenObject.Result.accessToken;
