@@ -2,8 +2,9 @@
 // keeps the merchants, their interruptions, the orders and the events the bridge polls. A token comes from the
 // client credentials it is started with; every other call wants it. POST /orders places an order (the customer's
 // side, for the README and tests): it gets an id and a PLACED event. The status actions move the order on
-// (confirm, startPreparation, readyToPickup, dispatch, requestCancellation, acceptedCancelation) and are refused
-// from a status that does not allow them. A merchant is CLOSED while one of its interruptions is running.
+// (confirm, startPreparation, readyToPickup, dispatch, requestCancellation, acceptedCancelation; denyCancellation
+// leaves it as it is) and are refused from a status that does not allow them. A merchant is CLOSED while one of its
+// interruptions is running.
 // Start: dotnet MarketplaceApi.dll --urls http://127.0.0.1:5600 --ClientId fennoria --ClientSecret s3cret
 //        --Merchants:<merchant id> "<name>" [--Merchants:<id> "<name>" ...]
 using System.Text.Json.Nodes;
@@ -21,7 +22,7 @@ public class Marketplace
     public HashSet<string> Tokens { get; } = new();
 
     // The status each action moves an order to, and the statuses it may come from.
-    public static readonly Dictionary<string, (string To, string[] From)> Actions = new()
+    public static readonly Dictionary<string, (string? To, string[] From)> Actions = new()
     {
         ["confirm"] = ("CONFIRMED", ["PLACED"]),
         ["startPreparation"] = ("PREPARATION_STARTED", ["CONFIRMED"]),
@@ -29,6 +30,7 @@ public class Marketplace
         ["dispatch"] = ("DISPATCHED", ["CONFIRMED", "PREPARATION_STARTED", "READY_TO_PICKUP"]),
         ["requestCancellation"] = ("CANCELLED", ["PLACED", "CONFIRMED", "PREPARATION_STARTED", "READY_TO_PICKUP"]),
         ["acceptedCancelation"] = ("CANCELLED", ["PLACED", "CONFIRMED", "PREPARATION_STARTED", "READY_TO_PICKUP", "DISPATCHED"]),
+        ["denyCancellation"] = (null, ["PLACED", "CONFIRMED", "PREPARATION_STARTED", "READY_TO_PICKUP", "DISPATCHED"]),
     };
 
     public string Status(string merchantId)
@@ -185,7 +187,7 @@ public static class MarketplaceApiProgram
                     if (string.IsNullOrEmpty((string?)body?["cancellationCode"])) return Error(400, "A cancellation needs its code");
                     order["cancellation"] = new JsonObject { ["code"] = (string?)body!["cancellationCode"], ["details"] = (string?)body["details"] };
                 }
-                order["status"] = move.To;
+                if (move.To != null) order["status"] = move.To;
                 return Results.Accepted();
             }
         });

@@ -169,6 +169,11 @@ public class BridgeTests(BridgeFixture bridge) : IClassFixture<BridgeFixture>
         await BridgeFixture.Until(() => "S".Equals(bridge.Scalar($"SELECT StatusConcluded FROM ifood WHERE Reference = '{bridge.ConfirmedOrder}'")));
         // The bridge says so in turn.
         await BridgeFixture.Until(() => { lock (bridge.Topics) return bridge.Topics.Count(t => t == "ifood_notify") >= 2; });
+        // A cancellation the POS refuses is denied on the marketplace, where the order stays confirmed.
+        bridge.Execute($"UPDATE ifood SET Status = 'CANCELLATION_REQUEST_FAILED', StatusConcluded = 'N' WHERE Reference = '{bridge.ConfirmedOrder}'");
+        await bridge.Publish("ifood_notify");
+        await BridgeFixture.Until(() => "S".Equals(bridge.Scalar($"SELECT StatusConcluded FROM ifood WHERE Reference = '{bridge.ConfirmedOrder}'")));
+        lock (bridge.Market) Assert.Equal("CONFIRMED", (string?)bridge.Market.Orders[bridge.ConfirmedOrder]["status"]);
     }
 
     [Fact]

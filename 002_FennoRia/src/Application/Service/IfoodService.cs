@@ -599,7 +599,7 @@ public class IfoodService : IIfoodService
         var emptyStruct = new { };
         Utils.GenericSimpleResult returnModel = new();
         
-        var url = string.Format("{0}order/{1}/{2}/{3}/{4}", _urlBase, "v1.0", "orders", reference, "acceptedCancelation");
+        var url = string.Format("{0}order/{1}/{2}/{3}/{4}", _urlBase, "v1.0", "orders", reference, "denyCancellation");
         var httpClient = new RestClient(url);
 
         RestRequest httpRequest = new RestRequest(Method.POST);
