@@ -30,8 +30,8 @@ namespace FennoRia.Persistense.Services
         }
 
         /// <summary>
-        /// The lock makes refresh and read one step. The same list instance is always returned, and
-        /// a later refresh clears and refills it in place.
+        /// The lock makes refresh and read one step. A copy of the cached list is returned, and
+        /// a later refresh clears and refills the cached list in place.
         /// </summary>
         public List<string> GetMerchantIds()
         {
@@ -82,7 +82,7 @@ namespace FennoRia.Persistense.Services
                     }
                 }
 
-                return _merchantIds;
+                return new List<string>(_merchantIds);
             }
         }
 
