@@ -214,7 +214,10 @@ namespace FennoRia.Persistense.Services
                         ExternalCode = item.externalCode
                     });
 
-                InsertSubItems(OrderId, item.index, item.options);
+                if (item.options != null)
+                {
+                    InsertSubItems(OrderId, item.index, item.options);
+                }
             }
 
             _context.SaveChanges();
