@@ -189,9 +189,16 @@ namespace FennoRia.UserInterface
             while (!stoppingToken.IsCancellationRequested)
             {
                 _logger.LogTrace("Polling de pedidos em execução");
-                // Each pass runs on its own task with its own context and is not awaited. Passes
-                // can overlap when one takes longer than 30 seconds.
-                _ = Task.Run(() => ProcessEvents());
+                // Each pass runs on its own task with its own context and is awaited, so passes
+                // do not overlap.
+                try
+                {
+                    await Task.Run(() => ProcessEvents());
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogCritical(ex, "NotifyVelsaTo.ExecuteAsync");
+                }
                 await Task.Delay(TimeSpan.FromSeconds(30), stoppingToken);
             }
         }
