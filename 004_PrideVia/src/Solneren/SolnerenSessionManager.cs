@@ -85,6 +85,7 @@ namespace PrideVia.Solneren
         {
             // Wait for any ongoing connection attempt
             await _connectionLock.WaitAsync().ConfigureAwait(false);
+            var releaseLock = true;
             try
             {
                 // Check if already connected
@@ -105,11 +106,13 @@ namespace PrideVia.Solneren
                     var completedTask = await Task.WhenAny(loginTask, timeoutTask).ConfigureAwait(false);
 
                     // On timeout the login task is not awaited or cancelled, and the connection
-                    // lock is released all the same.
+                    // lock is held until it finishes.
                     if (completedTask == timeoutTask)
                     {
                         _logger.LogError("Login operation timed out after 25 seconds");
                         IsConnected = false;
+                        releaseLock = false;
+                        _ = loginTask.ContinueWith(_ => _connectionLock.Release(), TaskScheduler.Default);
                         return false;
                     }
 
@@ -155,7 +158,10 @@ namespace PrideVia.Solneren
             }
             finally
             {
-                _connectionLock.Release();
+                if (releaseLock)
+                {
+                    _connectionLock.Release();
+                }
             }
         }
 
@@ -171,26 +177,33 @@ namespace PrideVia.Solneren
                 return true;
             }
             
-            // Each call replaces the source, so only the latest waiter is signalled by the next
-            // inventory event.
-            _inventoryTcs = new TaskCompletionSource<bool>();
+            // Concurrent callers share one pending source, so every waiter is signalled by the
+            // next inventory event.
+            TaskCompletionSource<bool> tcs;
+            lock (_lockObject)
+            {
+                tcs = _inventoryTcs;
+                if (tcs == null || tcs.Task.IsCompleted)
+                {
+                    tcs = new TaskCompletionSource<bool>();
+                    _inventoryTcs = tcs;
+                }
+            }
             
             _logger.LogInformation("Waiting for inventory (timeout: {Timeout}s)...", timeout.TotalSeconds);
             
             // Wait for either inventory updated event or timeout
             var timeoutTask = Task.Delay(timeout);
-            var completedTask = await Task.WhenAny(_inventoryTcs.Task, timeoutTask).ConfigureAwait(false);
+            var completedTask = await Task.WhenAny(tcs.Task, timeoutTask).ConfigureAwait(false);
             
-            if (completedTask == _inventoryTcs.Task)
+            if (completedTask == tcs.Task)
             {
                 _logger.LogInformation("Inventory received");
                 // The source is only ever completed with true, so this branch always returns true.
-                return await _inventoryTcs.Task.ConfigureAwait(false);
+                return await tcs.Task.ConfigureAwait(false);
             }
             
             _logger.LogWarning("Timeout waiting for inventory");
-            // Cleared so a late inventory event finds nothing to signal.
-            _inventoryTcs = null;
             return false;
         }
 
