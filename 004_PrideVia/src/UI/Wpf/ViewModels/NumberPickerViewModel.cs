@@ -186,7 +186,13 @@ public sealed class NumberPickerViewModel : ViewModelBase
                 }
 
                 // Replacing a lone "0" avoids leading zeros; "0" followed by a separator is kept.
-                _buffer = _buffer == "0" ? value : _buffer + value;
+                var candidate = _buffer == "0" ? value : _buffer + value;
+                if (!_isDecimal && !int.TryParse(candidate, NumberStyles.Integer, CultureInfo.CurrentCulture, out _))
+                {
+                    return;
+                }
+
+                _buffer = candidate;
                 break;
         }
 
