@@ -65,12 +65,13 @@ namespace PrideVia.UI.Wpf.Views
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Any close the view model did not request, including the title-bar X, is cancelled
-            // and passed to ViewModel.Close, which decides the result.
+            // Any close the view model did not request, including the title-bar X, is passed
+            // to ViewModel.Close, which decides the result, and is cancelled unless granted there.
             if (!_allowClose)
             {
                 e.Cancel = true;
                 ViewModel.Close();
+                e.Cancel = !_allowClose;
             }
 
             base.OnClosing(e);
