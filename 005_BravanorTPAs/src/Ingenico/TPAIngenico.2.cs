@@ -65,7 +65,11 @@ namespace Bravanor.TPAs.Ingenico
                         }
                         if (responseCode == "M004")
                         {
-                            ParseM004Response(response);
+                            M004Response m004 = ParseM004Response(response);
+                            if (!string.IsNullOrWhiteSpace(m004.PrinterText) && m004.ReceiptType == "01")
+                                result.MerchantReceipt = m004.PrinterText;
+                            else if (!string.IsNullOrWhiteSpace(m004.PrinterText) && m004.ReceiptType == "02")
+                                result.CustomerReceipt = m004.PrinterText;
                         }
                         if (responseCode == "P151" || responseCode == "P251" || responseCode == "P155" || responseCode == "P051")
                         {
@@ -178,8 +182,8 @@ namespace Bravanor.TPAs.Ingenico
         #region Encode/Decode
 
         /// <summary>
-        /// Builds a period open or close result. Unlike the other parsers it reads the message id
-        /// at offset 1, so every field offset here is one higher than in ParseStatusResponse.
+        /// Builds a period open or close result. Like the other parsers it reads the message id
+        /// at offset 0.
         /// </summary>
         private CloseOpenResponse ParsePeriodResponse(string rawMessage, string printerText)
         {
@@ -194,37 +198,37 @@ namespace Bravanor.TPAs.Ingenico
             result.Contracts = new System.Collections.Generic.List<Contract>();
 
             //Set object code and response code in response object
-            var idMessage = rawMessage.Substring(1, 4);
+            var idMessage = rawMessage.Substring(0, 4);
 
             if (idMessage == "P101" || idMessage == "P001" || idMessage == "P102" || idMessage == "P142" || idMessage == "P042")
             {
-                responseCode = rawMessage.Substring(11, 3);
-                responseMessage = rawMessage.Substring(14, 16);
+                responseCode = rawMessage.Substring(10, 3);
+                responseMessage = rawMessage.Substring(13, 16);
             }
 
             if ((idMessage == "P142") && (responseCode == "000"))
             {
                 // Period, transaction and message counters and the terminal id are only read from
                 // a successful P142 reply.
-                result.NumPeriod = rawMessage.Substring(38, 3);
-                result.NumTrx = rawMessage.Substring(41, 3);
-                result.NumMsg = rawMessage.Substring(44, 3);
+                result.NumPeriod = rawMessage.Substring(37, 3);
+                result.NumTrx = rawMessage.Substring(40, 3);
+                result.NumMsg = rawMessage.Substring(43, 3);
 
-                result.IdTPA = rawMessage.Substring(30, 8);
+                result.IdTPA = rawMessage.Substring(29, 8);
 
-                // The detail blocks are only present when the flag character at offset 47 is '1'.
-                if (rawMessage[47] == '1')
+                // The detail blocks are only present when the flag character at offset 46 is '1'.
+                if (rawMessage[46] == '1')
                 {
-                    int numberDescrTransaction = int.Parse(rawMessage.Substring(98, 2));
-                    int numberDescrContracts = int.Parse(rawMessage.Substring(100, 2));
+                    int numberDescrTransaction = int.Parse(rawMessage.Substring(97, 2));
+                    int numberDescrContracts = int.Parse(rawMessage.Substring(99, 2));
 
                     result.Transactions = new System.Collections.Generic.List<Transaction>();
                     for (int i = 0; i < numberDescrTransaction; i++)
                     {
                         // Each transaction block is 23 characters: a 10-character description, a
-                        // 3-digit count and a 10-digit amount. The second block starts at 102 + 23
-                        // = 125.
-                        int pos = 102 + i * 23;
+                        // 3-digit count and a 10-digit amount. The second block starts at 101 + 23
+                        // = 124.
+                        int pos = 101 + i * 23;
 
                         Transaction transaction = new Transaction()
                         {
@@ -244,9 +248,9 @@ namespace Bravanor.TPAs.Ingenico
                     for (int i = 0; i < numberDescrContracts; i++)
                     {
                         // Contract blocks come after all the transaction blocks and are 33
-                        // characters each. With 2 transactions the first contract starts at 102 +
-                        // 46 = 148.
-                        int pos = 102 + (23*numberDescrTransaction) + (i * 33);
+                        // characters each. With 2 transactions the first contract starts at 101 +
+                        // 46 = 147.
+                        int pos = 101 + (23*numberDescrTransaction) + (i * 33);
 
                         // The sign character sits just before the 10-digit amount; '-' makes the
                         // value negative.
@@ -783,10 +787,10 @@ namespace Bravanor.TPAs.Ingenico
                         response = ReadResponse(300000);
                         if (!string.IsNullOrEmpty(response))
                         {
-                            idMessage = response.Substring(0, 4);
-                            // This Substring runs for every message, so a reply shorter than 13
-                            // characters throws.
-                            string responseComputer = response.Substring(10, 3);
+                            idMessage = response.Length >= 4 ? response.Substring(0, 4) : response;
+                            // The result code is only read when the reply is long enough to hold
+                            // it.
+                            string responseComputer = response.Length >= 13 ? response.Substring(10, 3) : string.Empty;
                             if (idMessage == "M001")
                             {
                                 ParseM001Response(response);
@@ -798,11 +802,14 @@ namespace Bravanor.TPAs.Ingenico
 
                             if (idMessage == "M025")
                             {
-                                // Success for a refund only means the terminal acknowledged this
-                                // confirmation; the final P161, P261 or P061 code is not checked.
+                                // Success for a refund needs the terminal to acknowledge this
+                                // confirmation and the final P161, P261 or P061 code to carry "000".
                                 SendMsg("M02500" + "0");  //Confirm without prompting customer receipt printer
                                 success = WaitACK();
                             }
+
+                            if (idMessage == "P161" || idMessage == "P261" || idMessage == "P061")
+                                success = success && responseComputer == "000";
 
                             if (idMessage == "P161" || idMessage == "P261" || idMessage == "P061" || idMessage == "M00E")
                                 waitResponse = false;
@@ -898,15 +905,14 @@ namespace Bravanor.TPAs.Ingenico
                 if (IsConnected() && WaitACK())
                 {
                     bool waitResponse = true;
-                    // The cast to uint makes a negative tick count a very large number, so the
-                    // loop condition differs from the int deadlines used elsewhere.
-                    uint time = (uint)(Environment.TickCount + 60000);
+                    // The deadline is an int, like the deadlines used elsewhere.
+                    int time = Environment.TickCount + 60000;
                     while (waitResponse && IsConnected() && Environment.TickCount < time)
                     {
                         string response = ReadResponse(60000);
                         if (!string.IsNullOrEmpty(response))
                         {
-                            time = (uint)(Environment.TickCount + 60000);
+                            time = Environment.TickCount + 60000;
                             idMessage = response.Substring(0, 4);
                             if (idMessage == "M001")
                             {
