@@ -270,9 +270,15 @@ public class TPAIngenico : BaseCOMTPA
 
             if (res.Success)
             {
-                _state.SetMerchantReceipt(res.MerchantReceipt)
-                .SetCustomerReceipt(res.CustomerReceipt)
-                .Success(res.OperatorMessage);
+                if (!string.IsNullOrEmpty(res.MerchantReceipt))
+                {
+                    _state.SetMerchantReceipt(res.MerchantReceipt);
+                }
+                if (!string.IsNullOrEmpty(res.CustomerReceipt))
+                {
+                    _state.SetCustomerReceipt(res.CustomerReceipt);
+                }
+                _state.Success(res.OperatorMessage);
             }
         }
 
@@ -304,6 +310,9 @@ public class TPAIngenico : BaseCOMTPA
         response.Transactions = new List<Transaction>();
         response.Contracts = new List<Contract>();
 
+        // The reply arrives with its code at index zero; one leading character is added so the
+        // offsets below line up.
+        rawMessage = " " + rawMessage;
         sCode = rawMessage.Substring(1, 4);
 
         // Only these codes carry a response code and an operator message. For any other code both
@@ -831,9 +840,15 @@ public class TPAIngenico : BaseCOMTPA
 
                                     if (success)
                                     {
-                                        _state.SetMerchantReceipt(res.MerchantReceipt)
-                                            .SetCustomerReceipt(res.CustomerReceipt)
-                                            .Success(res.OperatorMessage);
+                                        if (!string.IsNullOrEmpty(res.MerchantReceipt))
+                                        {
+                                            _state.SetMerchantReceipt(res.MerchantReceipt);
+                                        }
+                                        if (!string.IsNullOrEmpty(res.CustomerReceipt))
+                                        {
+                                            _state.SetCustomerReceipt(res.CustomerReceipt);
+                                        }
+                                        _state.Success(res.OperatorMessage);
                                     }
 
                                     // When ReceiptFormat is anything other than "0", the signature
@@ -1025,7 +1040,7 @@ public class TPAIngenico : BaseCOMTPA
                     {
                         //wait on response
                         bool waiting = true;
-                        uint timeout = ((uint)(Environment.TickCount + 60000));
+                        int timeout = Environment.TickCount + 60000;
                         string sCode = string.Empty;
 
                         // One-minute deadline, renewed by each reply. The loop also stops when the
@@ -1036,7 +1051,7 @@ public class TPAIngenico : BaseCOMTPA
 
                             if (!string.IsNullOrEmpty(response))
                             {
-                                timeout = ((uint)(Environment.TickCount + 60000));
+                                timeout = Environment.TickCount + 60000;
                                 sCode = response.Substring(0, 4);
 
                                 if (sCode == "M001")
