@@ -194,7 +194,7 @@ namespace Bravanor.TPAs.Ingenico
 
                 SendMsg("0010M00501");
                 // Whatever the terminal sends first, whether an ACK or data, is reported as the
-                // result; there is no further read inside the loop.
+                // result; an empty read is retried inside the loop.
                 string message = ReceiveMessage();
                 if (IsConnected())
                 {
@@ -208,6 +208,7 @@ namespace Bravanor.TPAs.Ingenico
                         }
 
                         Thread.Sleep(1000);
+                        message = ReceiveMessage();
                     } while (string.IsNullOrEmpty(message) && IsConnected());
                 }
 
