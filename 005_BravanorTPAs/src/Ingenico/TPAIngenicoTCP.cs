@@ -297,6 +297,11 @@ public class TPAIngenicoTCP : BaseTPA, ITPA
                             return;
                         }
                         System.Threading.Thread.Sleep(1000); //Sleep
+                        response = ReceiveMessage();
+                        if (string.IsNullOrEmpty(response))
+                        {
+                            break; // An empty read means the peer closed the connection
+                        }
                     } while (string.IsNullOrEmpty(response) && IsConnected());//If !Empty ->Success, else will keep waiting
                 }
 
