@@ -48,7 +48,7 @@ namespace Bravanor.TPAs.Paybyrd
 
                     // Only the status "SUCCESS" counts as paid; the gateway transaction id becomes
                     // the state content.
-                    if (statusResponse != null && statusResponse?.Content?.ServiceResponse?.Status == "SUCCESS")
+                    if (statusResponse != null && string.Equals(statusResponse?.Content?.ServiceResponse?.Status, "SUCCESS", StringComparison.OrdinalIgnoreCase))
                     {
                         _state.SetContent(statusResponse.Content.ServiceResponse.TransactionId.ToString()).Success("PAGAMENTO EFETUADO");
                         return;
