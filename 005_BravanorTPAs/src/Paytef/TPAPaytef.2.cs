@@ -96,8 +96,7 @@ namespace Bravanor.TPAs.Paytef
                         _state.Processing(_languagePack.WAIT_TPA);
 
                         PaytefPollResponse pollResponse = Poll();
-                        // A null poll result sends neither Success nor Failure, so the state keeps
-                        // showing WAIT_TPA.
+                        // A null poll result is reported as a Failure with the TPA error text.
                         if (pollResponse != null)
                         {
                             // A payment counts as a success only when Approved is true and Failed
@@ -118,6 +117,10 @@ namespace Bravanor.TPAs.Paytef
                                 _logger.Information("==ERROR_ONPURCHASE==" + pollResponse.Result.ResultText);
                                 _state.Failure($"{_languagePack.ERROR}: {pollResponse.Result.ResultText}");
                             }
+                        }
+                        else
+                        {
+                            _state.Failure(_languagePack.TPA_ERROR);
                         }
                     }
                     else
