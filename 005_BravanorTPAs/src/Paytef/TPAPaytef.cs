@@ -284,6 +284,10 @@ public class TPAPaytef : BaseAPITPA
 							_state.Failure(_languagePack.ERROR + ": " + pollingResponse.Result.ResultText);
 						}
 					}
+					else
+					{
+						_state.Failure(_languagePack.TPA_ERROR);
+					}
 				}
 				else
 				{
@@ -346,6 +350,14 @@ public class TPAPaytef : BaseAPITPA
 							_state.Failure(pollingResponse.Result.ResultText);
 						}
                     }
+					else
+					{
+						_state.Failure(_languagePack.TPA_ERROR);
+					}
+                }
+                else
+                {
+                    _state.Failure(_languagePack.TPA_ERROR);
                 }
             }
 			else
