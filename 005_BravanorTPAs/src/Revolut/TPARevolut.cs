@@ -159,9 +159,15 @@ public class TPARevolut : BaseAPITPA
             elapsed += POLL_INTERVAL_MS;
         }
 
-        // On timeout the intent is cancelled so the terminal stops waiting for the card. The
-        // cancel result is not checked.
-        await _service.CancelPaymentIntentAsync(intentId);
+        // On timeout the intent is cancelled so the terminal stops waiting for the card. If the
+        // cancel fails, the intent is read once more in case the payment completed meanwhile.
+        bool cancelled = await _service.CancelPaymentIntentAsync(intentId);
+        if (!cancelled)
+        {
+            RevolutPaymentIntentResponse? last = await _service.GetPaymentIntentAsync(intentId);
+            if (last != null && (last.State ?? string.Empty).ToLowerInvariant() == "completed")
+                return last.PaymentId;
+        }
         _state.Failure("TEMPO DE ESPERA ESGOTADO");
         return null;
     }
