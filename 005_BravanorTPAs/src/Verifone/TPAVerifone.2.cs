@@ -169,7 +169,7 @@ namespace Bravanor.TPAs.Verifone
 
         protected void SendMsg(string msg)
         {
-            if (_serialPort.IsOpen) Disconnect();
+            if (!_serialPort.IsOpen) Connect();
 
             // Formatar mensagem de acordo com o modelo do Terminal
             var msgT1 = FormatMsg(msg);
