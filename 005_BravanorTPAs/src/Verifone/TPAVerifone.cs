@@ -140,8 +140,14 @@ public abstract class TPAVerifone : BaseCOMTPA
     }
     finally
     {
-      Idle();
-      Disconnect();
+      try
+      {
+        Idle();
+      }
+      finally
+      {
+        Disconnect();
+      }
     }
   }
 
@@ -164,8 +170,14 @@ public abstract class TPAVerifone : BaseCOMTPA
     }
     finally
     {
-      Idle();
-      Disconnect();
+      try
+      {
+        Idle();
+      }
+      finally
+      {
+        Disconnect();
+      }
     }
   }
 
@@ -196,8 +208,14 @@ public abstract class TPAVerifone : BaseCOMTPA
     }
     finally
     {
-      Idle();
-      Disconnect();
+      try
+      {
+        Idle();
+      }
+      finally
+      {
+        Disconnect();
+      }
     }
   }
 
@@ -262,8 +280,14 @@ public abstract class TPAVerifone : BaseCOMTPA
     }
     finally
     {
-      Idle();
-      Disconnect();
+      try
+      {
+        Idle();
+      }
+      finally
+      {
+        Disconnect();
+      }
     }
   }
 
@@ -295,8 +319,14 @@ public abstract class TPAVerifone : BaseCOMTPA
     }
     finally
     {
-      Idle();
-      Disconnect();
+      try
+      {
+        Idle();
+      }
+      finally
+      {
+        Disconnect();
+      }
     }
   }
 
@@ -322,8 +352,14 @@ public abstract class TPAVerifone : BaseCOMTPA
     }
     finally
     {
-      Idle();
-      Disconnect();
+      try
+      {
+        Idle();
+      }
+      finally
+      {
+        Disconnect();
+      }
     }
   }
 
