@@ -192,7 +192,7 @@ namespace Bravanor.TPAs.Verifone
                     _paymentSDK.Dispose();
                     _paymentSDK = null;
                     // App data is deleted between Dispose and the new PaymentSdk. If teardown
-                    // throws, the error is logged and the old instance may stay in use.
+                    // throws, the error is logged and rethrown so initialisation stops.
                     DeleteAppData();
                     _paymentSDK = new PaymentSdk();
                     _state.SDK = _paymentSDK;
@@ -200,6 +200,7 @@ namespace Bravanor.TPAs.Verifone
                 catch (Exception ex)
                 {
                     _logger.Error(ex, "Error on TearDown");
+                    throw;
                 }
             }
 
