@@ -328,11 +328,10 @@ namespace Bravanor.TPAs.Verifone
         {
             _logger.Information("ValidateTransaction.InitialTPAState=" + _paymentSDK.DeviceInformation.GetValueOrDefault().State);
             _logger.Information("ValidateTransaction.InitialTransactionState=" + _paymentSDK.TransactionManager?.State);
-            // Waits while the manager is idle, that is, until StartPayment or ProcessRefund moves
-            // it on. The limit is 300 s, with a log line every 2 s. It returns on the first
-            // non-idle state, and a null TransactionManager counts as non-idle. The outcome itself
-            // is not read here.
-            WaitWhile(() => _paymentSDK.TransactionManager?.State == TransactionManagerState.idle
+            // Waits until the listener has reported the outcome of the payment or refund that
+            // StartPayment or ProcessRefund began: Success or Failure locks this job's record. The
+            // limit is 300 s, with a log line every 2 s. The outcome itself is not read here.
+            WaitWhile(() => TPAResponseTransaction.Responses!.Find(s => s.Id == _state.Id)?.IsLocked != true
               , TimeSpan.FromSeconds(300)
               , () =>
               {
