@@ -80,7 +80,7 @@ namespace Bravanor.TPAs.Verifone
             if (content.Success)
             {
                 // The content is the parsed PeriodResponse, not the CloseOpenResponse.
-                // OperatorMessage is not assigned in this method.
+                content.OperatorMessage = "SUCESSO";
                 _state.SetMerchantReceipt(content.CloseReceipt)
                     .SetContent(JsonConvert.SerializeObject(periodResponse))
                     .Success(content.OperatorMessage);
