@@ -269,9 +269,8 @@ public class TPAVivaWalletEvraRa : BaseAPITPA
 
                 while (looping && tries < 20)
                 {
-                    // Polls the original reference as a payment-type transaction, not the refund
-                    // result.
-                    var status = GetTransactionStatus(reference, TransactionType.Payment, out looping);
+                    // Polls the refund transaction returned by the refund request.
+                    var status = GetTransactionStatus(result.Response.Content.ZsTransactionId, TransactionType.Refund, out looping);
 
                     if (status is not null)
                     {
