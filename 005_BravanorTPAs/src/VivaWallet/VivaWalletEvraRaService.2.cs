@@ -57,6 +57,8 @@ namespace Bravanor.TPAs.VivaWallet
                 API_KEY = API_KEY_DEV;
                 API_SECRET = API_SECRET_DEV;
             }
+            _apiKey = API_KEY;
+            _apiSecret = API_SECRET;
             _client = new ZSHttpClient(BaseUrl, logger, false);
 
         }
