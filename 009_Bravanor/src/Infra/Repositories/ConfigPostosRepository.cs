@@ -84,6 +84,7 @@ namespace Bravanor.Infra.Repositories
             {
                 await connection.ExecuteAsync(query, parameters);
             }
+            _cache.Remove($"ConfigPostosRepository_GetAllOpcoes{posto}");
         }
 
         public async Task UpdateOrInsert(int posto, string chave, string valor)
@@ -108,6 +109,7 @@ namespace Bravanor.Infra.Repositories
                     await connection.ExecuteAsync("INSERT INTO ConfigPostos (posto, seccao, chave, valor) VALUES (@posto, @seccao, @chave, @valor)", parameters);
                 }
             }
+            _cache.Remove($"ConfigPostosRepository_GetAllOpcoes{posto}");
         }
 
         public async Task<Dictionary<string, string>> GetOpcoesByKeys(int posto, List<string> chaves)
