@@ -1,3 +1,4 @@
+using System.Threading;
 using SolteNor.Helpers;
 
 namespace SolteNor
@@ -38,7 +39,7 @@ namespace SolteNor
 
 		/// <summary>
 		/// Returns 1 once both fields match the arguments, or 0 after 50 failed checks. The checks
-		/// run back to back with no delay.
+		/// are spaced by a short sleep.
 		/// </summary>
 		internal static int WaitForDrawerState(int open, int weighing)
 		{
@@ -55,6 +56,7 @@ namespace SolteNor
                     Logging.Write("Drawer State reached");
 					break;
 				}
+				Thread.Sleep(100);
 			}
             Logging.Write("Waitfordrawerstate returning " + tmp_state);
             return tmp_state;
