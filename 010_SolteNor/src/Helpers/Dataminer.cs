@@ -88,7 +88,7 @@ namespace SolteNor.Helpers
             {
                 // Handlers are detached before cancelling. A later Connect adds them again, so
                 // they are not left attached twice.
-                if (_tcp_client.Connected)
+                if (_tcp_client != null)
                 {
                     _listener.DoWork -= new DoWorkEventHandler(Reader_DoWork);
                     _listener.ProgressChanged -= new ProgressChangedEventHandler(Reader_NewMessage);
@@ -131,7 +131,11 @@ namespace SolteNor.Helpers
                             byte[] bytes = new byte[512];
                             // Bytes that one read does not fill stay zero. The Trim('\0') below
                             // strips them, so only received text is appended.
-                            _net_stream.Read(bytes, 0, bytes.Length);
+                            int count = _net_stream.Read(bytes, 0, bytes.Length);
+                            if (count == 0)
+                            {
+                                break;
+                            }
                             string recv_message = Encoding.ASCII.GetString(bytes.ToArray());
                             // Text accumulates across reads, so a frame split over two reads is
                             // completed by the next one.
@@ -142,7 +146,11 @@ namespace SolteNor.Helpers
                             while (full_message.Contains("AFMSMTILL") && full_message.Contains("AFMEND"))
                             {
                                 int pos = full_message.IndexOf("AFMSMTILL");
-                                int endpos = full_message.IndexOf("AFMEND");
+                                int endpos = full_message.IndexOf("AFMEND", pos);
+                                if (endpos < 0)
+                                {
+                                    break;
+                                }
                                 string isolated_message = full_message.Substring(pos, (endpos - pos + "AFMEND".Length));
                                 if (isolated_message.Contains("AFMSMTILL") && isolated_message.Contains("AFMEND"))
                                 {
