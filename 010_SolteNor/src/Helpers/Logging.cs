@@ -77,7 +77,7 @@ namespace SolteNor.Helpers
             }
             catch (Exception ex)
             {
-                Error(ex.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -103,7 +103,7 @@ namespace SolteNor.Helpers
             }
             catch (Exception ex)
             {
-                Error(ex.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -120,6 +120,11 @@ namespace SolteNor.Helpers
             catch (Exception ex)
             {
                 Error(ex.Message);
+            }
+            finally
+            {
+                sw = null;
+                fs = null;
             }
         }
 
@@ -141,7 +146,7 @@ namespace SolteNor.Helpers
             }
             catch (Exception ex)
             {
-                Error(ex.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 
