@@ -299,7 +299,7 @@ namespace SolteNor.Helpers
         {
             Logging.Write("ProcessSTA() " + sta);
             DeviceStatus.IsWeighing = -1;
-            string[] one = sta.Split(':'); if (one.Length >= 8)
+            string[] one = sta.Split(':'); if (one.Length >= 9)
             {
                 DeviceStatus.IsOpen = int.Parse(one[5]);
                 DeviceStatus.SecondsOpen = int.Parse(one[7]);
