@@ -246,6 +246,7 @@ namespace SolteNor.Helpers
             {
                 short PayloadLength = 0;
                 int retryCounter = 0;
+                int timeoutCounter = 0;
 
                 // A packet carries the full 1024 bytes while more than 1024 bytes remain beyond
                 // address. Otherwise the last packet carries the remainder, from 1 to 1024 bytes.
@@ -258,6 +259,7 @@ namespace SolteNor.Helpers
                 Array.Copy(BinFile, address, data, 0, PayloadLength);
                 byte[] Packet = BuildPacket((byte)FWCommands.DownloadFlash, 0, PayloadLength, address, data);
                 SendPacket(Packet);
+                Stopwatch packetTimer = Stopwatch.StartNew();
 
 
                 // Waits for an Ack to DownloadFlash. The first operand short-circuits while
@@ -268,8 +270,16 @@ namespace SolteNor.Helpers
                 {
                     if (LastResponse != null && LastResponse.Status == (byte)Status.Nack) //Resend the last packet if there was an error
                     {
-                        udp_client.Send(Packet, Packet.Length);
+                        SendPacket(Packet);
+                        packetTimer.Restart();
                         retryCounter++;
+                    }
+
+                    if (packetTimer.ElapsedMilliseconds > 1200) //Resend the last packet if no reply arrived in time
+                    {
+                        if (++timeoutCounter > MAX_NUM_RETRIES) throw new TimeoutException();
+                        SendPacket(Packet);
+                        packetTimer.Restart();
                     }
 
                     // More than MAX_NUM_RETRIES Nacks on one packet reboot the till, and Download
