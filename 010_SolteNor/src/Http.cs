@@ -185,17 +185,24 @@ namespace SolteNor
 								else if (message.Contains("till-online-status"))
 								{
 									// The second ':'-separated field must be an integer. Till "AA"
-									// and value 30 give "/api/till/status/AA/30". A non-integer
-									// throws into the catch below.
-									int time_online = System.Convert.ToInt32(message.Split(":")[1]);									
+									// and value 30 give "/api/till/status/AA/30". A message without
+									// an integer there is logged and dropped.
+									string[] fields = message.Split(":");
+									if (fields.Length < 2 || !int.TryParse(fields[1], out int time_online))
+									{
+										Logging.Write("Dropping till-online-status message without an integer value");
+										break;
+									}
                                     _uri_builder.Path = Endpoints.TILL_ONLINE + till + "/" + time_online;
 									request.Method = HttpMethod.Get;
 
                                 }
 								else
 								{
-									// An empty path skips sending on this pass.
+									// A message with no known marker is logged and dropped.
 									_uri_builder.Path = "";
+									Logging.Write("Dropping message with no known marker");
+									break;
 								}
 
 								try
