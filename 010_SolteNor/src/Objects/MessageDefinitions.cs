@@ -44,7 +44,7 @@ namespace SolteNor.Objects
             string command = "";
             try
             {
-                string _date = System.DateTime.Now.ToString("dd:MM:yyyy:HH:mm:ss");
+                string _date = System.DateTime.Now.ToString("dd':'MM':'yyyy':'HH':'mm':'ss");
                 string _cashier_number = cashier_number.ToString().PadLeft(8, '0');
                 string _receipt_number = receipt_number.ToString().PadLeft(8, '0');
                 string _cash_value = "";
