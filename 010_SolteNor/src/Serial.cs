@@ -25,6 +25,7 @@ namespace SolteNor
 		
 		private static bool _forced_disconnection = false;
 		private static bool _comms_error = false;
+		private static readonly object _port_lock = new object();
 		
 		private static System.ComponentModel.BackgroundWorker SerialListener = new System.ComponentModel.BackgroundWorker();
 		private static System.ComponentModel.BackgroundWorker SerialWriter = new System.ComponentModel.BackgroundWorker();
@@ -212,7 +213,7 @@ namespace SolteNor
 				{
 					// With no arguments, the check falls back to AppConfig.comport or the FTDI
 					// scan and tries both baud rates.
-					if (!Sp.IsOpen) { AlratorDeviceCheck(); }
+					if (!Sp.IsOpen) { lock (_port_lock) { AlratorDeviceCheck(); } }
 
 					if (Sp.IsOpen)
 					{
@@ -292,7 +293,8 @@ namespace SolteNor
 					{
 						// ReadLine times out after 500 ms when the device is quiet. That exception
 						// is swallowed and the loop carries on.
-						string rd = Sp.ReadLine();
+						string rd;
+						lock (_port_lock) { rd = Sp.ReadLine(); }
 
 						// STA lines are handled here on the worker thread and are also passed on
 						// below, like every other line.
