@@ -99,7 +99,7 @@ namespace SolteNor
             Logging.Write("TCP.Disconnect()");
             try
             {
-                if (client.Connected)
+                if (client != null)
                 {
                     listener.DoWork -= new DoWorkEventHandler(TcpListener_DoWork);
                     listener.ProgressChanged -= new ProgressChangedEventHandler(TcpListener_NewMessage);
@@ -140,7 +140,11 @@ namespace SolteNor
                     if (stream.CanRead)
                     {
                         byte[] buffer = new byte[512];
-                        stream.Read(buffer, 0, buffer.Length);
+                        int bytes_read = stream.Read(buffer, 0, buffer.Length);
+                        if (bytes_read == 0)
+                        {
+                            break;
+                        }
                         // The whole 512-byte array is decoded, so the unused zero bytes are
                         // stripped below.
                         string dataReceived = Encoding.ASCII.GetString(buffer.ToArray());
@@ -153,6 +157,11 @@ namespace SolteNor
                         {
                             int start_position = buffer_string.IndexOf(MessageDefinitions.MESSAGE_HEADER);
                             int end_position = buffer_string.IndexOf(MessageDefinitions.MESSAGE_TAIL);
+                            if (end_position < start_position)
+                            {
+                                buffer_string = buffer_string.Substring(end_position + MessageDefinitions.MESSAGE_TAIL.Length);
+                                continue;
+                            }
                             // Length runs from the header through the end of the tail. For
                             // example, header at 0 and tail at 40 gives 40 + 6 = 46 characters.
                             string trimmed = buffer_string.Substring(start_position, (end_position - start_position) + MessageDefinitions.MESSAGE_TAIL.Length);
