@@ -76,6 +76,7 @@ public class ConfigurationsController : ControllerBase
     /// <summary>
     /// Lock de API
     /// </summary>
+    [UserValidationFilter]
     [HttpPatch("lock")]
     [ProducesResponseType(200)]
     [ProducesResponseType(401)]
@@ -91,6 +92,7 @@ public class ConfigurationsController : ControllerBase
     /// <summary>
     /// Unlock de API
     /// </summary>
+    [UserValidationFilter]
     [HttpPatch("unlock")]
     [ProducesResponseType(200)]
     [ProducesResponseType(401)]
