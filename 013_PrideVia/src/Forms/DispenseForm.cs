@@ -66,6 +66,8 @@ namespace PrideVia.Forms
                 }
                 else
                 {
+                    try
+                    {
                     var response = task.Result;
                     paymentStatus = SolnerenStatusCodes.GetTranslatedResultStatus(response.ChangeResponse.result);
                     // Any result other than "0" counts as failure and keeps the dialog open.
@@ -90,6 +92,13 @@ namespace PrideVia.Forms
                                     }
                                 }
                         }
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError("Dispense failed: " + ex.Message);
+                        paymentStatus = Properties.Language.Error;
+                        failed = true;
                     }
                 }
                 // Update the UI
