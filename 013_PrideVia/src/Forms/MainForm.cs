@@ -322,6 +322,12 @@ public partial class MainForm : Form
       // which marshals with BeginInvoke. A result of "0" is treated as success.
       client.Reset().ContinueWith(task =>
       {
+        if (task.IsFaulted)
+        {
+          _logger.LogError("Reset error: " + task.Exception?.Message);
+          ShowErrorMessage(task.Exception?.GetBaseException().Message ?? Language.Error);
+          return;
+        }
         var resetResult = task.Result;
     
         _logger.LogInformation("Reset result: {result}", resetResult.ResetResponse.result);
@@ -340,6 +346,12 @@ public partial class MainForm : Form
       // This button sends 1 and the shutdown button sends 0.
       client.PowerControl(1).ContinueWith(task =>
       {
+        if (task.IsFaulted)
+        {
+          _logger.LogError("Restart error: " + task.Exception?.Message);
+          ShowErrorMessage(task.Exception?.GetBaseException().Message ?? Language.Error);
+          return;
+        }
         var powerResult = task.Result;
       
         _logger.LogInformation("Restart result: {result}", powerResult.PowerControlResponse1.result);
@@ -357,6 +369,12 @@ public partial class MainForm : Form
 
       client.PowerControl(0).ContinueWith(task =>
       {
+        if (task.IsFaulted)
+        {
+          _logger.LogError("Shutdown error: " + task.Exception?.Message);
+          ShowErrorMessage(task.Exception?.GetBaseException().Message ?? Language.Error);
+          return;
+        }
         var powerResult = task.Result;
        
         _logger.LogInformation("Shutdown result: {result}", powerResult.PowerControlResponse1.result);
