@@ -76,6 +76,7 @@ namespace PrideVia.Forms
                     {
                         _logger.LogError($"Replenishment failed: {task.Exception?.Message}");
                         paymentStatus = Language.Error;
+                        failed = true;
 
                     }
                     else
@@ -128,6 +129,7 @@ namespace PrideVia.Forms
                     {
                         _logger.LogError($"Replenishment failed: {task.Exception?.Message}");
                         paymentStatus = Language.Error;
+                        failed = true;
                     }
                     else
                     {
