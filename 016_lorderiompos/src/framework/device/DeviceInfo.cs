@@ -1,6 +1,7 @@
 using System;
 using System.Device.Location;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using CliTestConsole.lorderio.mpos.framework.device;
 using lorderio.mpos.framework.helpers.modifiers;
@@ -54,13 +55,13 @@ namespace lorderio.mpos.framework.device
                              Environment.OSVersion.Version.Revision.ToString();
             di.systemVersion = version;
             di.systemArchitecture = Environment.OSVersion.Platform.ToString();
-            di.applicationName = Environment.OSVersion.ServicePack;
 
-            // Resolved against the current working directory, so it throws if the DLL is not
+            // Resolved against the application folder, so it throws if the DLL is not
             // there.
-            var assembly = System.Reflection.Assembly.LoadFrom("PedSDKWindows7Lib.dll");
+            var assembly = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PedSDKWindows7Lib.dll"));
 
             Version xx = assembly.GetName().Version;
+            di.applicationName = assembly.GetName().Name;
             di.applicationVersion = xx.Major.ToString();
             di.deviceManufacturer = "";
             di.deviceModel = Environment.MachineName;
@@ -154,11 +155,14 @@ namespace lorderio.mpos.framework.device
         private static string GetLocalIp()
         {
             string IpAddress = "";
-            // The DNS lookup is done twice. Only the first address is used, mapped to IPv4, so an
-            // IPv6 address gives an unusable mapped value.
-            if (Dns.GetHostAddresses(Dns.GetHostName()).Length > 0)
+            // The first IPv4 address of the host is used.
+            foreach (IPAddress address in Dns.GetHostAddresses(Dns.GetHostName()))
             {
-                IpAddress = Dns.GetHostAddresses(Dns.GetHostName())[0].MapToIPv4().ToString();
+                if (address.AddressFamily == AddressFamily.InterNetwork)
+                {
+                    IpAddress = address.ToString();
+                    break;
+                }
             }
 
             return IpAddress;
