@@ -10,7 +10,6 @@ namespace lorderio.mpos.framework.helpers
     public class MainThreadExecutor
     {
         static MainThreadExecutor _instance;
-        static AutoResetEvent autoEvent;
 
         /// <summary>
         /// Lazy creation with no lock, so two threads at once can each create an instance.
@@ -39,14 +38,16 @@ namespace lorderio.mpos.framework.helpers
         /// <param name="callback"></param>
         public static void RunAsync(Action callback)
         {
-            // A single shared event, so calls overlapping from several threads replace each
-            // other's event.
-            autoEvent = new AutoResetEvent(false);
+            // Each call waits on its own event, so calls overlapping from several threads do not
+            // interfere.
+            AutoResetEvent autoEvent = new AutoResetEvent(false);
 
-            // With no active form, the callback is skipped silently.
-            if (Form.ActiveForm != null)
+            // Without an active form, the first open form is used; with no open form, the callback
+            // is skipped silently.
+            Form form = Form.ActiveForm ?? (Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null);
+            if (form != null)
             {
-                Form.ActiveForm.BeginInvoke(new MethodInvoker(delegate ()
+                form.BeginInvoke(new MethodInvoker(delegate ()
                 {
                     callback();
                     autoEvent.Set();
