@@ -131,20 +131,20 @@ namespace lorderio.mpos.framework.modifiers.helpers
                 {
                     throw new System.FormatException(INVALID_BCD_MESSAGE + bcdValue);
                 }
-                int n = (val * HexHelper.BASE10) + n0;
-                // Overflow is detected as the result going below the running value. This assumes
-                // the wrapped int ends up smaller.
-                if (n < val)
+                long n = ((long)val * HexHelper.BASE10) + n0;
+                // Overflow is detected as the result, computed as a long, going above the
+                // largest int value.
+                if (n > int.MaxValue)
                 {
                     throw new System.FormatException(EXCEEDED_INT_MESSAGE);
                 }
-                val = n;
-                n = (val * HexHelper.BASE10) + n1;
-                if (n < val)
+                val = (int)n;
+                n = ((long)val * HexHelper.BASE10) + n1;
+                if (n > int.MaxValue)
                 {
                     throw new System.FormatException(EXCEEDED_INT_MESSAGE);
                 }
-                val = n;
+                val = (int)n;
             }
             return val;
         }
