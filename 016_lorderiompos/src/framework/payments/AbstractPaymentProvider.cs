@@ -44,7 +44,7 @@ namespace lorderio.mpos.framework.payments
 
         /// <summary>
         /// Counts payments started and not yet completed. Calls beyond MaxTransactionCounter are
-        /// dropped without any notice. It is decremented only on a COMPLETION event.
+        /// dropped without any notice. It is decremented on a COMPLETION event or when processing throws.
         /// </summary>
         private int transactionCounter = 0;
         private const int MaxTransactionCounter = 2;
@@ -340,6 +340,11 @@ namespace lorderio.mpos.framework.payments
 
                 await process(info);
             }
+            catch (Exception)
+            {
+                transactionCounter--;
+                throw;
+            }
             finally
             {
                 semaphoreLock.Release();
@@ -379,8 +384,8 @@ namespace lorderio.mpos.framework.payments
         }
 
         /// <summary>
-        /// Exceptions are only written to the console, so the caller and listener get no failure
-        /// callback. The counter is also not decremented unless a COMPLETION event arrives.
+        /// Exceptions are written to the console and passed on to the caller; the listener gets no
+        /// failure callback. The counter is decremented on an exception or a COMPLETION event.
         /// </summary>
         private async Task _process(PaymentListener listener, PaymentInfo info, PedCommunicationProvider pedCommProvider)
         {
@@ -397,6 +402,8 @@ namespace lorderio.mpos.framework.payments
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                transactionCounter--;
+                throw;
             }
             finally
             {
