@@ -15,7 +15,7 @@ namespace lorderio.mpos.sdk.services.communication.host.providers
     abstract class AbstractHttpProvider : HostCommunicationProvider
     {
         /// <summary>
-        /// Keyed by the token source's hash code; only requests that are still being started appear
+        /// Keyed by the token source's hash code; only requests that are still in flight appear
         /// here.
         /// </summary>
         protected Dictionary<int, CancellationTokenSource> cancellationTokenMap = new Dictionary<int, CancellationTokenSource>();
@@ -40,11 +40,16 @@ namespace lorderio.mpos.sdk.services.communication.host.providers
             ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(this.PinPublicKey);
 
             Task<string> res = request(uri, data, cts, mediaType, timeoutMillis, commResult);
-            // The entry is removed as soon as the task starts, before it completes, so cancelAll
-            // cannot reach a request already in flight.
-            cancellationTokenMap.Remove(token);
-
-            return await res;
+            // The entry is removed once the task completes, so cancelAll can reach a request
+            // already in flight.
+            try
+            {
+                return await res;
+            }
+            finally
+            {
+                cancellationTokenMap.Remove(token);
+            }
         }
 
         public void cancelAll()
