@@ -47,9 +47,8 @@ namespace lorderio.mpos.sdk.services.communication.nexgo
 
             int length = messageBytes.Length;
 
-            // The length field is taken from the string's character count, not from the encoded
-            // byte count.
-            byte[] msgLenBytes = ByteHelper.toBytes(message.Length, 2);
+            // The length field is taken from the encoded byte count.
+            byte[] msgLenBytes = ByteHelper.toBytes(length, 2);
 
             result = ByteHelper.concat(result, msgLenBytes);
             result = ByteHelper.concat(result, messageBytes);
