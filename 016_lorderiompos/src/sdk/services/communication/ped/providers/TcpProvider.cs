@@ -44,9 +44,11 @@ namespace lorderio.mpos.sdk.services.communication.ped.providers
                     string address = dev.getAddress();
                     if (address == null ||address.Length == 0)
                     {
-                        // Takes the first resolved address and maps it to IPv4, so an IPv6-only
-                        // entry still yields a dotted IPv4 string.
-                        address = (await Dns.GetHostEntryAsync(dev.getDeviceName())).AddressList[0].MapToIPv4().ToString();
+                        // Prefers a resolved IPv4 address; otherwise takes the first address, mapping it
+                        // to IPv4 only when it is an IPv4-mapped IPv6 address.
+                        IPAddress[] resolved = (await Dns.GetHostEntryAsync(dev.getDeviceName())).AddressList;
+                        IPAddress ip = Array.Find(resolved, a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork) ?? resolved[0];
+                        address = (ip.IsIPv4MappedToIPv6 ? ip.MapToIPv4() : ip).ToString();
                     }
 
                     // Create device
