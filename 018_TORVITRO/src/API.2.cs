@@ -756,6 +756,7 @@ namespace TORVITRO
                 }
 
                 #region 傳送封包/確認封包回應
+                key = MID.ToString() + "_" + FCS.ToString();
                 if (isCancelVoid)
                     return CancelSign;
                 else
@@ -939,6 +940,10 @@ namespace TORVITRO
             while (DataTemp.Length > 0 && checkP >= HexToNum(LeftToRight(IndexHEX)))//判斷是否可有下一筆
             {
                 //設定封包
+                FCS++;
+                if (FCS > 255)
+                    FCS = 0;
+                FCSHEX = NumberToHex(FCS).ToUpper();
                 if (numP == 0)
                 {
                     // Unlike EepWrite, the reserve here is extra: the first packet sends a full
@@ -1010,6 +1015,8 @@ namespace TORVITRO
                             {
                                 DiNow = HexToNum(LeftToRight(reV.Substring(16, 8)));//該筆資料索引號碼
                             }
+                            else
+                                return ErrorPackage(reV);
                         }
                         else if (CheckMID(MIDHEX, FCSHEX, "DC", reV))//確認資料區域MasterID是否符合
                         {
@@ -1022,6 +1029,8 @@ namespace TORVITRO
                                 // eight-character field used in EepWrite.
                                 DiNow = HexToNum(LeftToRight(reV.Substring(24)));//該筆資料索引號碼
                             }
+                            else
+                                return ErrorPackage(reV);
                         }
                         else
                             return ErrorPackage(reV);
