@@ -570,8 +570,11 @@ namespace TORVITRO {
                 eShift = System.Convert.ToInt32(buffer);
                 buffer = nodes[i].Attributes["Addr"].Value;
                 eAddr = System.Convert.ToInt32(buffer);
-                buffer = nodes[i].Attributes["Size"].Value;
-                eSize = System.Convert.ToInt32(buffer);
+                if (nodes[i].Attributes["Size"] != null)
+                {
+                    buffer = nodes[i].Attributes["Size"].Value;
+                    eSize = System.Convert.ToInt32(buffer);
+                }
                 eName = eName.Replace("@", "").Replace("#", "");
                 node = root2.SelectSingleNode(eName);
                 if (node != null)
@@ -579,8 +582,9 @@ namespace TORVITRO {
                     text = node.Attributes["Data"].Value;
                     if (eType.ToUpper() == "STRING")
                     {
-                        // Strings are padded with NUL to eSize characters. Longer strings are not
-                        // truncated and would push the following fields out of place.
+                        // Strings are padded with NUL to eSize characters. Longer strings are
+                        // truncated to eSize characters.
+                        if (text.Length > eSize) text = text.Substring(0, eSize);
                         if (text.Length < eSize )
                         {
                             for (Int32 j = text.Length; j < eSize ; j++)
@@ -599,7 +603,7 @@ namespace TORVITRO {
                         if (nData.Length <= eAddr * 2)
                         {
                             Int32 _data = System.Convert.ToInt32(text);
-                            _data |= (_data & HexToNum(eMask)) << eShift;
+                            _data = (_data & HexToNum(eMask)) << eShift;
                             text = LeftToRight(NumberToHex(_data));
                         }
                         else
@@ -614,12 +618,12 @@ namespace TORVITRO {
                     }
                     else
                     {
-                        // Other types are shifted up before masking, so the Mask in the template
-                        // is given in its shifted position, the reverse of CfgGetEntry. The value
-                        // is padded to eSize bytes and then byte-swapped to little-endian.
+                        // Other types are masked and then shifted up, so the Mask in the template
+                        // is given unshifted, as in CfgGetEntry. The value is padded to eSize
+                        // bytes and then byte-swapped to little-endian.
                         UInt32 _data = System.Convert.ToUInt32(text);
-                        _data <<= eShift;
                         _data = (UInt32)(_data & HexToNum(eMask));
+                        _data <<= eShift;
                         text = LeftToRight(FillZero(NumberToHex(System.Convert.ToUInt32(_data)), eSize * 2));
                     }
                     // Bytes between the last written field and eAddr are copied unchanged from the
