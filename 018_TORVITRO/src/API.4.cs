@@ -208,9 +208,8 @@ namespace TORVITRO
                     value = MaxPackageLength;
                     while (true)
                     {
-                        // In this loop, the E3 path stores its length in value2, so this test
-                        // depends on the value written by the D9 path or set at the start of the
-                        // loop.
+                        // In this loop, the E3 path stores its length in value, which this test
+                        // reads; the D9 path keeps the value set at the start of the loop.
                         if (value < MaxPackageLength)
                         {
                             break;
@@ -257,8 +256,8 @@ namespace TORVITRO
                         {
                             if (CheckMID(aData, dataFCS, "E3", ACKData) == true)
                             {
-                                value2 = HexToNum(LeftToRight(ACKData.Substring(12, 4)));
-                                if (value2 > 0)
+                                value = HexToNum(LeftToRight(ACKData.Substring(12, 4)));
+                                if (value > 0)
                                 {
                                     value1 = HexToNum(LeftToRight(ACKData.Substring(16, 8)));
                                     ACKData = ACKData.Substring(24);
@@ -584,6 +583,8 @@ namespace TORVITRO
                             }
                         }
 
+                        if (Hashtab.Length > intHashtabLen * 2) Hashtab = Hashtab.Substring(0, intHashtabLen * 2);
+                        if (Hashdata.Length > intHashdataLen * 2) Hashdata = Hashdata.Substring(0, intHashdataLen * 2);
                         // The device bytes arrive as upper-case hex, so the database bytes are
                         // upper-cased before the comparison. Both areas must match for
                         // SuccessSign.
