@@ -1096,8 +1096,8 @@ namespace TORVITRO
                 // For 99 and 9A there is no OPT flag check; the first 4 bytes, byte-swapped, go
                 // into values[14].
                 values[14] = HexToNum(Delete1).ToString();
-                Values = Values.Substring(2);
-                String Count = LeftToRight(Values.Substring(8));
+                Values = Values.Substring(8);
+                String Count = LeftToRight(Values.Substring(0, 2));
                 values[15] = HexToNum(Count).ToString();
                 Values = Values.Substring(2);
 
