@@ -259,13 +259,13 @@ namespace TORVITRO
                                     Int64 V = 0;
                                     for (int i = 0; i < Size; i++)
                                     {
-                                        string strH = "$";
+                                        string strH = "";
                                         strH += Value[Addr + i * 2];
                                         strH += Value[Addr + i * 2 + 1];
                                         int h = 0;
                                         try
                                         {
-                                            h = Convert.ToInt32(strH);
+                                            h = Convert.ToInt32(strH, 16);
                                         }
                                         catch { }
                                         V += (h << (i * 8));
@@ -307,7 +307,11 @@ namespace TORVITRO
                             int V = 0;
                             try
                             {
-                                V = Convert.ToInt32(Value);
+                                bool b;
+                                if (Boolean.TryParse(Value, out b))
+                                    V = b ? 1 : 0;
+                                else
+                                    V = Convert.ToInt32(Value);
                             }
                             catch { }
                             ptmp[0] = (byte)(V & 0x01);
@@ -797,6 +801,8 @@ namespace TORVITRO
                         if (ret > 0)
                         {
                             byte[] Src = new byte[4];
+                            for (int k = 0; k < 4; k++)
+                                Src[k] = (byte)(Id >> (k * 8));
                             ret = HashAdd(ref HashTab, ref HashData, (UInt32)DeviceDataPer, (UInt32)DeviceDataMax
                                 , Src, 4, (UInt32)DeviceBlockMaxNum, HashCalcDevice(Id), ptmp, BlockNum, 1, out pos);
                             switch ((UInt16)ret)
@@ -907,6 +913,8 @@ namespace TORVITRO
                         if (ret > 0)
                         {
                             byte[] Src = new byte[2];
+                            for (int k = 0; k < 2; k++)
+                                Src[k] = (byte)(Id >> (k * 8));
                             switch (HashAdd(ref HashTab, ref HashData, (UInt32)ProductDataPer, (UInt32)ProductDataMax
                                 , Src, 2, (ushort)ProductBlockMaxNum, HashCalcProduct((UInt16)Id), ptmp, BlockNum, 1, out pos))
                             {
@@ -1044,7 +1052,7 @@ namespace TORVITRO
                     HashVal = api.ByteArrayToHexString(HashBufTmp);
                     Id = api.HexToNum(api.LeftToRight(HashVal.Substring(0, 4)));
                     // A pointer of 0xFFFF marks a free block, which is skipped. The scan visits
-                    // every block index from 0 to DataMax, so extension blocks are read as blocks
+                    // every block index from 0 to DataMax - 1, so extension blocks are read as blocks
                     // too.
                     if (Id != 0xFFFF)
                     {
@@ -1123,8 +1131,8 @@ namespace TORVITRO
                         }
                     }
                     j++;
-                    // The loop ends only here, after block index DataMax has been processed.
-                    if (j > DataMax)
+                    // The loop ends only here, after block index DataMax - 1 has been processed.
+                    if (j >= DataMax)
                         result = 1;
                     if (result > 0)
                         break;
@@ -1203,7 +1211,7 @@ namespace TORVITRO
                         XmlNodeList myNodeList = null;
                         XmlNodeList Nodes = haseNode.ChildNodes;
                         myNodeList = Nodes;
-                        int Length = DataPer;
+                        int Length = DataPer * Convert.ToInt32(haseNode.Attributes["BlockNum"].Value);
                         byte[] HashBuf = new byte[Length];
                         string tmpH = "";
                         try
@@ -1248,7 +1256,7 @@ namespace TORVITRO
                         DataRootNode.AppendChild(xmlsub);
                     }
                     j++;
-                    if (j > DataMax)
+                    if (j >= DataMax)
                         result = 1;
                     if (result > 0)
                         break;
