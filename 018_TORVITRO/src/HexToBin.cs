@@ -97,10 +97,11 @@ namespace TORVITRO
                 returnValue = 1;
             }
 
-            // Looks for the end-of-file record. Code 2 is set when it sits at position 0. When it
-            // is absent, IndexOf gives -1, endAddr ends at -2, and neither pass runs.
+            // Looks for the end-of-file record. Code 2 is set when it sits at position 0 or is
+            // absent from a file that was read. When it is absent, IndexOf gives -1, endAddr ends
+            // at -2, and neither pass runs.
             endAddr = HexString.IndexOf(":00000001FF");
-            if (endAddr == 0)
+            if (endAddr == 0 || (endAddr < 0 && returnValue == 0))
                 returnValue = 2;
 
             // Both passes stop before the end-of-file record, so it is never parsed as a record.
@@ -282,9 +283,9 @@ namespace TORVITRO
 
             if (returnValue == 0)
             {
-                // minaddr + ltemp is the end of the highest data record under the last base, taken
-                // when it exceeds the running count.
-                minaddr += ltemp;
+                // minaddr + ltemp plus the bases is the end of the highest data record under the
+                // last base, taken when it exceeds the running count.
+                minaddr += ltemp + fullbase + xfullbase;
                 if (minaddr >= testaddr)
                     testaddr = minaddr;
                 // Example: an 04 record of 0x0800, then two 16-byte data records at 0000 and 0010.
@@ -393,7 +394,7 @@ namespace TORVITRO
                 }
             }
 
-            if (dbuf.Length != 0)
+            if (dbuf != null && dbuf.Length != 0)
             {
                 if (dbuf.Length < testaddr)
                     returnValue = 6;
@@ -604,7 +605,7 @@ namespace TORVITRO
 
             if (returnValue == 0)
             {
-                minaddr += ltemp;
+                minaddr += ltemp + fullbase + xfullbase;
                 if (minaddr >= testaddr)
                     testaddr = minaddr;
                 BinLength = testaddr;
