@@ -157,7 +157,7 @@ namespace TORVITRO
                 if (!socket.Connected) Open();
                 string packageData = "";
                 int ret = Package(sendData, out packageData);
-                hexdata = Encoding.ASCII.GetBytes(packageData);
+                hexdata = (new API()).HexStringToByteArray(packageData);
             }
             catch
             {
@@ -228,7 +228,7 @@ namespace TORVITRO
             {
                 IP = IPAddress.Parse(ip);
                 Port = port;
-                if (socket.Connected) socket.Close();
+                if (socket.Connected && !new IPEndPoint(IP, Port).Equals(socket.RemoteEndPoint)) socket.Close();
                 if (!socket.Connected) Open();
             }
             catch
@@ -241,12 +241,15 @@ namespace TORVITRO
             try
             {
                 tempLength = 0;
-                buffers = new byte[0];
+                buffers = new byte[100000];
                 while (true)
                 {
                     tempLength = socket.Receive(buffers, SocketFlags.None);
                     if (tempLength <= 0) break;
-                    tempData += (new API()).ByteArrayToHexString(buffers);
+                    byte[] received = new byte[tempLength];
+                    Array.Copy(buffers, received, tempLength);
+                    tempData += (new API()).ByteArrayToHexString(received);
+                    if (socket.Available == 0) break;
                 }
             }
             catch
