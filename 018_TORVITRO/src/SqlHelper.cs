@@ -371,6 +371,7 @@ namespace TORVITRO
                 OdbcDataAdapter adp = new OdbcDataAdapter();//以命令填充数据集对象
                 adp.SelectCommand = cmd;
                 adp.Fill(ds);
+                cmd.Parameters.Clear();
             }
             return ds;
         }
@@ -385,6 +386,7 @@ namespace TORVITRO
                 OdbcDataAdapter adp = new OdbcDataAdapter();//以命令填充数据集对象
                 adp.SelectCommand = cmd;
                 adp.Fill(ds);
+                cmd.Parameters.Clear();
             }
             return ds;
         }
@@ -399,6 +401,7 @@ namespace TORVITRO
             adp.SelectCommand = cmd;
             // The connection stays open after Fill because it was already open before.
             adp.Fill(ds);
+            cmd.Parameters.Clear();
             return ds;
         }
         #endregion 
@@ -431,6 +434,7 @@ namespace TORVITRO
                 OdbcDataAdapter adp = new OdbcDataAdapter();//以命令填充数据集对象
                 adp.SelectCommand = cmd;
                 adp.Fill(ds);
+                cmd.Parameters.Clear();
             }
             return ds;
         }
@@ -445,6 +449,7 @@ namespace TORVITRO
                 OdbcDataAdapter adp = new OdbcDataAdapter();//以命令填充数据集对象
                 adp.SelectCommand = cmd;
                 adp.Fill(ds);
+                cmd.Parameters.Clear();
             }
             return ds;
         }
