@@ -26,6 +26,7 @@ namespace TORVITRO
         /// space-separated hex, depending on the mode when the data arrived.
         /// </summary>
         private string receiveData = "";
+        private readonly object receiveLock = new object();
         private SerialPort comport = new SerialPort();// 串口对象
         #endregion
 
@@ -63,7 +64,10 @@ namespace TORVITRO
             }
 
             // Appends, so chunks from several events join in order until the next ReceiveData.
-            receiveData += recvData;
+            lock (receiveLock)
+            {
+                receiveData += recvData;
+            }
 
             
         }
@@ -86,9 +90,12 @@ namespace TORVITRO
                 CurrentDataMode = dataMode;
 
                 //接收数据
-                sendData = receiveData;
+                lock (receiveLock)
+                {
+                    sendData = receiveData;
 
-                receiveData="";
+                    receiveData = "";
+                }
 
             }
             catch
@@ -110,9 +117,12 @@ namespace TORVITRO
             try
             {
                 //接收数据
-                sendData = receiveData;
+                lock (receiveLock)
+                {
+                    sendData = receiveData;
 
-                receiveData = "";
+                    receiveData = "";
+                }
 
             }
             catch
