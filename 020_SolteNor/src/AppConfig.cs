@@ -84,9 +84,9 @@ namespace SolteNor
                         // The API key line is masked before echoing to the console; every other
                         // line is printed as read.
                         Console.WriteLine(line.StartsWith("quadanor_apikey", StringComparison.OrdinalIgnoreCase) ? "quadanor_apikey=********" : line);
-                        // Split on every '=', so a value that itself contains '=' keeps only the
-                        // text before the second '='; lines with no '=' are skipped.
-                        string[] param = line.Split(CONFIG_PARAM_SEPERATOR);
+                        // Split on the first '=' only, so a value that itself contains '=' is kept
+                        // whole; lines with no '=' are skipped.
+                        string[] param = line.Split(CONFIG_PARAM_SEPERATOR, 2);
                         if (param.Length < 2)
                         {
                             continue;
