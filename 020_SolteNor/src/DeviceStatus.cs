@@ -52,8 +52,8 @@ namespace SolteNor
         /// <returns></returns>
         static internal int WaitForDrawerState(int open, int weighing)
         {
-            // The loop does not sleep between checks, so all 50 attempts finish almost at once;
-            // the state must already be set by the listener thread for this to succeed.
+            // The loop sleeps between checks, giving the listener thread time to set the state
+            // before all 50 attempts are used.
             int attempts = 50;
             int success = 0;
             
@@ -68,6 +68,7 @@ namespace SolteNor
                     Helpers.Logging.Write("Drawer State reached");
                     break;
                 }
+                System.Threading.Thread.Sleep(100);
             }
 
             Helpers.Logging.Write("Waitfordrawerstate returning " + success);
