@@ -36,9 +36,13 @@ namespace SolteNor.Helpers
 
                 // The file name holds the date when it is opened, so a run that passes midnight
                 // keeps writing to the earlier day's file until it is reopened.
-                fs = new FileStream(LogPath + DEFAULT_LOG_FNAME + DateTime.Now.ToString("ddMMyyyy") + DEFAULT_LOG_FEXT, FileMode.Append, FileAccess.Write);
-                // Checked before the writer exists, so a full file is closed and reopened at once.
-                // Append mode reopens the same file, so the size stays above the limit.
+                string LogFile = LogPath + DEFAULT_LOG_FNAME + DateTime.Now.ToString("ddMMyyyy");
+                string LogName = LogFile + DEFAULT_LOG_FEXT;
+                for (int i = 1; File.Exists(LogName) && new FileInfo(LogName).Length >= DEFAULT_LOG_SIZE; i++)
+                    LogName = LogFile + "_" + i + DEFAULT_LOG_FEXT;
+                fs = new FileStream(LogName, FileMode.Append, FileAccess.Write);
+                // A full file is passed over for the next numbered one, so the opened file starts
+                // below the limit.
                 CheckLogSize();
                 sw = new StreamWriter(fs);
             }
@@ -73,8 +77,8 @@ namespace SolteNor.Helpers
         }
 
         /// <summary>
-        /// An exception here calls Error again, so a logging failure that keeps happening can
-        /// recurse.
+        /// WriteLogMessage handles its own failures without calling Error, so a logging failure
+        /// does not recurse.
         /// </summary>
         internal static void Error(string message)
         {
@@ -93,8 +97,7 @@ namespace SolteNor.Helpers
             try
             {
                 Console.WriteLine(message);
-                // Runs before every line, so at the size limit the file is closed and reopened
-                // each time.
+                // Runs before every line, so at the size limit a new file is started.
                 CheckLogSize();
                 if (fs != null && sw != null && message.Length > 0)
                 {
@@ -104,7 +107,7 @@ namespace SolteNor.Helpers
             }
             catch (Exception x)
             {
-                Error(x.Message);
+                try { Console.WriteLine(x.Message); } catch (Exception) { }
             }
         }
 
@@ -128,8 +131,8 @@ namespace SolteNor.Helpers
         {
             try
             {
-                // Reopening uses the same date-based name, so the same full file is reopened in
-                // append mode rather than replaced.
+                // Reopening passes over full files of the same date, so a new numbered file is
+                // started rather than the full one reopened.
                 if (fs != null && fs.Length >= DEFAULT_LOG_SIZE)
                 {
                     Close();
@@ -138,7 +141,7 @@ namespace SolteNor.Helpers
             }
             catch (Exception x)
             {
-                Error(x.Message);
+                try { Console.WriteLine(x.Message); } catch (Exception) { }
             }
         }
     }
