@@ -231,15 +231,16 @@ namespace SolteNor.Helpers
                 Byte[] Packet = BuildPacket((Byte)FWCommands.DownloadFlash, 0, size, actualSize, buffer);
                 SendPacket(Packet);
 
-                // This busy-waits for an Ack to this DownloadFlash. The loop has no timeout, so it
-                // only exits on Ack or on too many Nacks.
+                // This busy-waits for an Ack to this DownloadFlash. A Nack, or no Ack within about
+                // 1.2 s (as in WaitForStatus), re-sends the chunk and counts as a retry.
+                Stopwatch replyTimer = Stopwatch.StartNew();
                 while (LastResponse == null || LastResponse.Command != (Byte)FWCommands.DownloadFlash || LastResponse.Status != (Byte)Status.Ack)
                 {
-                    if (LastResponse != null && LastResponse.Status == (Byte)Status.Nack)
+                    if ((LastResponse != null && LastResponse.Status == (Byte)Status.Nack) || replyTimer.ElapsedMilliseconds > 1200)
                     {
-                        // LastResponse is not cleared here, so the same Nack can be counted again
-                        // on each 1 ms pass until a new reply overwrites it.
-                        udp_client!.Send(Packet, Packet.Length);
+                        // SendPacket clears LastResponse, so each Nack is counted only once.
+                        SendPacket(Packet);
+                        replyTimer.Restart();
 
                         retryCounter++;
                     }
