@@ -291,10 +291,10 @@ namespace SolteNor.Helpers
 			string s = "";
 			foreach (string element in stc.GramWeight.Split(','))
 			{
-				Logging.Write(float.Parse(element).ToString("0000000.0000"));
+				Logging.Write(float.Parse(element, System.Globalization.CultureInfo.InvariantCulture).ToString("0000000.0000", System.Globalization.CultureInfo.InvariantCulture));
 				// Formatted with 7 integer and 4 decimal digits, e.g. 2.5 becomes "0000002.5000";
-				// the decimal separator follows the current culture.
-				s += (float.Parse(element).ToString("0000000.0000"));
+				// the decimal separator is always a full stop.
+				s += (float.Parse(element, System.Globalization.CultureInfo.InvariantCulture).ToString("0000000.0000", System.Globalization.CultureInfo.InvariantCulture));
 			}
 			return "T:M:U:2993" + s + ":";
 		}
