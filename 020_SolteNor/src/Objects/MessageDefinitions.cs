@@ -53,9 +53,9 @@ namespace SolteNor.Objects
             string ret = "";
             try
             {
-                // Colons inside this format string are literal, so the date and time fields are
+                // Quoted colons keep the separators literal, so the date and time fields are
                 // colon-separated.
-                var datetime = DateTime.Now.ToString("dd:MM:yyyy:HH:mm:ss");
+                var datetime = DateTime.Now.ToString("dd':'MM':'yyyy':'HH':'mm':'ss");
                 var cashier = cashier_number.ToString().PadLeft(8, '0');
                 var receipt = receipt_number.ToString().PadLeft(8, '0');
                 string cash_value;
