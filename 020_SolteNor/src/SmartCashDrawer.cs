@@ -81,6 +81,7 @@ public class SmartCashDrawer
         {
             GetAlratorReadyForUse();
             Thread MonitorDeviceConnectionThread = new Thread(MonitorDeviceConnection);
+            MonitorDeviceConnectionThread.Start();
 
             Dataminer.Connect();
         }
@@ -139,9 +140,9 @@ public class SmartCashDrawer
             }
 
             // Server mode forwards a wider set of tags. A message that matches both lists, such as
-            // one with ":DIS:", ":TIL:" or ":PRM", is queued and raised twice when ServerMode is
-            // true.
-            if(ServerMode)
+            // one with ":DIS:", ":TIL:" or ":PRM", is only queued and raised once, by the block
+            // above.
+            else if(ServerMode)
             {
                 if(
                     device_message.Contains(":CUP:") ||
@@ -479,8 +480,8 @@ public class SmartCashDrawer
             Logging.Error(e.Message);
         }
 
-        // Returns 1 on every path, including disconnected and exception cases.
-        return 1;
+        // Returns -1 when the device is disconnected or an exception is thrown.
+        return -1;
     }
     #endregion
 
@@ -885,9 +886,11 @@ public class SmartCashDrawer
         // The mac_address value is passed to Tcp as its ip_address, so it must be a value that
         // Tcp.Connect can use as a host.
         tcp = new Tcp();
+        tcp.TcpCommsError -= DeviceCommsError;
+        tcp.TcpCommsError += DeviceCommsError;
         ConnectionDetails.MACAddress = mac_address;
-        // This subscription is added without first removing any earlier one, so each call adds one
-        // more handler.
+        // Any earlier subscription is removed first, so repeated calls keep a single handler.
+        MessageParser.NewPosMessageAvailable -= NewPosDataAvailable;
         MessageParser.NewPosMessageAvailable += NewPosDataAvailable;
         tcp.ip_address = ConnectionDetails.MACAddress;
         tcp.port_number = port;
