@@ -153,7 +153,8 @@ namespace SolteNor
                     if (stream.CanRead)
                     {
                         byte[] buffer = new byte[1];
-                        stream.Read(buffer, 0, buffer.Length);
+                        int read = stream.Read(buffer, 0, buffer.Length);
+                        if (read == 0) break;
                         buff.Add(buffer[0]);
                         // The whole buffer is decoded again on every byte, so the cost grows with
                         // the length of a partial frame.
