@@ -33,7 +33,7 @@ namespace OAuth
             _params = new Dictionary<string, string>();
 
             // A repeated key makes Add throw ArgumentException. An empty reply yields one entry
-            // with an empty key. Values are stored without URL-decoding.
+            // with an empty key. Values are URL-decoded before they are stored.
             foreach (string q in alltext.Split(new[] { '&' }))
             {
                 var p = q.Split(new[] { '=' });
@@ -42,7 +42,7 @@ namespace OAuth
                 if (p.Length == 1)
                     _params.Add(p[0], "");
                 else
-                    _params.Add(p[0], p[1]);
+                    _params.Add(p[0], Uri.UnescapeDataString(p[1]));
             }
         }
     }
