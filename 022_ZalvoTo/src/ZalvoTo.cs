@@ -2,6 +2,7 @@ using Firebase.Database;
 using Firebase.Database.Query;
 using Firebase.Database.Streaming;
 using System.Net.Http.Headers;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -37,14 +38,16 @@ namespace ZalvoTo
         }
 
         /// <summary>
-        /// This is async void, so the host call returns before the delete and subscribe finish, and
-        /// exceptions from them are not caught here.
+        /// This is async void, so the host call returns before the delete and subscribe finish. A
+        /// failed delete is logged and ends the link.
         /// </summary>
         public async void RestaurantLink([MarshalAs(UnmanagedType.LPWStr)] string instanceId, [MarshalAs(UnmanagedType.FunctionPtr)] LinkedRestaurant linkedRestaurant)
         {
             // Only one subscription is held, so starting a link drops any reservation stream or
             // earlier link wait.
             RemoveSubscriptions();
+            var pending = new BooleanDisposable();
+            subscription = pending;
 
             // Every Firebase request gets its token through this factory, which reuses the cached
             // token while it is valid.
@@ -59,7 +62,18 @@ namespace ZalvoTo
             logger?.Invoke("Deleting previous link...");
             // The old value is cleared before listening, so a link left from an earlier session
             // does not fire the callback at once.
-            await firebaseClient.Child(poslinkChild).DeleteAsync();
+            try
+            {
+                await firebaseClient.Child(poslinkChild).DeleteAsync();
+            }
+            catch (Exception ex)
+            {
+                logger?.Invoke($"Error: {ex.Message}");
+                return;
+            }
+
+            if (pending.IsDisposed)
+                return;
 
             logger?.Invoke($"Listening for poslink requests for {instanceId}...");
 

@@ -98,6 +98,9 @@ public class ZalvoToTests : IClassFixture<RealtimeDatabaseFixture>
         {
             connector.ListenForReservations("inst-refused", received.Add);
             WaitForLog("Error: ");
+            // A link whose first delete is refused logs the error; the host process goes on.
+            connector.RestaurantLink("inst-refused", received.Add);
+            WaitForLog("Error: ");
         }
         finally { db.App.Configuration["PosKey"] = null; }
 
