@@ -27,6 +27,12 @@ public class BaseLineDiscountValue : BaseLineAbstract, IPromotionPort
     private void CalcItem(List<BaseLine> baselines, ref BaseLine baseline, TransactionItem item,
         ref double restDiscount, ref double restValue, ref bool changed)
     {
+        if (baselines.Count == 0)
+        {
+            return;
+        }
+
+        baseline = baselines.First();
         var restQty = item.Qty;
 
         if (restQty >= baseline.Qty)
