@@ -47,7 +47,7 @@ namespace CylaZa.Adapters.Promotions
                     continue;
                 }
                 
-                var aplic = Math.Truncate((countQtyRestant + item.Qty) / _configuration.QtyX);
+                var aplic = Math.Min(item.Qty, Math.Truncate((countQtyRestant + item.Qty) / _configuration.QtyX));
                 // Discount is the line value minus (aplic units at ValueX plus the rest at unit
                 // price), e.g. 3 at 4.00 with ValueX 1 and aplic 1 gives 3.00.
                 var ptAplic = item.Value - (item.Value / item.Qty * (item.Qty - aplic) + _configuration.ValueX * aplic);
