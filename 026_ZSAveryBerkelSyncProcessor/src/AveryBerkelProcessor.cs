@@ -15,6 +15,7 @@ namespace ZSAveryBerkelSync.Processor
     private ITicketService? _ticketService;
     private FileSystemWatcher? _watcher;
     private ConfigIni _configIni;
+    private readonly object _importLock = new object();
 
     public AveryBerkelProcessor(ConfigIni configIni, Action<string> logCallback)
     {
@@ -127,8 +128,8 @@ namespace ZSAveryBerkelSync.Processor
     }
 
     /// <summary>
-    /// Runs on a watcher thread; several events in quick succession can run ImportFiles
-    /// concurrently over the same files.
+    /// Runs on a watcher thread; several events in quick succession run ImportFiles one at a
+    /// time.
     /// </summary>
     private void OnCreated(object sender, FileSystemEventArgs e)
     {
@@ -136,7 +137,10 @@ namespace ZSAveryBerkelSync.Processor
       try
       {
         // Importar ficheiros para a nossa base de dados
-        ImportFiles();
+        lock (_importLock)
+        {
+          ImportFiles();
+        }
       }
       catch (Exception ex)
       {
