@@ -271,6 +271,9 @@ public partial class FMain : Form
             WriteLog("Configuração alterada");
             // Reloading reruns validation and resets all buttons, including the service buttons,
             // from the new settings.
+            // A running watcher (Stop enabled) is stopped; StopFileWatcher throws when none runs.
+            if (btnStop.Enabled) _processor.StopFileWatcher();
+            _processor = null;
             LoadConfig();
         }
     }
