@@ -87,8 +87,8 @@ namespace TellaTia
             try
             {
                 dialog = new MPOSDialog(paymentInfo);
-                // OK is set only by onComplete on PaymentStatus.Success; the forced cancel and
-                // every other status return Cancel.
+                // OK is set only by onComplete on PaymentStatus.Success or Success_PedChanged; the
+                // forced cancel and every other status return Cancel.
                 if (dialog.ShowDialog() == DialogResult.OK)
                     res.SetSuccess();
                 else
@@ -171,10 +171,25 @@ namespace TellaTia
             if (result.status != PaymentStatus.Success)
                 UpdateStatus(GROUP.PAYMENT, (int)result.status);
 
-            this.DialogResult = result.status == PaymentStatus.Success ? DialogResult.OK : DialogResult.Cancel;
+            var dr = ResultFor(result);
+            this.DialogResult = dr;
             // The close is posted to the UI thread, since the terminal can call back from other
-            // threads.
-            this.BeginInvoke(new Action(() => { this.Close(); }));
+            // threads. Before the handle exists, OnShown closes the dialog instead.
+            if (this.IsHandleCreated)
+                this.BeginInvoke(new Action(() => { this.DialogResult = dr; this.Close(); }));
+        }
+
+        private static DialogResult ResultFor(PaymentResult result)
+        {
+            return result.status == PaymentStatus.Success || result.status == PaymentStatus.Success_PedChanged
+                ? DialogResult.OK : DialogResult.Cancel;
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            if (this.OperationResult != null)
+                this.DialogResult = ResultFor(this.OperationResult);
         }
 
         public void OnDeleteReversalComplete(int resultStatus)
