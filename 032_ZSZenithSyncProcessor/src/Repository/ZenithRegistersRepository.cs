@@ -112,7 +112,7 @@ namespace ZSZenithSync.Processor.Repository
             }
             catch (Exception ex)
             {
-                return false;
+                throw;
             }
         }
     }
