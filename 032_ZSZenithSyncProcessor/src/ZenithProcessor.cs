@@ -15,6 +15,7 @@ namespace ZSZenithSync.Processor
         private ITicketService _ticketService; // Service to process tickets
         private System.IO.FileSystemWatcher _watcher;
         private ConfigIni _configIni;
+        private readonly object _importLock = new object(); // Serialises imports triggered by the watcher
         
         public ZenithProcessor(ConfigIni configIni, Action<string> logCallback)
         {
@@ -130,7 +131,8 @@ namespace ZSZenithSync.Processor
             {
                 // Each creation event rescans and imports every .dat file in the folder, not just
                 // the new one; a file still being written may be read before it is complete.
-                ImportFiles();
+                lock (_importLock)
+                    ImportFiles();
             }
             catch (Exception exc)
             {
