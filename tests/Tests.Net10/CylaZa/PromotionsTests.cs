@@ -149,6 +149,22 @@ public class PromotionsTests
         AssertValues(items, 22.5, 25.5);
     }
 
+    public static TheoryData<JsonObject, double> TiersUsedUpOnTheFirstLine() => new()
+    {
+        // A 4 x 10 and B 2 x 10: the only tier, of 4 units, ends on A, and B's 2 units make none
+        { Promo(19, new JsonArray(Item("A"), Item("B")), baselines: new JsonArray(Tier(4, 4, 10))), 36 },
+        { Promo(20, new JsonArray(Item("A"), Item("B")), baselines: new JsonArray(Tier(4, 4, 7))), 28 },
+        { Promo(22, new JsonArray(Item("A"), Item("B")), baselines: new JsonArray(Tier(4, 4, 1))), 36 },
+        { Promo(23, new JsonArray(Item("A"), Item("B")), baselines: new JsonArray(Tier(4, 4, 10))), 30 },
+    };
+
+    [Theory]
+    [MemberData(nameof(TiersUsedUpOnTheFirstLine))]
+    public void ALineAfterTheLastTierKeepsItsValue(JsonObject promotion, double a)
+    {
+        AssertValues(CalcSale(new JsonArray(Line("A", 10, 4), Line("B", 10, 2)), promotion), a, 20);
+    }
+
     [Fact]
     public void InactiveOutOfDateOutOfHoursAndOtherLocationPromotionsAreSkipped()
     {

@@ -105,6 +105,11 @@ public class BaseLineDiscountPercentage : BaseLineAbstract, IPromotionPort
         var restQty = item.Qty;
         double discounts = 0;
 
+        if (baseline == null)
+        {
+            return;
+        }
+
         if (restQty >= baseline.Qty)
         {
             while (baseline != null && restQty >= baseline.Qty)

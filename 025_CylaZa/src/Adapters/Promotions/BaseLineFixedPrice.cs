@@ -87,6 +87,11 @@ public class BaseLineFixedPrice(Transaction transaction, PromotionConfig config)
         double discountAcum = 0;
         var qtyRest = item.Qty;
 
+        if (baseline == null)
+        {
+            return;
+        }
+
         if (qtyRest >= baseline.Qty)
         {
             // Each tier this line fully covers is consumed; the next becomes current, or null when
