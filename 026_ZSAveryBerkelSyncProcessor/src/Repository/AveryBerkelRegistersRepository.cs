@@ -109,7 +109,7 @@ public class AveryBerkelRegistersRepository : IAveryBerkelRegistersRepository
     }
     catch (Exception ex)
     {
-      return false;
+      throw;
     }
   }
 }

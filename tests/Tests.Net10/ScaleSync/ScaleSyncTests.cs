@@ -66,6 +66,13 @@ public sealed class ScaleSyncTests : IDisposable
         return rows;
     }
 
+    private void Execute(string sql)
+    {
+        using var connection = new SqlConnection(_connectionString);
+        connection.Open();
+        new SqlCommand(sql, connection).ExecuteNonQuery();
+    }
+
     private static async Task WaitUntil(Func<bool> done)
     {
         for (int i = 0; i < 100 && !done(); i++) await Task.Delay(100);
@@ -109,6 +116,12 @@ public sealed class ScaleSyncTests : IDisposable
             Drop("ticket1.txt", ticket);
             await WaitUntil(() => !File.Exists(Path.Combine(_files, "ticket1.txt")));
             Assert.Equal(2, Rows("averyberkelregisters").Count);
+
+            // A ticket whose rows the database refuses stays in the folder, to be imported again.
+            Execute("DROP TABLE averyberkelregisters");
+            Drop("ticket2.txt", ticket);
+            await WaitUntil(() => _log.Any(line => line.StartsWith("Erro ao importar ficheiros")));
+            Assert.True(File.Exists(Path.Combine(_files, "ticket2.txt")));
         });
     }
 
@@ -138,6 +151,12 @@ public sealed class ScaleSyncTests : IDisposable
             Drop("ticket.dat", ticket);
             await WaitUntil(() => !File.Exists(Path.Combine(_files, "ticket.dat")));
             Assert.Equal(2, Rows("zenithregisters").Count);
+
+            // A ticket whose rows the database refuses stays in the folder, to be imported again.
+            Execute("DROP TABLE zenithregisters");
+            Drop("ticket2.dat", ticket);
+            await WaitUntil(() => _log.Any(line => line.StartsWith("Erro ao importar ficheiros")));
+            Assert.True(File.Exists(Path.Combine(_files, "ticket2.dat")));
         });
     }
 
