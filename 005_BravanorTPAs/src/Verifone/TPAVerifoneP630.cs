@@ -240,9 +240,9 @@ namespace Bravanor.TPAs.Verifone
                 }
                 catch (Exception e)
                 {
-                    // If any step throws, the error is only logged and the method carries on with
-                    // whatever _paymentSDK holds at that point.
+                    // If any step throws, the error is logged and rethrown so initialisation stops.
                     _logger.Error(e, "Error on TearDown");
+                    throw;
                 }
             }
 
