@@ -60,9 +60,9 @@ namespace lorderio.mpos.framework.device
             // there.
             var assembly = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PedSDKWindows7Lib.dll"));
 
-            Version xx = assembly.GetName().Version;
+            Version assemblyVersion = assembly.GetName().Version;
             di.applicationName = assembly.GetName().Name;
-            di.applicationVersion = xx.Major.ToString();
+            di.applicationVersion = assemblyVersion.Major.ToString();
             di.deviceManufacturer = "";
             di.deviceModel = Environment.MachineName;
             di.deviceId = CliTestConsole.lorderio.mpos.framework.device.SecurityInfo.Value();
