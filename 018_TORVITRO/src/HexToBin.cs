@@ -31,28 +31,28 @@ namespace TORVITRO
         /// </summary>
         private bool CharToByte(byte[] pChar, out byte pByte)
         {
-            byte temp = pChar[0];
-            byte temp1 = pChar[1];
+            byte high = pChar[0];
+            byte low = pChar[1];
             pByte = 0;
-            if ((byte)temp1 >= '0' && (byte)temp1 <= '9')
-                temp1 -= 0x30;
-            else if ((byte)temp1 >= 'a' && (byte)temp1 <= 'f')
-                temp1 = (byte)(temp1 - ('a' - 10));
-            else if ((byte)temp1 >= 'A' && (byte)temp1 <= 'F')
-                temp1 = (byte)(temp1 - ('A' - 10));
+            if (low >= '0' && low <= '9')
+                low -= 0x30;
+            else if (low >= 'a' && low <= 'f')
+                low = (byte)(low - ('a' - 10));
+            else if (low >= 'A' && low <= 'F')
+                low = (byte)(low - ('A' - 10));
             else
                 return false;
 
-            if ((byte)temp >= '0' && (byte)temp <= '9')
-                temp -= 0x30;
-            else if ((byte)temp >= 'a' && (byte)temp <= 'f')
-                temp = (byte)(temp - ('a' - 10));
-            else if ((byte)temp >= 'A' && (byte)temp <= 'F')
-                temp = (byte)(temp - ('A' - 10));
+            if (high >= '0' && high <= '9')
+                high -= 0x30;
+            else if (high >= 'a' && high <= 'f')
+                high = (byte)(high - ('a' - 10));
+            else if (high >= 'A' && high <= 'F')
+                high = (byte)(high - ('A' - 10));
             else
                 return false;
             // Example: '3','A' gives (3 << 4) + 10 = 0x3A.
-            pByte = (byte)((temp << 4) + temp1);
+            pByte = (byte)((high << 4) + low);
             return true;
         }
 
