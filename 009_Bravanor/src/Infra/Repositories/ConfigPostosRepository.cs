@@ -47,10 +47,13 @@ namespace Bravanor.Infra.Repositories
             string seccao = ConfigPostoSeccao.OPCOES;
             // One cache entry per posto. For example, posto 5 gives
             // "ConfigPostosRepository_GetAllOpcoes5".
-            var key = $"ConfigPostosRepository_GetAllOpcoes{posto}";
+            var key = OpcoesKey(posto);
 
             return await GetOrCreateCache(key, () => GetInternalWithPost(posto, seccao.ToString()));
         }
+
+        // The cache key of a posto's options, which the writes below remove.
+        private static string OpcoesKey(int posto) => $"ConfigPostosRepository_GetAllOpcoes{posto}";
 
         private async Task<Dictionary<string, string>> GetInternalWithPost(int posto, string seccao)
         {
@@ -84,7 +87,7 @@ namespace Bravanor.Infra.Repositories
             {
                 await connection.ExecuteAsync(query, parameters);
             }
-            _cache.Remove($"ConfigPostosRepository_GetAllOpcoes{posto}");
+            _cache.Remove(OpcoesKey(posto));
         }
 
         public async Task UpdateOrInsert(int posto, string chave, string valor)
@@ -109,7 +112,7 @@ namespace Bravanor.Infra.Repositories
                     await connection.ExecuteAsync("INSERT INTO ConfigPostos (posto, seccao, chave, valor) VALUES (@posto, @seccao, @chave, @valor)", parameters);
                 }
             }
-            _cache.Remove($"ConfigPostosRepository_GetAllOpcoes{posto}");
+            _cache.Remove(OpcoesKey(posto));
         }
 
         public async Task<Dictionary<string, string>> GetOpcoesByKeys(int posto, List<string> chaves)
