@@ -12,7 +12,7 @@ public static class ASCIIConstants
     public const char EOT = (char)0x04; // End of eXmit
     public const char ENQ = (char)0x05; // Enquiry
     public const char ACK = (char)0x06; // Acknowledge
-    public const char LF = (char)0x10;
+    public const char LF = (char)0x0A; // Line Feed
     public const char NAK = (char)0x15; // Negative Acknowledge
-    public const char DLE = (char)0x16;
+    public const char DLE = (char)0x10; // Data Link Escape
 }

@@ -9,8 +9,8 @@ namespace Bravanor.TPAs
         public const char EOT = '\x04';
         public const char ENQ = '\x05';
         public const char ACK = '\x06';
-        public const char LF = '\x10';
+        public const char LF = '\x0A';
         public const char NAK = '\x15';
-        public const char DLE = '\x16';
+        public const char DLE = '\x10';
     }
 }

@@ -183,7 +183,7 @@ namespace Bravanor.TPAs.Comercia
             ComerciaPaymentResponse responseData = null;
             try
             {
-                if (SendRequest(HttpMethod.Post, TRANSACTIONS + REFUND_METHOD, null, out responseData,
+                if (SendRequest(HttpMethod.Post, TRANSACTIONS + REFUND_METHOD, new ComerciaPaymentRequest(transactionId, amount, description), out responseData,
                         out msgError))
                 {
                     var success = responseData.ResultCode == 0 && responseData.Ticket != null &&

@@ -224,9 +224,7 @@ namespace Bravanor.TPAs.MBConnect
             };
             var json = JsonConvert.SerializeObject(request);
 
-            // Posts to the same "credentials" endpoint as Credentials, not to a separate pairing
-            // endpoint.
-            var response = _client.PostRequest<MBConnectValidatePairingCodeResponse>("credentials", json);
+            var response = _client.PostRequest<MBConnectValidatePairingCodeResponse>("pairing", json);
 
             if (response != null)
             {

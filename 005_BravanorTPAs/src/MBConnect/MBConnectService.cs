@@ -137,7 +137,7 @@ namespace Bravanor.TPAs.MBConnect
             {
                 PairingCode = pairingCode,
             });
-            var response = await _client.PostRequest<MBConnectValidatePairingCodeResponse>("credentials", request);
+            var response = await _client.PostRequest<MBConnectValidatePairingCodeResponse>("pairing", request);
 
             if (response != null && (_client.LastCode == System.Net.HttpStatusCode.OK || _client.LastCode == System.Net.HttpStatusCode.Created))
                 return response;

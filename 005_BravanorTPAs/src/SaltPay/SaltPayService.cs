@@ -9,8 +9,10 @@ namespace Bravanor.TPAs.SaltPay
     public class SaltPayService
     {
         private const string EVRARA_BASE_URL = "https://payments.example";
-        private const string API_KEY = "YOUR_API_KEY";
-        private const string API_SECRET = "YOUR_API_SECRET";
+        // The gateway's key and signing secret are settings of each deployment (environment variables
+        // EVRARA_API_KEY and EVRARA_API_SECRET).
+        private static readonly string API_KEY = Environment.GetEnvironmentVariable("EVRARA_API_KEY") ?? "YOUR_API_KEY";
+        private static readonly string API_SECRET = Environment.GetEnvironmentVariable("EVRARA_API_SECRET") ?? "YOUR_API_SECRET";
 
         private readonly ZSHttpClient _client;
         private readonly string _apiKey;

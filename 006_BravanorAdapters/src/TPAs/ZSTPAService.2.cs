@@ -86,6 +86,9 @@ public class ZSTPAService : IZSTPAService
 			switch (modelEnum)
 			{
 				case TPAModelEnum.Ingenico:
+					// Settings stored as a serial port (model 2) drive the serial terminal.
+					if (newRequest.TPAConfigs is TPARequestBaseCOM ingenicoCOM)
+						return new TPAIngenico(ingenicoCOM, state);
 					var ingenicoData = TPARequestIngenico.ToJson(newRequest.TPAConfigs);
 					return new TPAIngenicoTCP(ingenicoData, state);
 
@@ -420,8 +423,7 @@ public class ZSTPAService : IZSTPAService
 		{
 			case TPAModelEnum.Ingenico:
 				object? dataIngenico = TPARequestBaseCOM.ToJson(request.TPAConfigs);
-				// Ingenico passes if its config reads as either the serial shape or its own shape,
-				// yet Initialize reads it only as the Ingenico shape.
+				// Ingenico passes if its config reads as either the serial shape or its own shape.
 				dataIngenico ??= TPARequestIngenico.ToJson(request.TPAConfigs);
 				return dataIngenico != null;
 

@@ -106,6 +106,9 @@ namespace Bravanor.Adapters.TPAs
             switch (modelEnum)
             {
                 case TPAModelEnum.ingenico_zone:
+                    // Settings stored as a serial port (model 2) drive the serial terminal.
+                    if (request.TPAConfigs is TPARequestBaseCOM ingenicoCOM)
+                        return new TPAIngenico(ingenicoCOM, state);
                     return new TPAIngenicoTCP(TPARequestIngenico.ToJson(request.TPAConfigs), state);
                 case TPAModelEnum.verifone_vx:
                     return new TPAVerifoneVX(TPARequestBaseCOM.ToJson(request.TPAConfigs), state);

@@ -130,6 +130,19 @@ public class ZSTPAServiceTests : IClassFixture<TerminalsFixture>, IAsyncLifetime
         });
         await service.ExecutePurchaseAsync(new TPARequest { Posto = 1, Purchase = new TPARequestPurchase { Cents = 500 } });
         Assert.Equal("Success", (await Finished(service)).Status);
+
+        // An Ingenico stored as a serial port (model 2) is asked for its status on that port (a pty that socat links
+        // at ./COM97, as .NET on Linux opens COM97).
+        using var line = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        line.Start();
+        using var socat = System.Diagnostics.Process.Start("socat", $"pty,raw,echo=0,link=COM97 tcp:127.0.0.1:{((System.Net.IPEndPoint)line.LocalEndpoint).Port}");
+        for (int i = 0; i < 50 && !File.Exists("COM97"); i++) await Task.Delay(100);
+        using var terminal = await line.AcceptTcpClientAsync();
+        var serial = Service(new() { ["MODELO DO TPA"] = "2", ["PORTA DO TPA"] = "97", ["VELOCIDADE DO TPA"] = "9600" });
+        await serial.ExecutePurchaseAsync(new TPARequest { Posto = 1, Purchase = new TPARequestPurchase { Cents = 500 } });
+        var frame = new byte[64];
+        try { Assert.Contains("M00005KK0200", System.Text.Encoding.ASCII.GetString(frame, 0, await terminal.GetStream().ReadAsync(frame).AsTask().WaitAsync(TimeSpan.FromSeconds(5)))); }
+        finally { socat.Kill(); }
     }
 
     [Fact]

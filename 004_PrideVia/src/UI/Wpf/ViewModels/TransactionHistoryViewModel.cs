@@ -123,6 +123,10 @@ public sealed class TransactionHistoryViewModel : ViewModelBase
     /// them unchanged.
     /// </summary>
     private IReadOnlyList<TransactionLog> _loaded = Array.Empty<TransactionLog>();
+    /// <summary>
+    /// The heading of the filter that loaded <see cref="_loaded"/>, printed with those rows.
+    /// </summary>
+    private IReadOnlyList<string> _loadedHeading = Array.Empty<string>();
 
     private DateTime? _fromDate = DateTime.Today;
     private DateTime? _toDate = DateTime.Today;
@@ -261,10 +265,12 @@ public sealed class TransactionHistoryViewModel : ViewModelBase
             // The filter is taken before the await, so edits made during the load do not affect
             // it.
             var filter = BuildFilter();
+            var heading = BuildHeadingLines();
             // Only the query runs off the UI thread. The await resumes on the calling context,
             // which must be the UI thread because Rows is bound.
             var items = await Task.Run(() => _repository.GetHistory(filter));
             _loaded = items;
+            _loadedHeading = heading;
 
             Rows.Clear();
             foreach (var item in items)
@@ -321,7 +327,7 @@ public sealed class TransactionHistoryViewModel : ViewModelBase
         IsBusy = true;
         try
         {
-            var heading = BuildHeadingLines();
+            var heading = _loadedHeading;
             var items = _loaded;
             // A false result is a print that did not go through. Exceptions are reported
             // separately below.
@@ -365,7 +371,7 @@ public sealed class TransactionHistoryViewModel : ViewModelBase
         _operationIndex >= 0 && _operationIndex < _operationCodes.Count ? _operationCodes[_operationIndex] : null;
 
     /// <summary>
-    /// Built from the filter fields as they are at print time.
+    /// Built from the filter fields as they are when the listing is loaded.
     /// </summary>
     private IReadOnlyList<string> BuildHeadingLines()
     {
