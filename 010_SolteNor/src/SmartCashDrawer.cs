@@ -653,7 +653,7 @@ namespace SolteNor
                 if ((DeviceStatus.IsConnected == 1) && (AppConfig.manage_drawer_kickout == true) && (DeviceStatus.IsOpen == 0))
                 {
                     //Shift Start staring with the drawer physically closed
-                    string msg = "AFMSMTILL" + MessageDefinitions.StartShift(9) + "AFMEND";
+                    string msg = "AFMSMTILL" + MessageDefinitions.StartShift(cashier_number) + "AFMEND";
                     MessageQueues.Device.Enqueue(msg);
                     return 1;
                 }

@@ -652,7 +652,7 @@ public class SmartCashDrawer
                 {
                     // The cashier_number argument is not used; the shift is always started with
                     // the value 9.
-                    string cmd = "AFMSMTILL" + MessageDefinitions.StartShift(9) + "AFMEND";
+                    string cmd = "AFMSMTILL" + MessageDefinitions.StartShift(cashier_number) + "AFMEND";
                     MessageQueues.Device.Enqueue(cmd);
                     return 1;
                 }

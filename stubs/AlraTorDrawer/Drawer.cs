@@ -119,7 +119,7 @@ public class Drawer : IDisposable
 
     private string Til() { lock (_counts) return Frame(["T", "M", "P", "TIL", .. Enumerable.Repeat((object)"0", 8), TillValue, .. _counts.Cast<object>()]); }
 
-    private string Inf() => Frame(["T", "A", "P", "INF", .. _clock.Split(':'), _tillNumber, _tillName, Mac, _ip, "255.0.0.0", 1, Firmware, 1, _record, 2,
+    private string Inf(string kind = "A") => Frame(["T", kind, "P", "INF", .. _clock.Split(':'), _tillNumber, _tillName, Mac, _ip, "255.0.0.0", 1, Firmware, 1, _record, 2,
         .. _clock.Split(':'), 0, 15, 15, 8]);
 
     private string Tai() => Frame(["T", "A", "i", "1", "99", "0", "0", "0", "0", .. Enumerable.Range(0, 15).SelectMany(i => new object[] { _names[i], "0", Pence[i], "0" })]);
@@ -166,6 +166,11 @@ public class Drawer : IDisposable
             case var _ when body.StartsWith("T:M:P:KEY"): return Close("KY");
             case var _ when body.StartsWith("T:M:P:GOS") || body.StartsWith("T:M:P:GOE"): return [Dis()];
             case var _ when body.StartsWith("T:M:@"): return [];
+            // The settings whose answers are not the plain acknowledgement below.
+            case var _ when body.StartsWith("T:M:U:2993"): return [Frame("T", "A", "U", "2993")];
+            case var _ when body.StartsWith("T:M:T:"): return [Frame("T", "A", "T", "2991")];
+            case var _ when body.StartsWith("T:M:G:2"): return [Frame("T", "M", "G", f[3])];
+            case var _ when body.StartsWith("T:M:f:"): return [Inf("M")];
             // The other settings of a till configuration are acknowledged.
             case var _ when f.Length > 3 && f[1] == "M" && f[3].StartsWith('2'): return [Frame("T", "A", f[2], "2")];
             default: return [];

@@ -26,6 +26,7 @@ namespace SolteNor.Helpers
                     SendToDataminer(device_message);
                     SendToServer(device_message);
                     SendToPos(device_message);
+                    STCdownloader.DeviceMessage(device_message);
 
                     if (device_message.Contains(":DIS:") || device_message.Contains(":MVT:"))
                     {

@@ -25,6 +25,9 @@ namespace SolteNor.Helpers
         public static event EventHandler STCDownload_Progress;
         public static event EventHandler<int> STCDownload_Completed;
 
+        // The commands of the download under way, ticked off by ConfirmUpdate as the device replies.
+        private static List<STCcommand> stc_pending;
+
 
         /// <summary>
         /// Downloads a complete STC confifuration file (STC or XML)
@@ -36,8 +39,19 @@ namespace SolteNor.Helpers
             // post them in that same order.
             AlraTorConfiguration stc = SerialiseSTCfile(fname);
             List<STCcommand> stc_commands = PrepSTCcommands(stc);
+            stc_pending = stc_commands;
 
             SendSTCcommands(stc_commands);
+        }
+
+        /// <summary>
+        /// Each device message goes to ConfirmUpdate while a download is under way; the download
+        /// ends with its last confirmed command.
+        /// </summary>
+        internal static void DeviceMessage(string device_message)
+        {
+            if (stc_pending != null && ConfirmUpdate(stc_pending, device_message) > 0 && stc_pending.Count == 0)
+                stc_pending = null;
         }
 
         /// <summary>
@@ -212,8 +226,8 @@ namespace SolteNor.Helpers
 
             int operationsRemaining = UpdatesRemaining(stc_commands);
 
-            // Raised with 0 whenever the list is null or empty after matching. Once every reply
-            // has arrived, this includes every later call.
+            // Raised with 0 whenever the list is null or empty after matching. DeviceMessage then
+            // drops the list, so a download completes once.
             if (operationsRemaining == 0)
             {
                 STCDownload_Completed?.Invoke(null, operationsRemaining);

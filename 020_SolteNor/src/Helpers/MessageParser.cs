@@ -24,6 +24,7 @@ namespace SolteNor.Helpers
             {
                 if (IsAlratorMessage(device_message))
                 {
+                    STCdownloader.DeviceMessage(device_message);
                     // MVT messages share the DIS field layout, so they are routed to the same
                     // handler.
                     if (device_message.Contains(":DIS:") || device_message.Contains(":MVT:"))

@@ -16,9 +16,20 @@ namespace SolteNor.Helpers
 		public static event EventHandler STCDownload_Progress;					// update done, calling code can increment progress bar
 		public static event EventHandler<int> STCDownload_Completed;			// download finished
 
+		// The commands of the download under way, ticked off by ConfirmUpdate as the device replies.
+		private static List<STCcommand>? stc_pending;
+
 		public static void Download(string fname)
 		{
-			SendSTCcommands(PrepSTCcommands(SerialiseSTCfile(fname)));
+			SendSTCcommands(stc_pending = PrepSTCcommands(SerialiseSTCfile(fname)));
+		}
+
+		// Each device message goes to ConfirmUpdate while a download is under way; the download
+		// ends with its last confirmed command.
+		internal static void DeviceMessage(string device_message)
+		{
+			if (stc_pending != null && ConfirmUpdate(stc_pending, device_message) > 0 && stc_pending.Count == 0)
+				stc_pending = null;
 		}
 
 		private static SolteNor.Objects.AlraTorConfiguration SerialiseSTCfile(string fname)
@@ -164,8 +175,8 @@ namespace SolteNor.Helpers
 			var remaining = UpdatesRemaining(stc_commands);
 			if (remaining == 0)
 			{
-				// Raised with 0 every time the list is empty, including when a message arrives
-				// after all updates were already confirmed.
+				// Raised with 0 every time the list is empty after matching; DeviceMessage then
+				// drops the list, so a download completes once.
 				STCDownload_Completed?.Invoke(null, remaining);
 			}
 

@@ -158,7 +158,7 @@ public sealed class DrawerTests : IDisposable
             WaitFor(() => drawer.CurrentTillValueInPence() == 12880);
             Assert.Equal(1, drawer.StartShift(3));
             Assert.Equal(1, drawer.EndShift());
-            WaitFor(() => Received(":T:M:P:GOS:") && Received(":T:M:P:GOE:"));
+            WaitFor(() => Received(":00000003:AFMEND") && Received(":T:M:P:GOE:"));
             // A till count reaches the POS once.
             var frames = new ConcurrentQueue<string>();
             drawer.AlratorDataReady += (_, frame) => frames.Enqueue(frame);
@@ -173,8 +173,16 @@ public sealed class DrawerTests : IDisposable
                 .Replace("<GramWeight>2,3,", "<GramWeight>2.3,3,").Replace("<EndDayMinute>30<", "<EndDayMinute>5<"));
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("pt-PT");
+            int completed = 0;
+            EventHandler<int> done = (_, _) => completed++;
+            global::SolteNor.Helpers.STCdownloader.STCDownload_Completed += done;
             try { Assert.Equal(0, drawer.UpdateTill("", till)); }
             finally { CultureInfo.CurrentCulture = culture; }
+            // The drawer acknowledges each setting, and the download completes once.
+            WaitFor(() => completed == 1);
+            Thread.Sleep(500);
+            global::SolteNor.Helpers.STCdownloader.STCDownload_Completed -= done;
+            Assert.Equal(1, completed);
             WaitFor(() => drawer.TillNumber() == 3 && drawer.CupWeights()[0] == 402 && Received(":T:M:i:2:14:500 EURO:500E:50000:2:0000:"));
             Assert.True(Received(":T:M:U:29930000002.30000000003.0000"));
             Assert.Contains(_drawer.Received, f => f.Contains(":T:M:9:2") && f.Contains("2305:"));
