@@ -22,8 +22,8 @@ namespace TORVITRO
                 // wrap reuses a value; key pairs it with MID to match the reply.
                 FCS++;
                 if (FCS > 255)  FCS = 0;
-             // hFcs is not padded, so FCS values below 16 give one hex digit (e.g. 5 -> "5"),
-             // which shifts every later field by one character.
+             // NumberToHex writes at least two digits ("X2"), so FCS 5 gives "05" and the fields
+             // after it keep their places.
              string hFcs = NumberToHex(FCS).ToUpper(); string hMid = FillZero(NumberToHex(MID).ToUpper(), 8);
             string hDtype = FillZero(NumberToHex(Dtype).ToUpper(), 2);
             string  hId = FillZero(NumberToHex(Id).ToUpper(), 8);

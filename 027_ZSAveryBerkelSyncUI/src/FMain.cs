@@ -467,15 +467,19 @@ public partial class FMain : Form
             if (sc.Status == ServiceControllerStatus.Stopped)
             {
                 sc.Start();
-                // WaitForStatus has no timeout here, so the UI thread blocks until the service
-                // reports Running.
-                sc.WaitForStatus(ServiceControllerStatus.Running);
+                // The UI thread waits at most 30 seconds for the service to report Running; a
+                // service that fails while starting ends the wait with a timeout.
+                sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                 if (sc.Status == ServiceControllerStatus.Running)
                 {
                     WriteLog("Inicializado");
                 }
             }
 
+        }
+        catch (System.ServiceProcess.TimeoutException tex)
+        {
+            WriteLog($"Error: {tex.Message}");
         }
         catch (InvalidOperationException ioex)
         {

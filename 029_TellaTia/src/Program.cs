@@ -53,14 +53,13 @@ namespace TellaTia
                     case "payment":
                         if (args.Length > 2)
                         {
-                            // The dot becomes a comma before parsing, so "12.50" parses as 12.5
-                            // only under a culture whose decimal separator is a comma. Under a dot
-                            // culture it would read as 1250.
+                            // The dot becomes a comma, which the Portuguese culture reads as the
+                            // decimal separator, so "12.50" is 12.5 whatever the machine's culture.
                             var operationValue = args[2].Replace(".", ",");
                             System.Console.WriteLine("Starting payment of " + operationValue + " ...");
                             // A non-numeric amount throws here, outside any try, and ends the
                             // program with no response file.
-                            double amount = Double.Parse(operationValue);
+                            double amount = Double.Parse(operationValue, System.Globalization.CultureInfo.GetCultureInfo("pt-PT"));
 
                             res = api.Payment(amount, "Pagamento");
                         }
@@ -81,7 +80,7 @@ namespace TellaTia
 
                             System.Console.WriteLine("Starting refund of " + operationValue + " for txId " + txHash + "...");
                             // As for payment, the dot becomes a comma before parsing.
-                            double amount = Double.Parse(operationValue);
+                            double amount = Double.Parse(operationValue, System.Globalization.CultureInfo.GetCultureInfo("pt-PT"));
 
                             res = api.Refund(amount, "Devolução", txHash, txDate, userId);
                         }

@@ -17,6 +17,7 @@ namespace Tests.Net48.MyPos
     {
         private readonly MposHost.PaymentHost _host;
         private readonly string _url;
+        private string _lang = "pt_PT.UTF-8";
 
         public TellaTiaTests()
         {
@@ -41,7 +42,7 @@ namespace Tests.Net48.MyPos
             }.ToString());
             var start = new ProcessStartInfo("mono", "TellaTia.exe config.json " + string.Join(" ", operation)) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables["MPOS_HOST_URL"] = _url;
-            start.EnvironmentVariables["LANG"] = "pt_PT.UTF-8";
+            start.EnvironmentVariables["LANG"] = _lang;
             using (var program = Process.Start(start))
             {
                 program.StandardOutput.ReadToEnd();
@@ -64,6 +65,14 @@ namespace Tests.Net48.MyPos
             Assert.Equal("RECUSADO", (string)Run("MIURA M010", "refund", "10,00", "X", "2026-12-13", id)["StatusMessage"]);
             var totals = Run("MIURA M010", "reconciliation")["PaymentResult"]["reconciliation"]["items"];
             Assert.Equal(new[] { 12.5, 5.0 }, totals.Select(item => (double)item["cumulativeAmount"]));
+        }
+
+        [Fact]
+        public void AnAmountIsReadTheSameOnAMachineThatWritesADecimalDot()
+        {
+            _lang = "en_US.UTF-8";
+            string id = (string)Run("MIURA M010", "payment", "12.50")["PaymentResult"]["financial"]["recipientTx"]["id"];
+            Assert.Equal(12.5m, _host.Payments.Single(p => p.Id == id).Amount);
         }
 
         [Fact]

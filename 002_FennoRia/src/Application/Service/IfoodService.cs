@@ -9,8 +9,8 @@ namespace FennoRia.Application.Service;
 
 /// <summary>
 /// Every call builds a new RestClient for its URL and sends the current token. On a 401 it calls
-/// Refresh and calls itself again with the same arguments, and it repeats this as long as the
-/// server keeps answering 401. Other failures are logged as critical and return Success false.
+/// Refresh and calls itself once more with the same arguments; a second 401, like other failures,
+/// is logged as critical and returns Success false.
 /// </summary>
 public class IfoodService : IIfoodService
 {
@@ -22,6 +22,22 @@ public class IfoodService : IIfoodService
     {
         _logger = logger;
         _auth = auth;
+    }
+
+    // Set on this thread while a call is repeated after a refresh of the token.
+    [ThreadStatic] private static bool _repeating;
+
+    private static T Repeat<T>(Func<T> call)
+    {
+        _repeating = true;
+        try
+        {
+            return call();
+        }
+        finally
+        {
+            _repeating = false;
+        }
     }
 
 
@@ -57,10 +73,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return MerchantState(merchant);
+                return Repeat(() => MerchantState(merchant));
             }
             _logger.LogCritical(response.Content);
         }
@@ -90,10 +106,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return MerchantList();
+                return Repeat(() => MerchantList());
             }
             _logger.LogCritical(response.Content);
         }
@@ -122,10 +138,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return GetMerchant(merchantId);
+                return Repeat(() => GetMerchant(merchantId));
             }
 
             // A 404 is logged only as a warning and returns Success false. It does not produce a
@@ -164,10 +180,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return InterruptionList(merchant);
+                return Repeat(() => InterruptionList(merchant));
             }
             _logger.LogCritical(response.Content);
         }
@@ -200,10 +216,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return AddInterruption(merchant, interruption);
+                return Repeat(() => AddInterruption(merchant, interruption));
             }
             // The failed interruption is serialized with System.Text.Json for the log, separately
             // from the Newtonsoft handling elsewhere.
@@ -236,10 +252,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return RemoveInterruption(merchant, interruptionId);
+                return Repeat(() => RemoveInterruption(merchant, interruptionId));
             }
             _logger.LogCritical(response.Content);
         }
@@ -297,10 +313,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return EventPolling(merchants);
+                return Repeat(() => EventPolling(merchants));
             }
             _logger.LogCritical(response.Content);
         }
@@ -341,10 +357,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return EventAcknowledgment(events);
+                return Repeat(() => EventAcknowledgment(events));
             }
             _logger.LogCritical(response.Content);
         }
@@ -375,10 +391,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return Orders(reference);
+                return Repeat(() => Orders(reference));
             }
             _logger.LogCritical(response.Content);
         }
@@ -409,10 +425,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return OrdersConfirmation(reference);
+                return Repeat(() => OrdersConfirmation(reference));
             }
             _logger.LogCritical(response.Content);
         }
@@ -442,10 +458,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return OrdersReadyToPickup(reference);
+                return Repeat(() => OrdersReadyToPickup(reference));
             }
             _logger.LogCritical(response.Content);
         }
@@ -475,10 +491,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return OrdersStartPreparation(reference);
+                return Repeat(() => OrdersStartPreparation(reference));
             }
             _logger.LogCritical(response.Content);
         }
@@ -511,10 +527,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return OrdersDispatch(reference);
+                return Repeat(() => OrdersDispatch(reference));
             }
             _logger.LogCritical(response.Content);
         }
@@ -549,10 +565,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return CancellationRequested(reference, code, detail);
+                return Repeat(() => CancellationRequested(reference, code, detail));
             }
             _logger.LogCritical(response.Content);
         }
@@ -582,10 +598,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return CancellationAccepted(reference);
+                return Repeat(() => CancellationAccepted(reference));
             }
             _logger.LogCritical(response.Content);
         }
@@ -616,10 +632,10 @@ public class IfoodService : IIfoodService
         }
         else
         {
-            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !_repeating)
             {
                 _auth.Refresh();
-                return CancellationDenied(reference);
+                return Repeat(() => CancellationDenied(reference));
             }
             _logger.LogCritical(response.Content);
         }

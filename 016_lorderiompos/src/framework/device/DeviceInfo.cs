@@ -23,6 +23,14 @@ namespace lorderio.mpos.framework.device
             Watcher.Start();
         }
 
+        /// <summary>
+        /// Stops and releases the location watcher once this instance is replaced.
+        /// </summary>
+        public void StopWatcher()
+        {
+            Watcher.Dispose();
+        }
+
         private void Watcher_StatusChanged(object sender, GeoPositionStatusChangedEventArgs e)
         {
             // Here an unknown location is stored as "IsUnknown", while getGeolocation stores

@@ -335,6 +335,7 @@ namespace lorderio.mpos.framework.payments
             try
             {
 
+                deviceInfo?.StopWatcher();
                 deviceInfo = DeviceInfo.getDeviceInfo();
                 paymentListenerHandler = PaymentListenerHandler.create(listener);
 
@@ -393,6 +394,7 @@ namespace lorderio.mpos.framework.payments
             try
             {
 
+                deviceInfo?.StopWatcher();
                 deviceInfo = DeviceInfo.getDeviceInfo();
                 this.pedCommProvider = pedCommProvider;
                 paymentListenerHandler = PaymentListenerHandler.create(listener);

@@ -4,11 +4,12 @@ using System.Runtime.Serialization;
 namespace lorderio.mpos.framework.payments.data
 {
     /// <summary>
-    /// The property has no DataMember, so DataContractJsonSerializer leaves it out of the JSON.
+    /// Deserialised from the QRCODE_INFO event JSON.
     /// </summary>
     [DataContract]
     public class QRCodeInfoEvent
     {
+        [DataMember]
         public String QRCodeValue { get; set; }
     }
 }
