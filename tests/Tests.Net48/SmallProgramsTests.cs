@@ -5,6 +5,10 @@ using System.Windows.Forms;
 using SmartDigitLib;
 using Xunit;
 
+// Mono's Windows Forms share one X display between the threads that show forms (SmartDigitLib's dialogs, the back
+// office's UI thread): the test classes of this assembly run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests.Net48
 {
     public class SmartDigitLibTests
