@@ -650,8 +650,6 @@ public class SmartCashDrawer
             {
                 if (DeviceStatus.IsOpen == 0)
                 {
-                    // The cashier_number argument is not used; the shift is always started with
-                    // the value 9.
                     string cmd = "AFMSMTILL" + MessageDefinitions.StartShift(cashier_number) + "AFMEND";
                     MessageQueues.Device.Enqueue(cmd);
                     return 1;
