@@ -150,6 +150,8 @@ public sealed class DrawerTests : IDisposable
             WaitFor(() => _drawer.TillValue == 3880 + 5000);
             Assert.Equal(1, drawer.DoRefund(3, 2, 1000));
             WaitFor(() => _drawer.TillValue == 7880);
+            // The library opens the drawer only once it has seen it close, and sends a key only while it is open.
+            WaitFor(() => drawer.IsCashDrawerOpen() == 0);
             Assert.Equal(1, drawer.OpenDrawer());
             Assert.Equal(1, drawer.DoBulkDeposit());
             WaitFor(() => _drawer.TillValue == 12880);
