@@ -53,7 +53,7 @@ namespace SolteNor
 		private string apikey = "";
 		/// <summary>
 		/// api_url is used only as a host name. A port of 0 or less keeps the scheme's default
-		/// port. The worker starts at once.
+		/// port. The worker starts at once, unless one is already running.
 		/// </summary>
 		public void InitialseSender(string api_key  = "", string api_url = "", int port = 0, string scheme = DEFAULT_SCHEME)
 		{
@@ -77,6 +77,10 @@ namespace SolteNor
 				_uri_builder.Path = Endpoints.BaseEP;
 
 				_uri_builder.Scheme = scheme != null && scheme != "" ? scheme : DEFAULT_SCHEME;
+
+				// A reconnect keeps the running worker, which reads the settings above; a second
+				// one would take messages from the same queue and share the path being built.
+				if (http_sender != null && http_sender.IsBusy) return;
 
 				http_sender = new System.ComponentModel.BackgroundWorker();
 				http_sender.WorkerSupportsCancellation = true;
@@ -244,12 +248,12 @@ namespace SolteNor
 								catch (Exception ex)
 								{
 									Logging.Error(ex.Message);
-									// Network errors and timeouts wait a minute before the same
-									// message is tried again.
+									// Network errors and timeouts wait a minute more than a
+									// refused post before the same message is tried again.
 									System.Threading.Thread.Sleep(1000 * 60);
 								}
 
-								System.Threading.Thread.Sleep(DEFAULT_TIMEOUT);
+								System.Threading.Thread.Sleep(DEFAULT_TIMEOUT * 1000);
 							}
 						}
 						else

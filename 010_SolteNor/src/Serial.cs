@@ -228,9 +228,10 @@ namespace SolteNor
 							catch (Exception ex)
 							{
 								Logging.Error("SerialWriter_Write() " + ex.Message);
-								// A write failure ends the writer. Only another SerialWriter_Start
-								// restarts it.
-								return;
+								// The message goes back on the queue and the port is closed, so
+								// the writer opens it again above and carries on.
+								MessageQueues.PostQueueMessage(MessageQueues.Device, q);
+								lock (_port_lock) { Sp.Close(); }
 							}
 						}
 

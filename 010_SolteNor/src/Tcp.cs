@@ -187,6 +187,9 @@ namespace SolteNor
                 catch (System.Exception ex)
                 {
                     Logging.Error("TcpListener_DoWork() " + ex.Message);
+                    // A frame that fails to parse is dropped with the rest of the buffer, so the
+                    // frames that follow it are read.
+                    buffer_string = "";
                     e.Cancel = true;
                 }
                 Thread.Sleep(10);

@@ -740,11 +740,10 @@ namespace TORVITRO {
                 int rtn = hash.ToHashDevice(out Table, out Data, SQL, ConfigFilePath + "HashDevice.xml", out Count);
 
                 // When hashing reports MoreHashSign, the upload stops unless CUT is set. With CUT
-                // set and that result, rtn is not SuccessSign, so the method returns rtn without
-                // sending anything.
+                // set, the records that fitted are uploaded.
                 if (rtn == MoreHashSign && !CUT) return MoreHashSign;
 
-                if (rtn == SuccessSign)
+                if (rtn == SuccessSign || rtn == MoreHashSign)
                 {
                     String tString, dString, _MID, _FCS, dData, sData;
                     tString = ByteArrayToHexString(Table);

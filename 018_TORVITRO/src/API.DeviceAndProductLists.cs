@@ -369,14 +369,13 @@ namespace TORVITRO
                     // many packages to request from the device.
                     value = objHash.ToHashDevice(out DeviceHashTab, out DeviceHash, SQL, ConfigFilePath + "HashDevice.xml", out DeviceTime);
                     // MoreHashSign stops the call only when CUT is false. When CUT is true, the
-                    // call continues, and the result is passed on by the value == SuccessSign test
-                    // below.
+                    // device is compared with the records that fitted.
                     if (value == MoreHashSign && CUT == false)
                     {
                         return MoreHashSign;
                     }
                     
-                    if (value == SuccessSign)
+                    if (value == SuccessSign || value == MoreHashSign)
                     {
                         intHashtabLen = DeviceHashTab.Length;
                         intHashdataLen = DeviceHash.Length;
@@ -658,9 +657,9 @@ namespace TORVITRO
                     {
                         return MoreHashSign;
                     }
-                    // Any result other than SuccessSign, including MoreHashSign when CUT is true,
-                    // ends the write before anything is sent.
-                    if (value != SuccessSign)
+                    // Any result other than SuccessSign ends the write before anything is sent,
+                    // except MoreHashSign with CUT set: then the records that fitted are written.
+                    if (value != SuccessSign && value != MoreHashSign)
                     {
                         return value;
                     }
@@ -1179,9 +1178,9 @@ namespace TORVITRO
                         return MoreHashSign;
                     }
 
-                    // Device reads run only when hashing succeeded. Otherwise the hashing result
-                    // is returned unchanged.
-                    if(value==SuccessSign)
+                    // Device reads run only when hashing succeeded, or filled the table with CUT
+                    // set. Otherwise the hashing result is returned unchanged.
+                    if(value==SuccessSign || value==MoreHashSign)
                     {
                         intHashtabLen = ProductHashTab.Length;
                         intHashdataLen = ProductHash.Length;

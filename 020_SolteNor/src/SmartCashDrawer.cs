@@ -910,8 +910,9 @@ public class SmartCashDrawer
     public void Ethernet_Disconnect()
     {
         // Unhooks the error event first so that the DeviceCommsError raised next comes only from
-        // this explicit call.
+        // this explicit call, and not also from closing the connection.
         tcp.TcpCommsError -= DeviceCommsError;
+        tcp.Disconnect();
         DeviceCommsError?.Invoke(null, null);
         ConnectionLostShutEverythingDown();
     }

@@ -5,7 +5,8 @@
 // status, information, firmware, weights and STC queries from that state, and reports each transaction as a record
 // (T:M:@) that the library acknowledges. A till configuration (UpdateTill) sets the store details, the till's name
 // and number, its address, the cup and calibration weights and the compartments' names, each command acknowledged. The Dataminer back end is a TCP server that keeps the lines it receives; the
-// QuadaNor back end is an HTTP server that keeps the transactions posted to it.
+// QuadaNor back end is an HTTP server that keeps the transactions posted to it (or refuses them while a test sets
+// RefusePosts).
 // Start: dotnet AlraTorDrawer.dll --port 8086 [--pty ./COM5] [--dataminer-port 8087] [--urls http://127.0.0.1:5500]
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -228,6 +229,9 @@ public class BackEnds : IDisposable
     public ConcurrentQueue<string> DataminerLines { get; } = new();
     public ConcurrentQueue<(string Path, string ApiKey, string Body)> QuadaNorPosts { get; } = new();
     public int DataminerPort => ((IPEndPoint)_dataminer.LocalEndpoint).Port;
+    // While set, QuadaNor refuses each post (500) and counts it.
+    public bool RefusePosts { get; set; }
+    public int RefusedPosts;
 
     public BackEnds(int dataminerPort, string[] webArgs)
     {
@@ -254,6 +258,7 @@ public class BackEnds : IDisposable
         {
             string body = await new StreamReader(request.Body).ReadToEndAsync();
             if (string.IsNullOrEmpty(request.Headers["api-key"])) return Results.StatusCode(403);
+            if (RefusePosts) { Interlocked.Increment(ref RefusedPosts); return Results.StatusCode(500); }
             QuadaNorPosts.Enqueue(("/api/" + path, request.Headers["api-key"].ToString(), body));
             return Results.Ok();
         });

@@ -209,9 +209,8 @@ namespace Bravanor.TPAs.Verifone
 
         protected bool WaitACK()
         {
-            // Retries once if the first wait times out, but returns true whatever either attempt
-            // found.
-            if (!SendMsgAndWait("ACK")) SendMsgAndWait("ACK");
+            // Retries once if the first wait times out; the retry's result is then the answer.
+            if (!SendMsgAndWait("ACK")) return SendMsgAndWait("ACK");
             
             return true;
         }

@@ -89,6 +89,21 @@ public sealed class ScaleSyncTests : IDisposable
         File.Move(written, Path.Combine(_files, name));
     }
 
+    /// <summary>
+    /// A file that appears in the watched folder while it is still being written, as in a long copy: half of it,
+    /// then the rest a second later.
+    /// </summary>
+    private async Task WriteSlowly(string name, string text)
+    {
+        string written = Path.Combine(_work, name);
+        using var writer = new StreamWriter(new FileStream(written, FileMode.CreateNew, FileAccess.Write, FileShare.Read));
+        await writer.WriteAsync(text[..(text.Length / 2)]);
+        await writer.FlushAsync();
+        File.Move(written, Path.Combine(_files, name));
+        await Task.Delay(1000);
+        await writer.WriteAsync(text[(text.Length / 2)..]);
+    }
+
     private async Task Run(IHost? host, Func<Task> job)
     {
         Assert.NotNull(host);
@@ -116,6 +131,11 @@ public sealed class ScaleSyncTests : IDisposable
             Drop("ticket1.txt", ticket);
             await WaitUntil(() => !File.Exists(Path.Combine(_files, "ticket1.txt")));
             Assert.Equal(2, Rows("averyberkelregisters").Count);
+
+            // A file still being written when it appears is imported once it is whole.
+            await WriteSlowly("ticket3.txt", ticket.Replace("59 0 123", "59 0 124"));
+            await WaitUntil(() => File.Exists(Path.Combine(_files, "FicheirosProcessados", "ticket3.txt")));
+            Assert.Equal(2, Rows("averyberkelregisters").Count(row => row.StartsWith("124 ")));
 
             // A ticket whose rows the database refuses stays in the folder, to be imported again.
             Execute("DROP TABLE averyberkelregisters");
@@ -151,6 +171,11 @@ public sealed class ScaleSyncTests : IDisposable
             Drop("ticket.dat", ticket);
             await WaitUntil(() => !File.Exists(Path.Combine(_files, "ticket.dat")));
             Assert.Equal(2, Rows("zenithregisters").Count);
+
+            // A file still being written when it appears is imported once it is whole.
+            await WriteSlowly("ticket3.dat", ticket.Replace("0456", "0457"));
+            await WaitUntil(() => File.Exists(Path.Combine(_files, "FicheirosProcessados", "ticket3.dat")));
+            Assert.Equal(2, Rows("zenithregisters").Count(row => row.StartsWith("457 ")));
 
             // A ticket whose rows the database refuses stays in the folder, to be imported again.
             Execute("DROP TABLE zenithregisters");

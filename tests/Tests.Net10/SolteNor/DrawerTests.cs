@@ -120,6 +120,13 @@ public sealed class DrawerTests : IDisposable
             WaitFor(() => messages.Any(m => m.StartsWith("DIS:")));
             Thread.Sleep(500);
             Assert.Single(messages, m => m.StartsWith("DIS:"));
+
+            // A record that QuadaNor refuses is posted again a minute later, not at once.
+            _backEnds.RefusePosts = true;
+            Assert.Equal(0, library.TopUp(8, 7));
+            WaitFor(() => _backEnds.RefusedPosts > 0);
+            Thread.Sleep(2000);
+            Assert.Equal(1, _backEnds.RefusedPosts);
         }
         finally
         {

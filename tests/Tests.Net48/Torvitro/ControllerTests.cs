@@ -193,6 +193,17 @@ namespace Tests.Net48.Torvitro
                 string products = Path.Combine(_work, "products.xml");
                 Assert.Equal(0, _api.MSTProductRead(products));
                 Assert.Contains("Gasoleo", System.IO.File.ReadAllText(products));
+
+                // More devices than the master's list holds: refused, or with CUT written and verified as far as they fit.
+                using (var db = new OdbcConnection(connectionString))
+                {
+                    db.Open();
+                    new OdbcCommand("INSERT INTO Device (subid, nome, credito) VALUES " + string.Join(", ", Enumerable.Range(3, 200).Select(i => $"({33554432 + i}, 'Bomba {i}', 1)")), db).ExecuteNonQuery();
+                }
+                Assert.Equal(-90, _api.MSTDeviceWrite("SELECT subid, nome, credito FROM Device", false));
+                Assert.Equal(0, _api.MSTDeviceWrite("SELECT subid, nome, credito FROM Device", true));
+                Assert.Contains("Bomba 3", System.Text.Encoding.ASCII.GetString(_controller.Files["DEVDATA.BIN"].ToArray()));
+                Assert.Equal(0, _api.MSTDeviceVerify("SELECT subid, nome, credito FROM Device", true));
             }
             finally
             {

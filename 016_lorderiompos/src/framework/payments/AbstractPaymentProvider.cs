@@ -440,7 +440,10 @@ namespace lorderio.mpos.framework.payments
                     await _process(listener, info, pedCommProvider);
                 }
             }
-            );
+            // Nothing awaits this task: a payment that fails with an exception is reported to the
+            // listener as an interface error.
+            ).ContinueWith(failed => PaymentListenerHandler.create(listener).onComplete(
+                PaymentResult.Error(info, lorderio.mpos.framework.status.PaymentStatus.InterfaceError)), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public void process(PaymentListener listener, PaymentInfo info)
@@ -454,7 +457,10 @@ namespace lorderio.mpos.framework.payments
                     await _process(listener, info);
                 }
             }
-            );
+            // Nothing awaits this task: a payment that fails with an exception is reported to the
+            // listener as an interface error.
+            ).ContinueWith(failed => PaymentListenerHandler.create(listener).onComplete(
+                PaymentResult.Error(info, lorderio.mpos.framework.status.PaymentStatus.InterfaceError)), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>

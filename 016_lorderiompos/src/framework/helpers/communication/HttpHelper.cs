@@ -19,7 +19,7 @@ namespace lorderio.mpos.framework.helpers.communication
         {
             bool isHex = false;
             string result;
-            var client = new HttpClient();
+            using var client = new HttpClient();
             /*======configure connection======*/
             try
             {
@@ -31,7 +31,7 @@ namespace lorderio.mpos.framework.helpers.communication
                     isHex = true;
                 }
 
-                var handler = new HttpClient();
+                using var handler = new HttpClient();
                 // Process-wide setting that applies to every later connection in the app.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 // Convert request from Hex to octet-stream format: the bytes go on the wire as they are.
@@ -44,7 +44,7 @@ namespace lorderio.mpos.framework.helpers.communication
                 else
                     content = new StringContent(request, System.Text.Encoding.UTF8, mediaType);
                 client.Timeout = System.TimeSpan.FromMilliseconds(timeoutMillis);
-                HttpResponseMessage httpResponse = await client.PostAsync(uri, content);
+                using HttpResponseMessage httpResponse = await client.PostAsync(uri, content);
 
                 // Convert response from octet-stream to Hex format
                 result = isHex ? HexHelper.toHexString(await httpResponse.Content.ReadAsByteArrayAsync())

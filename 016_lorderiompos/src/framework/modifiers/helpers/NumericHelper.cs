@@ -305,9 +305,10 @@ namespace lorderio.mpos.framework.modifiers.helpers
         /// <returns>the bcd bytes</returns>
         public static byte[] toBCD(string value, int length)
         {
-            // Digits past length are not removed here. The byte count is simply capped at what
-            // value needs.
+            // The byte count is capped at what value needs, and only the last length digits are
+            // written, as the long overloads keep the low-order digits.
             int len = System.Math.Min(length, value.Length);
+            value = value.Substring(value.Length - len);
             len = (len / 2) + (len % 2);
             byte[] data = new byte[len];
             toBCD(value, data, 0, len);
