@@ -42,14 +42,6 @@ namespace ZSAveryBerkelSync.Processor
         foreach (var file in listFiles)
         {
           WriteLog("Inicio de importação: " + file.Value);
-          // A file still being copied into the folder is held open by its writer: the import waits
-          // until the file can be opened alone.
-          string caminho = Path.Combine(_configIni.PathFiles, file.Value);
-          while (File.Exists(caminho))
-          {
-            try { using (File.Open(caminho, FileMode.Open, FileAccess.Read, FileShare.None)) break; }
-            catch (IOException) { Thread.Sleep(500); }
-          }
           // ProcessFile only ever returns true, so failures arrive as exceptions caught below, not
           // through the else branch.
           bool isImport = _ticketService.ProcessFile(file.Value);

@@ -34,14 +34,6 @@ namespace ZSZenithSync.Processor
                 foreach (var file in files)
                 {
                     WriteLog("Inicio de importação: " + file.Value);
-                    // A file still being copied into the folder is held open by its writer: the
-                    // import waits until the file can be opened alone.
-                    string caminho = System.IO.Path.Combine(_configIni.PathFiles, file.Value);
-                    while (System.IO.File.Exists(caminho))
-                    {
-                        try { using (System.IO.File.Open(caminho, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None)) break; }
-                        catch (System.IO.IOException) { System.Threading.Thread.Sleep(500); }
-                    }
                     // ProcessFile only ever returns true, so the error branch is reached only if
                     // that changes; exceptions go to the catch below and stop the remaining files.
                     if (_ticketService.ProcessFile(file.Value))

@@ -66,6 +66,13 @@ namespace ZSAveryBerkelSync.Processor.Services
     {
       // Carregar o caminho para o ficheiro
       string path = _configIni.PathFiles + "/" + ficheiro;
+      // A file still being copied into the folder is held open by its writer: the import waits
+      // until the file can be opened alone.
+      while (File.Exists(path))
+      {
+        try { using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None)) break; }
+        catch (IOException) { Thread.Sleep(500); }
+      }
 
       // Ler o ficheiro e separar linha a linha
       string[] lines = File.ReadAllLines(path);

@@ -43,6 +43,13 @@ namespace ZSZenithSync.Processor.Services
             // Joins with "/" rather than Path.Combine; the move step uses Path.Combine to rebuild
             // the same path.
             string caminhoFicheiro = _configIni.PathFiles + "/" + ficheiro;
+            // A file still being copied into the folder is held open by its writer: the import
+            // waits until the file can be opened alone.
+            while (File.Exists(caminhoFicheiro))
+            {
+                try { using (File.Open(caminhoFicheiro, FileMode.Open, FileAccess.Read, FileShare.None)) break; }
+                catch (IOException) { Thread.Sleep(500); }
+            }
             string[] lines = File.ReadAllLines(caminhoFicheiro);
             Ticket _ticket = null;
 
