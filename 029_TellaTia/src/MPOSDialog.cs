@@ -172,9 +172,9 @@ namespace TellaTia
                 UpdateStatus(GROUP.PAYMENT, (int)result.status);
 
             var dr = ResultFor(result);
-            this.DialogResult = dr;
-            // The close is posted to the UI thread, since the terminal can call back from other
-            // threads. Before the handle exists, OnShown closes the dialog instead.
+            // The result and the close are posted to the UI thread, since the terminal can call back
+            // from other threads (set here, the result would end ShowDialog and destroy the handle
+            // before BeginInvoke). Before the handle exists, OnShown closes the dialog instead.
             if (this.IsHandleCreated)
                 this.BeginInvoke(new Action(() => { this.DialogResult = dr; this.Close(); }));
         }
